@@ -1,0 +1,49 @@
+using Android.App;
+using Android.Content;
+using Android.OS;
+using Android.Views;
+using Android.Widget;
+using Android.Runtime;
+using Android.Support.V4.App;
+using Android.Provider;
+using Android.Graphics;
+using Android.Support.Design.Widget;
+using Android.Support.V4.View;
+
+namespace Traffic_Assistant
+{
+    public class DialogHelp : Android.Support.V4.App.DialogFragment
+    {
+        public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
+        {
+            var view = inflater.Inflate(Resource.Layout.Dialog_Help, container, false);
+
+            var tabLayout = (TabLayout)view.FindViewById(Resource.Id.dialogHelp_tabLayout);
+            var viewPager = (ViewPager)view.FindViewById(Resource.Id.dialogHelp_viewPager);
+
+            viewPager.Adapter = new SectionPagerAdapter(base.ChildFragmentManager);
+            tabLayout.SetupWithViewPager(viewPager);
+
+            Dialog.Window.RequestFeature(WindowFeatures.NoTitle);
+            Dialog.SetCanceledOnTouchOutside(true);
+            return view;
+        }
+
+        public override void OnResume()
+        {
+            base.OnResume();
+
+            Window window = Dialog.Window;
+            var size = new Point();
+
+            Display display = window.WindowManager.DefaultDisplay;
+            display.GetSize(size);
+
+            var width = size.X;
+
+            window.SetLayout(WindowManagerLayoutParams.MatchParent, WindowManagerLayoutParams.MatchParent);
+            window.SetGravity(GravityFlags.Center);  
+        }
+
+    }
+}

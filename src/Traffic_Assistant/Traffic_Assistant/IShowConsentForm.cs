@@ -1,0 +1,7 @@
+namespace Traffic_Assistant
+{
+    public interface IShowConsentForm
+    {
+        void ShowConsentForm();
+    }
+}

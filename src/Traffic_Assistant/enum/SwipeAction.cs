@@ -1,0 +1,8 @@
+namespace Traffic_Assistant.Model
+{
+    public enum SwipeAction
+    {
+        LEFT,
+        RIGHT,
+    }
+}

@@ -1,0 +1,9 @@
+namespace Traffic_Assistant.Model
+{
+    public enum enumWaypoints
+    {
+        StartPoint,
+        Waypoint,
+        FinishPoint
+    }
+}

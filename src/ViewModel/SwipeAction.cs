@@ -1,0 +1,8 @@
+namespace Traffic_Assistant
+{
+    public enum SwipeAction
+    {
+        LEFT,
+        RIGHT,
+    }
+}
