@@ -31,11 +31,9 @@ using Android.Gms.Location;
 using Color = Android.Graphics.Color;
 using Android.Animation;
 using Android.Views.Animations;
-using Org.Xmlpull.V1;
 using Microsoft.AppCenter.Crashes;
 using Traffic_Assistant.ViewModel;
 using Android.Gms.Maps.Utils.UI;
-using AndroidX.Core.View;
 using SkiaSharp;
 using GalaSoft.MvvmLight.Command;
 

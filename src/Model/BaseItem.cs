@@ -1,4 +1,3 @@
-using Android.Views.InputMethods;
 using GalaSoft.MvvmLight.Command;
 using System;
 using System.Collections.Generic;

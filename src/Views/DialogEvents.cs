@@ -88,11 +88,6 @@ namespace Traffic_Assistant
         public bool SegmentFlag { get; set; }
     }
 
-    public class DialogOkEventArgs
-    {
-        public bool ReturnValue { get; set; }
-    }
-
     public class NewSegmentParam
     {
         public Android.Gms.Maps.Model.LatLng Point { get; set; }

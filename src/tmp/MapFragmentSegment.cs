@@ -8,7 +8,6 @@ using Android.Gms.Maps.Utils.UI;
 using Android.Graphics;
 using Android.Graphics.Drawables;
 using Android.Locations;
-using Android.Media;
 using Android.OS;
 using Android.Runtime;
 using Android.Util;

@@ -8,11 +8,9 @@ using Android.Views;
 using Android.Widget;
 
 using Microcharts;
-using SkiaSharp.Views.Android;
 
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Helpers;
-using Android.Support.Design.Widget;
 
 namespace Traffic_Assistant
 {

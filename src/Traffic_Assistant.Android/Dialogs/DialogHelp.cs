@@ -4,15 +4,15 @@ using Android.OS;
 using Android.Views;
 using Android.Widget;
 using Android.Runtime;
-using Android.Support.V4.App;
+using AndroidX.Fragment.App;
 using Android.Provider;
 using Android.Graphics;
-using Android.Support.Design.Widget;
-using Android.Support.V4.View;
+using Google.Android.Material.Tabs;
+using AndroidX.ViewPager.Widget;
 
 namespace Traffic_Assistant
 {
-    public class DialogHelp : Android.Support.V4.App.DialogFragment
+    public class DialogHelp : AndroidX.Fragment.App.DialogFragment
     {
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {

@@ -6,13 +6,13 @@ using Android.OS;
 using Android.Views;
 using Android.Widget;
 using Android.Runtime;
-using Android.Support.V4.App;
+using AndroidX.Fragment.App;
 using Android.Provider;
 using Android.Graphics;
 
 namespace Traffic_Assistant
 {
-    public class DialogIAP : Android.Support.V4.App.DialogFragment
+    public class DialogIAP : AndroidX.Fragment.App.DialogFragment
     {
         ImageButton btnCancel;
         ImageButton btnPurchase;

@@ -6,13 +6,13 @@ using Android.OS;
 using Android.Views;
 using Android.Widget;
 using Android.Runtime;
-using Android.Support.V4.App;
+using AndroidX.Fragment.App;
 using Android.Provider;
 using Android.Graphics;
 
 namespace Traffic_Assistant
 {
-    public class DialogRating : Android.Support.V4.App.DialogFragment
+    public class DialogRating : AndroidX.Fragment.App.DialogFragment
     {
         private Button btnNow;
         private Button btnLater;

@@ -6,14 +6,14 @@ using Android.OS;
 using Android.Views;
 using Android.Widget;
 using Android.Runtime;
-using Android.Support.V4.App;
+using AndroidX.Fragment.App;
 using Android.Provider;
 using Android.Graphics;
 using System.Collections.Generic;
 
 namespace Traffic_Assistant
 {
-    public class DialogSelectItem : Android.Support.V4.App.DialogFragment
+    public class DialogSelectItem : AndroidX.Fragment.App.DialogFragment
     {
         ImageButton clearButton;
         ImageButton okButton;

@@ -6,13 +6,13 @@ using Android.OS;
 using Android.Views;
 using Android.Widget;
 using Android.Runtime;
-using Android.Support.V4.App;
+using AndroidX.Fragment.App;
 using Android.Provider;
 using Android.Graphics;
 
 namespace Traffic_Assistant
 {
-    public class DialogUpdate : Android.Support.V4.App.DialogFragment
+    public class DialogUpdate : AndroidX.Fragment.App.DialogFragment
     {
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {

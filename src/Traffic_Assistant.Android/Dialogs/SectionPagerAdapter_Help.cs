@@ -1,12 +1,12 @@
 using System.Collections.Generic;
-using Android.Support.V4.App;
+using AndroidX.Fragment.App;
 using Traffic_Assistant.Fragments;
 
 namespace Traffic_Assistant
 {
     public class SectionPagerAdapter : FragmentPagerAdapter
     {
-        private List<Android.Support.V4.App.Fragment> fragments;
+        private List<AndroidX.Fragment.App.Fragment> fragments;
         private int fragmentCount;
 
         public override int Count
@@ -19,7 +19,7 @@ namespace Traffic_Assistant
 
         public SectionPagerAdapter(FragmentManager fm) : base(fm)
         {
-            this.fragments = new List<Android.Support.V4.App.Fragment>();
+            this.fragments = new List<AndroidX.Fragment.App.Fragment>();
 
             fragments.Add(new HelpFragment1());
             fragments.Add(new HelpFragment7());
@@ -36,7 +36,7 @@ namespace Traffic_Assistant
             fragmentCount = fragments.Count;
         }
 
-        public override Android.Support.V4.App.Fragment GetItem(int position)
+        public override AndroidX.Fragment.App.Fragment GetItem(int position)
         {
             return fragments[position];
         }

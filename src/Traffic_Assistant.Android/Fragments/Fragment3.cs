@@ -1,7 +1,7 @@
 using System;
 using Android.OS;
 using Traffic_Assistant.ViewModel;
-using Android.Support.V7.Preferences;
+using AndroidX.Preference;
 
 namespace Traffic_Assistant.Fragments
 {
@@ -19,7 +19,7 @@ namespace Traffic_Assistant.Fragments
             AddPreferencesFromResource(Resource.Xml.pref_general);
             try
             {
-                ((Android.Support.V7.App.AppCompatActivity)this.Activity).SupportActionBar.Title = Resources.GetString(Resource.String.Preferences_page_title);
+                ((AndroidX.AppCompat.App.AppCompatActivity)this.Activity).SupportActionBar.Title = Resources.GetString(Resource.String.Preferences_page_title);
 
                 Preference prefUnit = (Preference)this.FindPreference("unitSelector");
                 prefUnit.Summary = Settings.LoadValueString("unitSelector");

@@ -1,5 +1,4 @@
 using Traffic_Assistant.Model;
-using Xamarin.Essentials;
 
 namespace Traffic_Assistant
 {

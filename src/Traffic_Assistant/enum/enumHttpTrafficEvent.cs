@@ -12,6 +12,7 @@ namespace Traffic_Assistant.Model
         RoadWork,
         NarrowLines,
         Other,
-        NoEvent
+        NoEvent,
+        Jam
     }
 }

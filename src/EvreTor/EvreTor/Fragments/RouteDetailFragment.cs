@@ -11,12 +11,10 @@ using Traffic_Assistant.Model;
 using System;
 using GalaSoft.MvvmLight.Helpers;
 using System.Collections.Generic;
-using Traffic_Assistant.Fragments.Dialogs;
 using System.Linq;
 using AndroidX.AppCompat.App;
 using Android.Util;
 using Android.Text;
-using Xamarin.Essentials;
 using Traffic_Assistant.ViewModel;
 
 namespace Traffic_Assistant.Fragments
@@ -259,7 +257,7 @@ namespace Traffic_Assistant.Fragments
                 fragment.Arguments = args;
 
                 FragmentTransaction transaction = (context as FragmentActivity).SupportFragmentManager.BeginTransaction();
-                transaction.Replace(Resource.Id.frame_container, fragment);
+                transaction.Replace(Resource.Id.parametrsFragment, fragment);
                 transaction.AddToBackStack(null);
                 transaction.Commit();
             }
@@ -287,7 +285,7 @@ namespace Traffic_Assistant.Fragments
                     fragment.Arguments = args;
 
                     FragmentTransaction transaction = (context as FragmentActivity).SupportFragmentManager.BeginTransaction();
-                    transaction.Replace(Resource.Id.frame_container, fragment);
+                    transaction.Replace(Resource.Id.parametrsFragment, fragment);
                     transaction.AddToBackStack(null);
                     transaction.Commit();
                 }

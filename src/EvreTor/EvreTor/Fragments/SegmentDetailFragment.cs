@@ -13,8 +13,6 @@ using GalaSoft.MvvmLight.Helpers;
 using Newtonsoft.Json;
 using Traffic_Assistant.ViewModel;
 using AndroidX.AppCompat.App;
-using Google.Android.Material.BottomNavigation;
-using Google.Android.Material.Snackbar;
 using Traffic_Assistant.Model.GeocodingResponse;
 
 namespace Traffic_Assistant.Fragments
@@ -177,7 +175,7 @@ namespace Traffic_Assistant.Fragments
                 fragment.Arguments = args;
 
                 FragmentTransaction transaction = (context as FragmentActivity).SupportFragmentManager.BeginTransaction();
-                transaction.Replace(Resource.Id.frame_container, fragment);
+                transaction.Replace(Resource.Id.parametrsFragment, fragment);
                 transaction.AddToBackStack(null);
                 transaction.Commit();
 

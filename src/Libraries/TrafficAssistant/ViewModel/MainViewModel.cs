@@ -1,6 +1,5 @@
 using Android.Content;
 using Android.Gms.Maps.Model;
-using AsyncAwaitBestPractices;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using Microsoft.AppCenter.Crashes;

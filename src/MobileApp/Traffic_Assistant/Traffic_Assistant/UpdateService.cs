@@ -2,7 +2,6 @@ using Android.App;
 using Android.Content;
 using Android.Gms.Maps.Model;
 using Android.Locations;
-using Android.Net.Http;
 using Android.OS;
 using Android.Runtime;
 using Android.Util;

@@ -11,7 +11,6 @@ using System;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Traffic_Assistant.Helpers;
 using Traffic_Assistant.Model;
 
 namespace Traffic_Assistant.Worker
@@ -73,7 +72,7 @@ namespace Traffic_Assistant.Worker
                         }
 
                         var appWidgetIds = AppWidgetManager.GetInstance(context).GetAppWidgetIds(thisAppWidget);
-                        appWidgetManager.NotifyAppWidgetViewDataChanged(appWidgetIds, Resource.Id.listView);
+                        appWidgetManager.NotifyAppWidgetViewDataChanged(appWidgetIds, Resource.Id.ListView1);
 
                     }
                     catch (Exception)

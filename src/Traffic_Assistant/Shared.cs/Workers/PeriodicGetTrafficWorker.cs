@@ -15,7 +15,6 @@ using System.Globalization;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Traffic_Assistant.Helpers;
 using Traffic_Assistant.Model;
 
 namespace Traffic_Assistant.Worker
@@ -212,7 +211,7 @@ namespace Traffic_Assistant.Worker
                     Log.Debug(TAG, "Completed.");
 
                     var appWidgetIds = AppWidgetManager.GetInstance(context).GetAppWidgetIds(thisAppWidget);
-                       appWidgetManager.NotifyAppWidgetViewDataChanged(appWidgetIds, Resource.Id.listView);
+                       appWidgetManager.NotifyAppWidgetViewDataChanged(appWidgetIds, Resource.Id.ListView1);
                 }
                 catch (Exception)
                 {

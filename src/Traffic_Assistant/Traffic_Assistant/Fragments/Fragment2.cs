@@ -9,14 +9,14 @@ using Android.Widget;
 using Android.Graphics.Drawables;
 using Android.Gms.Maps;
 using Android.Content.PM;
-using Android.Support.Design.Widget;
-using Android.Support.V7.Widget;
-using Android.Support.V4.App;
-using Android.Support.V4.Content;
-using Android.Support.V7.App;
+using Google.Android.Material.FloatingActionButton;
+using AndroidX.AppCompat.Widget;
+using AndroidX.Core.App;
+using AndroidX.Core.Content;
+using AndroidX.AppCompat.App;
 using Traffic_Assistant.Model;
 using Android.Gms.Maps.Model;
-using Com.Google.Maps.Android.UI;
+using Android.Gms.Maps.Utils.UI;
 using Android.Graphics;
 using Traffic_Assistant.Model.GeocodingResponse;
 using System.Threading;
@@ -26,12 +26,11 @@ using System.Collections.Specialized;
 using System.Threading.Tasks;
 using System.ComponentModel;
 using Android.Net;
-using Android.Preferences;
 using Android.Runtime;
 
 namespace Traffic_Assistant.Fragments
 {
-    public class Fragment2 : Android.Support.V4.App.Fragment, IOnMapReadyCallback
+    public class Fragment2 : AndroidX.Fragment.App.Fragment, IOnMapReadyCallback
     {
         public MainViewModel Vm => App.Locator.Main;
         private bool centerBasePosition;
@@ -607,13 +606,13 @@ namespace Traffic_Assistant.Fragments
 
                 routesCount += Vm.Items.Where(x => x is ItemRoute).Count();
 
-                if ((Vm.SelectedItem as ItemSegment).Items.Count >= 10 && Vm.Subscription == true)
+                if ((Vm.SelectedItem as ItemSegment).Items.Count >= 10 && Vm.Premium_noAds == true)
                 {
                     Toast.MakeText(Activity, Resources.GetString(Resource.String.lblErrorSegmentsCount), ToastLength.Long).Show();
                     return;
                 }
                 else
-                if (routesCount >= 10 && Vm.Subscription == false)
+                if (routesCount >= 10 && Vm.Premium_noAds == false)
                 {
                     DialogIAP dialog = new DialogIAP()
                     {
