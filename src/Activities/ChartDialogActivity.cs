@@ -20,7 +20,7 @@ namespace Traffic_Assistant
             List<HistoryItem> history = JsonConvert.DeserializeObject<List<HistoryItem>>(Intent.GetStringExtra("HistoryItems") ?? "[]") ?? new List<HistoryItem>();
             bool timeFlag = Intent.GetBooleanExtra("TimeFlag", true);
             int freeValue = timeFlag ? Intent.GetIntExtra("FreeTravelTime", 0) : Intent.GetIntExtra("FreeFlowSpeed", 0);
-            Title = Resources.GetString(timeFlag ? Resource.String.delay : Resource.String.current_speed_absolute);
+            Title = Resources.GetString(timeFlag ? Resource.String.menu_delay : Resource.String.menu_traffic_jam);
 
             ChartEntry[] entries = history.Select(x => new ChartEntry(x.Value)
             {

@@ -19,6 +19,8 @@ namespace Traffic_Assistant
 {
     public class GetTomTomData
     {
+        private static string TomTomHost => string.IsNullOrEmpty(Settings.LoadValueString("TomTomHost")) ? "https://api.tomtom.com" : Settings.LoadValueString("TomTomHost");
+
         public event FinishUpdate FinishUpdateEvent;
         public event StartUpdate StartUpdateEvent;
 
@@ -82,7 +84,7 @@ namespace Traffic_Assistant
             if (eventsNotification)
                 StartUpdateEvent?.Invoke(this);
 
-            string urlAdres = string.Format("https://api.tomtom.com/traffic/services/4/flowSegmentData/relative-delay/" + Convert.ToInt16(zoomLevel).ToString() + "/xml?key=YOUR_TOMTOM_API_KEY&unit=" + (Settings.LoadValueString("unitSelector") == "mi" ? "MPH" : "KMPH") + "&point=" + position.Latitude.ToString(CultureInfo.InvariantCulture) + "," + position.Longitude.ToString(CultureInfo.InvariantCulture));
+            string urlAdres = string.Format(TomTomHost + "/traffic/services/4/flowSegmentData/relative-delay/" + Convert.ToInt16(zoomLevel).ToString() + "/xml?key=YOUR_TOMTOM_API_KEY&unit=" + (Settings.LoadValueString("unitSelector") == "mi" ? "MPH" : "KMPH") + "&point=" + position.Latitude.ToString(CultureInfo.InvariantCulture) + "," + position.Longitude.ToString(CultureInfo.InvariantCulture));
             string errMessage = string.Empty;
             HttpStatusCode httpStatusCode = HttpStatusCode.OK;
             Uri UriIntered = new Uri(new Uri("ms-appx://"), urlAdres); //Разрешает относительные URI-адреса
@@ -147,7 +149,7 @@ namespace Traffic_Assistant
             string pointsStr = string.Join(":", _waypoints.Select(x => x.Point.latitude.ToString(CultureInfo.InvariantCulture) + "," + x.Point.longitude.ToString(CultureInfo.InvariantCulture)));
             StartUpdateEvent?.Invoke(this);
 
-            string urlAdres = string.Format("https://api.tomtom.com/routing/1/calculateRoute/" + pointsStr + "/xml?key=YOUR_TOMTOM_API_KEY&traffic=false&computeTravelTimeFor=all&sectionType=traffic&instructionsType=tagged", new object[0]);
+            string urlAdres = string.Format(TomTomHost + "/routing/1/calculateRoute/" + pointsStr + "/xml?key=YOUR_TOMTOM_API_KEY&traffic=false&computeTravelTimeFor=all&sectionType=traffic&instructionsType=tagged", new object[0]);
             string errMessage = string.Empty;
             HttpStatusCode httpStatusCode = HttpStatusCode.OK;
 
@@ -223,7 +225,7 @@ namespace Traffic_Assistant
             {
                 string wayPoints = waypoints[0].Point.latitude.ToString(CultureInfo.InvariantCulture) + "," + waypoints[0].Point.longitude.ToString(CultureInfo.InvariantCulture) + ":" +
                 waypoints.Last().Point.latitude.ToString(CultureInfo.InvariantCulture) + "," + waypoints.Last().Point.longitude.ToString(CultureInfo.InvariantCulture);
-                string urlAdres = string.Format("https://api.tomtom.com/routing/1/calculateRoute/" + wayPoints + "/xml?key=YOUR_TOMTOM_API_KEY&computeTravelTimeFor=all&sectionType=traffic&minDeviationDistance=0&minDeviationTime=0&instructionsType=tagged", new object[0]);
+                string urlAdres = string.Format(TomTomHost + "/routing/1/calculateRoute/" + wayPoints + "/xml?key=YOUR_TOMTOM_API_KEY&computeTravelTimeFor=all&sectionType=traffic&minDeviationDistance=0&minDeviationTime=0&instructionsType=tagged", new object[0]);
 
                 using (var httpClient = new HttpClient())
                 {

@@ -219,7 +219,17 @@ namespace AndroidX.RecyclerView.Widget
             Phone.Ui.Post(_ => LayoutNow(), null);
         }
 
-        internal void Rebind(int position) { if (position >= 0 && position < holders.Count) Bind(holders[position], position); else PostLayout(); }
+        /// <summary>A changed item is bound to a fresh holder, as the default item animator does for its change animation.</summary>
+        internal void Rebind(int position)
+        {
+            if (position < 0 || position >= holders.Count || position >= adapter.ItemCount) { PostLayout(); return; }
+            var holder = adapter.OnCreateViewHolder(this, adapter.GetItemViewType(position));
+            RemoveView(holders[position].ItemView);
+            holders[position].Position = -1;
+            holders[position] = holder;
+            AddView(holder.ItemView, position);
+            Bind(holder, position);
+        }
 
         internal void Move(int from, int to)
         {
@@ -323,15 +333,17 @@ namespace AndroidX.RecyclerView.Widget
             recyclerView.TouchHelper = this;
         }
 
-        public void Swipe(int position, bool toRight)
+        /// <summary>A finger moving the row by dX (negative: to the left), past a third of its width, then lifting.</summary>
+        public void Swipe(int position, float dX)
         {
             var holder = RecyclerView.FindViewHolderForAdapterPosition(position);
-            if (holder == null || (callback.GetMovementFlags(RecyclerView, holder) >> 8 & (toRight ? Right : Left)) == 0) return;
-            float dX = (toRight ? 1 : -1) * (holder.ItemView.Width / 2f);
+            if (holder == null || (callback.GetMovementFlags(RecyclerView, holder) >> 8 & (dX > 0 ? Right : Left)) == 0) return;
             var canvas = new Android.Graphics.Canvas();
+            callback.OnChildDraw(canvas, RecyclerView, holder, 0, 0, ActionStateSwipe, true);
             callback.OnChildDraw(canvas, RecyclerView, holder, dX / 4, 0, ActionStateSwipe, true);
             callback.OnChildDraw(canvas, RecyclerView, holder, dX, 0, ActionStateSwipe, true);
             RecyclerView.DispatchTouchEvent(new MotionEvent(MotionEventActions.Up, 0, 0));
+            callback.ConvertToAbsoluteDirection(dX > 0 ? Right : Left, 0);
             callback.OnChildDraw(canvas, RecyclerView, holder, 0, 0, ActionStateSwipe, false);
             callback.ClearView(RecyclerView, holder);
         }

@@ -20,11 +20,16 @@ namespace Android.Animation
         public bool IsRunning { get; protected set; }
         public virtual Animator SetDuration(long duration) { Duration = duration; return this; }
         public void SetInterpolator(ITimeInterpolator interpolator) { }
-        /// <summary>Runs the animation to its end at once: its updates, then its end event.</summary>
+        /// <summary>Starts the animation; it runs to its end (its updates, then its end event) on the next turn of the UI queue.</summary>
         public virtual void Start()
         {
             IsRunning = true;
             AnimationStart?.Invoke(this, EventArgs.Empty);
+            Phone.Ui.Post(_ => { if (IsRunning) Finish(); }, null);
+        }
+        internal void Finish()
+        {
+            IsRunning = true;
             Run();
             IsRunning = false;
             AnimationEnd?.Invoke(this, EventArgs.Empty);
@@ -32,7 +37,7 @@ namespace Android.Animation
         protected virtual void Run() { }
         public void Cancel() { if (IsRunning) { IsRunning = false; AnimationCancel?.Invoke(this, EventArgs.Empty); } }
         public void End() { }
-        public void Pause() { }
+        public void Pause() => IsRunning = false;
         public void Resume() { }
     }
 
@@ -93,7 +98,7 @@ namespace Android.Animation
         public void PlayTogether(params Animator[] items) => animators.AddRange(items);
         public void PlaySequentially(params Animator[] items) => animators.AddRange(items);
         public override Animator SetDuration(long duration) { Duration = duration; return this; }
-        protected override void Run() { foreach (var a in animators) a.Start(); }
+        protected override void Run() { foreach (var a in animators) a.Finish(); }
     }
 }
 

@@ -31,7 +31,7 @@ namespace Device
         /// <summary>Boots the phone, starts the servers, points the app at them and launches the app.</summary>
         public string Start()
         {
-            CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = new CultureInfo("en-US");
+            CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = new CultureInfo("en-GB");
             Phone.Boot(typeof(Traffic_Assistant.App).Assembly, AppContext.BaseDirectory, DataDir);
             Android.Gms.Maps.MapsHost.Register();
             AndroidX.Work.WorkCommands.Install();
@@ -75,7 +75,7 @@ namespace Device
             {
                 case "screen": return Screen();
                 case "tap": return Tap(a[0]);
-                case "longtap": return Find(a[0]).PerformLongClick() ? "" : "not long-clickable";
+                case "longtap": Find(a[0]).PerformLongClick(); return "";
                 case "row": return Row(a[0], int.Parse(a[1]), false);
                 case "longrow": return Row(a[0], int.Parse(a[1]), true);
                 case "set": return Set(a[0], string.Join(" ", a.Skip(1)));
@@ -137,6 +137,8 @@ namespace Device
             if (view.Visibility != ViewStates.Visible) return;
             string id = view.Id != 0 ? Phone.Resources.NameOf(view.Id) ?? "-" : "-";
             string description = view.Describe();
+            if (!view.Enabled) description = (description == null ? "" : description + " ") + "disabled";
+            if (view.Drawn?.Operations.Count > 0) description = (description == null ? "" : description + " ") + "drawn [" + string.Join("; ", view.Drawn.Operations) + "]";
             if (!(view is ViewGroup) || view.Id != 0 || description != null)
                 text.AppendLine(new string(' ', depth * 2) + id + " " + view.GetType().Name + (description != null ? " " + description : ""));
             else depth--;
@@ -189,7 +191,8 @@ namespace Device
             if (view is RecyclerView recycler)
             {
                 var holder = recycler.FindViewHolderForAdapterPosition(n) ?? throw new ArgumentException("no row " + n);
-                return (longClick ? holder.ItemView.PerformLongClick() : holder.ItemView.PerformClick()) ? "" : "nothing happens";
+                if (longClick) holder.ItemView.PerformLongClick(); else holder.ItemView.PerformClick();
+                return "";
             }
             if (view is AbsListView list)
             {
@@ -239,7 +242,9 @@ namespace Device
         private string Swipe(string spec, int n, string direction)
         {
             var recycler = Find(spec) as RecyclerView ?? throw new ArgumentException(spec + " is no list");
-            (recycler.TouchHelper ?? throw new ArgumentException(spec + " does not swipe")).Swipe(n, direction == "right");
+            // "right" reveals the row's right-hand action: the finger moves to the left.
+            float offset = recycler.Width / 2f * (direction == "right" ? -1 : direction == "left" ? 1 : throw new ArgumentException("swipe takes left or right"));
+            (recycler.TouchHelper ?? throw new ArgumentException(spec + " does not swipe")).Swipe(n, offset);
             return "";
         }
 
