@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -27,6 +29,27 @@ namespace Tests
 
         protected string Run(string command) => Device.Run(command);
 
+        /// <summary>Runs commands in turn and returns the last one's output.</summary>
+        protected string Run(params string[] commands)
+        {
+            string output = "";
+            foreach (string command in commands) output = Run(command);
+            return output;
+        }
+
+        /// <summary>Changes the saved list while the app is not running.</summary>
+        protected void EditSavedList(Action<JArray> edit)
+        {
+            string path = Path.Combine(DataDir, "UserData");
+            var list = JObject.Parse(File.ReadAllText(path));
+            edit((JArray)list["$values"]);
+            File.WriteAllText(path, list.ToString());
+        }
+
+        /// <summary>The lines of a screen dump that show the view with that id, in order.</summary>
+        protected static string[] Lines(string screen, string id) =>
+            screen.Split('\n').Select(l => l.Trim()).Where(l => l.StartsWith(id + " ")).ToArray();
+
         public void Dispose()
         {
             Device?.Quit();
@@ -43,14 +66,17 @@ namespace Tests
             string screen = Run("screen");
             Assert.Contains("activity MainActivity \"Traffic Assistant\"", screen);
             Assert.Contains("toolbar Toolbar \"Traffic Assistant\"", screen);
-            Assert.Contains("itemName TextView \"Home to Work\"", screen);
-            Assert.Contains("itemName TextView \"Ludwigstrasse\"", screen);
+            Assert.Equal(new[] { "itemName TextView \"Home to Work\"", "itemName TextView \"Ludwigstrasse\"" }, Lines(screen, "itemName"));
             Assert.True(File.Exists(Path.Combine(DataDir, "UserData")));
+            Assert.Contains("PeriodicGetTrafficWorker", Run("work"));
+            Assert.False(Traffic_Assistant.App.Locator.Main.Premium_noAds);
 
-            Restart();
+            Device.Quit();
+            EditSavedList(items => items.RemoveAt(0));
+            Start();
+            Assert.Contains("\"LaunchCount\": 2", File.ReadAllText(Path.Combine(DataDir, "shared_prefs", "com.company.Traffic_Assistant_preferences.json")));
             screen = Run("screen");
-            Assert.Contains("itemName TextView \"Home to Work\"", screen);
-            Assert.Contains("itemName TextView \"Ludwigstrasse\"", screen);
+            Assert.Equal(new[] { "itemName TextView \"Ludwigstrasse\"" }, Lines(screen, "itemName"));
         }
     }
 }

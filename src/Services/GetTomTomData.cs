@@ -84,7 +84,7 @@ namespace Traffic_Assistant
             if (eventsNotification)
                 StartUpdateEvent?.Invoke(this);
 
-            string urlAdres = string.Format(TomTomHost + "/traffic/services/4/flowSegmentData/relative-delay/" + Convert.ToInt16(zoomLevel).ToString() + "/xml?key=YOUR_TOMTOM_API_KEY&unit=" + (Settings.LoadValueString("unitSelector") == "mi" ? "MPH" : "KMPH") + "&point=" + position.Latitude.ToString(CultureInfo.InvariantCulture) + "," + position.Longitude.ToString(CultureInfo.InvariantCulture));
+            string urlAdres = string.Format(TomTomHost + "/traffic/services/4/flowSegmentData/relative-delay/" + Convert.ToInt16(zoomLevel).ToString() + "/xml?key=YOUR_TOMTOM_API_KEY&unit=KMPH&point=" + position.Latitude.ToString(CultureInfo.InvariantCulture) + "," + position.Longitude.ToString(CultureInfo.InvariantCulture));
             string errMessage = string.Empty;
             HttpStatusCode httpStatusCode = HttpStatusCode.OK;
             Uri UriIntered = new Uri(new Uri("ms-appx://"), urlAdres); //Разрешает относительные URI-адреса

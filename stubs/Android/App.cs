@@ -133,10 +133,17 @@ namespace Android.App
         internal protected virtual bool DispatchOptionsItemSelected(IMenuItem item) => OnOptionsItemSelected(item);
         internal protected virtual void DispatchCreateOptionsMenu(Menu menu) => OnCreateOptionsMenu(menu);
 
+        public bool IsStopped { get; private set; }
         public void PerformCreate() { DispatchCreate(); DispatchStart(); PerformResume(); }
-        public void PerformResume() { if (IsResumed) return; IsResumed = true; DispatchResume(); }
+        public void PerformResume()
+        {
+            if (IsResumed) return;
+            if (IsStopped) { IsStopped = false; OnRestart(); DispatchStart(); }
+            IsResumed = true;
+            DispatchResume();
+        }
         public void PerformPause() { if (!IsResumed) return; IsResumed = false; DispatchPause(); }
-        public void PerformStop() { PerformPause(); DispatchStop(); }
+        public void PerformStop() { PerformPause(); if (IsStopped) return; IsStopped = true; DispatchStop(); }
         public void PerformNewIntent(Intent intent) { OnNewIntent(intent); }
         public void PerformActivityResult(int requestCode, Result resultCode, Intent data) => OnActivityResult(requestCode, resultCode, data);
 

@@ -32,18 +32,27 @@ namespace Android.Host
 
         /// <summary>
         /// Runs what is queued; while requests are in flight it waits for their answers (up to timeout),
-        /// and while awaits are pending it waits until the queue stays quiet for a moment.
+        /// and while work the app started on the thread pool (Task.Run) runs, and returns once the queue
+        /// stays quiet for a moment (longer while awaits are pending).
         /// </summary>
         public void Pump(TimeSpan timeout)
         {
             var end = DateTime.UtcNow + timeout;
             var quietSince = DateTime.UtcNow;
+            int idleWorkers = BusyWorkers();
             while (DateTime.UtcNow < end)
             {
                 if (queue.TryTake(out var item, 10)) { Run(item); quietSince = DateTime.UtcNow; continue; }
-                if (Phone.Busy > 0 || Phone.HttpInFlight > 0) { quietSince = DateTime.UtcNow; continue; }
-                if (pending <= 0 || DateTime.UtcNow - quietSince > TimeSpan.FromMilliseconds(300)) return;
+                if (Phone.Busy > 0 || Phone.HttpInFlight > 0 || BusyWorkers() > idleWorkers) { quietSince = DateTime.UtcNow; continue; }
+                if (DateTime.UtcNow - quietSince > TimeSpan.FromMilliseconds(pending <= 0 ? 100 : 300)) return;
             }
+        }
+
+        private static int BusyWorkers()
+        {
+            ThreadPool.GetAvailableThreads(out int available, out _);
+            ThreadPool.GetMaxThreads(out int max, out _);
+            return max - available;
         }
 
         private static void Run((SendOrPostCallback, object) item)
@@ -148,6 +157,7 @@ namespace Android.Host
             }
             Resources = new ResourceTable(appAssembly, Path.Combine(packageDir, "Resources"));
             Services["window"] = c => (Java.Lang.Object)Views.Window.Manager;
+            Services["layout_inflater"] = c => Views.LayoutInflater.From(c);
             Application = new Application();
             Application.Context = Application;
         }
@@ -185,7 +195,7 @@ namespace Android.Host
                 if (!existing.IsResumed) existing.PerformResume();
                 return;
             }
-            CurrentActivity?.PerformPause();
+            CurrentActivity?.PerformStop();
             var activity = (Activity)Activator.CreateInstance(type);
             activity.Intent = intent;
             Activities.Add(activity);

@@ -58,7 +58,7 @@ namespace Android.Animation
             int count = floats?.Length ?? ints.Length;
             for (int i = 0; i < count; i++)
             {
-                AnimatedValue = floats != null ? floats[i] : ints[i];
+                AnimatedValue = floats != null ? (Java.Lang.Object)floats[i] : ints[i];
                 Apply();
                 Update?.Invoke(this, new AnimatorUpdateEventArgs(this));
             }

@@ -36,6 +36,8 @@ namespace AndroidX.Preference
         /// <summary>Turns the text a user enters into the preference's value.</summary>
         internal virtual Java.Lang.Object Parse(string text) => text;
         internal virtual void Persist(Java.Lang.Object value) { }
+        /// <summary>Attached to a screen: a default value is stored when the key has none yet, as onSetInitialValue does.</summary>
+        internal void SetInitialValue() { if (Key != null && DefaultValue != null && !Store.Contains(Key)) Persist(Parse(DefaultValue)); }
 
         public bool CallChangeListener(Java.Lang.Object newValue)
         {
@@ -193,6 +195,7 @@ namespace AndroidX.Preference
             p.DefaultValue = Attr("defaultValue");
             p.Enabled = Attr("enabled") != "false";
             p.Visible = Attr("isPreferenceVisible") != "false";
+            p.SetInitialValue();
             if (p is PreferenceGroup g) foreach (var c in e.Elements()) g.AddPreference(Build(c));
             return p;
         }

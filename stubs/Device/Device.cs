@@ -33,6 +33,8 @@ namespace Device
         {
             CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = new CultureInfo("en-GB");
             Phone.Boot(typeof(Traffic_Assistant.App).Assembly, AppContext.BaseDirectory, DataDir);
+            Xamarin.Google.Android.Play.Core.Review.ReviewManagerFactory.Requests.Clear();
+            Xamarin.Google.UserMesssagingPlatform.ConsentForm.Requests.Clear();
             Android.Gms.Maps.MapsHost.Register();
             AndroidX.Work.WorkCommands.Install();
             server = Servers.TrafficServer.Start();
@@ -128,7 +130,7 @@ namespace Device
                 foreach (var item in ((Android.Views.Menu)menu.Menu).Items.Where(i => i.IsVisible))
                     text.AppendLine($"  {Phone.Resources.NameOf(item.ItemId)} \"{item.TitleFormatted}\"" + (item.IsEnabled ? "" : " disabled"));
             }
-            foreach (var request in Xamarin.Google.Android.Play.Core.Review.ReviewManagerFactory.Requests) text.AppendLine("review: " + request);
+            foreach (var line in StoreForms()) text.AppendLine(line);
             return text.ToString().TrimEnd();
         }
 
@@ -296,7 +298,11 @@ namespace Device
         }
 
         private string Intents() => string.Join("\n", Phone.OutsideIntents.Select(i => "intent: " + i)
-            .Concat(Xamarin.Google.Android.Play.Core.Review.ReviewManagerFactory.Requests.Select(r => "review: " + r)));
+            .Concat(StoreForms()));
+
+        /// <summary>The store's review requests and the ads-consent forms shown since the launch.</summary>
+        private static IEnumerable<string> StoreForms() => Xamarin.Google.Android.Play.Core.Review.ReviewManagerFactory.Requests.Select(r => "review: " + r)
+            .Concat(Xamarin.Google.UserMesssagingPlatform.ConsentForm.Requests.Select(r => "consent: " + r));
 
         private string Back()
         {

@@ -87,7 +87,7 @@ namespace Traffic_Assistant.Fragments
 
                  };
 
-                notifyJam.Summary = Settings.LoadValueBool("notifyEnable", false) ? Resources.GetString(Resource.String.dialog_yes) : Resources.GetString(Resource.String.dialog_no);
+                notifyJam.Summary = Settings.LoadValueBool("notifyJam", false) ? Resources.GetString(Resource.String.dialog_yes) : Resources.GetString(Resource.String.dialog_no);
                 notifyJam.PreferenceChange += (sender, e) =>
                 {
                     notifyJam.Summary = ((bool)e.NewValue) ? Resources.GetString(Resource.String.dialog_yes) : Resources.GetString(Resource.String.dialog_no);

@@ -92,7 +92,7 @@ namespace Traffic_Assistant.Worker
                                 {
                                     var notificationManager = NotificationManagerCompat.From(context);
                                     notificationManager.Cancel(index);
-                                    if ((((item.Delay / item.FreeTravelTime) * 100) >= Settings.LoadValueInt("notifyLimit", 0)) || (Settings.LoadValueBool("notifyJam", false) && item.TrafficEvent == enumTrafficEvents.TrafficJam))
+                                    if ((((item.Delay * 100 / item.FreeTravelTime)) >= Settings.LoadValueInt("notifyLimit", 0)) || (Settings.LoadValueBool("notifyJam", false) && item.TrafficEvent == enumTrafficEvents.TrafficJam))
                                     {
                                         Intent launchIntent = context.PackageManager.GetLaunchIntentForPackage(context.PackageName);
                                         launchIntent.AddFlags(ActivityFlags.ClearTop);
