@@ -148,6 +148,7 @@ namespace Android.Host
             Directory.CreateDirectory(dataDir);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", dataDir);
             Activities.Clear(); Dialogs.Clear(); Popups.Clear(); PopupMenus.Clear(); Toasts.Clear(); OutsideIntents.Clear();
+            Location = null;
             var manifest = Path.Combine(packageDir, "Properties", "AndroidManifest.xml");
             if (File.Exists(manifest))
             {

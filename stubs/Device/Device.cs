@@ -33,6 +33,9 @@ namespace Device
         {
             CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = new CultureInfo("en-GB");
             Phone.Boot(typeof(Traffic_Assistant.App).Assembly, AppContext.BaseDirectory, DataDir);
+            // A start is a new process: a fresh view model, free of the handlers the last run's views hooked on it.
+            GalaSoft.MvvmLight.Ioc.SimpleIoc.Default.Unregister<Traffic_Assistant.ViewModel.MainViewModel>();
+            GalaSoft.MvvmLight.Ioc.SimpleIoc.Default.Register<Traffic_Assistant.ViewModel.MainViewModel>();
             Xamarin.Google.Android.Play.Core.Review.ReviewManagerFactory.Requests.Clear();
             Xamarin.Google.UserMesssagingPlatform.ConsentForm.Requests.Clear();
             Android.Gms.Maps.MapsHost.Register();

@@ -1,0 +1,69 @@
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>Jobs 7 and 10: the segment map and the segment details list.</summary>
+    public class SegmentMapTests : DeviceTest
+    {
+        [Fact]
+        public void ASegmentIsPickedSavedAddedKeptAndRemoved()
+        {
+            Start();
+            Assert.Contains("activity MainActivity \"Ludwigstrasse\"", Run("row my_list 1", "screen"));
+            string screen = Run("map longclick 48.1470 11.5797", "screen");
+            Assert.Contains("subLocalityVal TextView \"Ludwigstraße\"", screen);
+            Assert.Contains("popup\n  btn_MapPopup_saveSegment", screen);
+
+            screen = Run("tap btn_MapPopup_saveSegment", "screen");
+            Assert.Contains("speedVal TextView \"42\"", screen);
+            Assert.Contains("distanceVal TextView \"0.9\"", screen);
+            string map = Run("map");
+            Assert.Contains("marker 2: 48.15050,11.58070 [42km/h]", map);
+            Assert.Contains("polyline 1: color #FFAEEA00, 4 points: 48.14470,11.57850 .. 48.15240,11.58220", map);
+
+            Assert.Contains("popup\n  btn_MapPopup_removeSegment", Run("map marker 2", "screen"));
+            Assert.Contains("speedValue TextView \"42\"", Run("tap btn_MapPopup_removeSegment", "back", "screen"));
+
+            Restart();
+            Assert.Contains("[42km/h]", Run("row my_list 1", "map"));
+            // The first tap selects the saved segment, the second opens its popup.
+            Assert.Contains("popup\n  btn_MapPopup_addSegment", Run("map marker 2", "map marker 2", "screen"));
+            Assert.DoesNotContain("[42km/h]", Run("tap btn_MapPopup_addSegment", "map"));
+        }
+
+        [Fact]
+        public void WithTenSegmentsAndNoPremiumAddingShowsTheLimitAndAddsNothing()
+        {
+            Start();
+            Device.Quit();
+            EditSavedList(items =>
+            {
+                var segments = (JArray)items.Single(i => ((string)i["$type"]).Contains("ItemSegment"))["Items"]["$values"];
+                for (int i = 0; i < 9; i++) segments.Add(segments[0].DeepClone());
+            });
+            Start();
+            Run("row my_list 1", "map longclick 48.1470 11.5797", "tap btn_MapPopup_saveSegment", "map marker 20", "tap btn_MapPopup_removeSegment");
+            Assert.Contains("The free version watches up to 10 road segments.", Run("screen"));
+
+            Run("button positive");
+            Restart();
+            string map = Run("row my_list 1", "map");
+            Assert.Contains("marker 19:", map);
+            Assert.DoesNotContain("marker 20:", map);
+        }
+
+        [Fact]
+        public void SegmentDetailsOpenOnATapAndARowLeadsToTheMap()
+        {
+            Start();
+            string screen = Run("menu menu_settings", "pref clickEventSelector 1", "back", "row my_list 1", "screen");
+            Assert.Contains("recyclerView RecyclerView", screen);
+            Assert.Contains("address TextView \"Ludwigstraße\"", screen);
+            Assert.Contains("freeFlowSpeed TextView", screen);
+
+            Assert.StartsWith("camera 48.14800,11.58000 zoom 14.0", Run("row recyclerView 0", "map"));
+        }
+    }
+}
