@@ -8,7 +8,6 @@ using Android.Views;
 using Android.Widget;
 using GalaSoft.MvvmLight.Helpers;
 using System.ComponentModel;
-using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight;
 
 namespace Traffic_Assistant

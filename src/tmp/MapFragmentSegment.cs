@@ -22,8 +22,6 @@ using GalaSoft.MvvmLight.Command;
 using Traffic_Assistant.Model;
 using Traffic_Assistant.ViewModel;
 using AndroidX.AppCompat.App;
-using GalaSoft.MvvmLight.Views;
-using Microsoft.AppCenter.Analytics;
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;

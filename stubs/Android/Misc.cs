@@ -1,4 +1,4 @@
-// Stand-in for Android.Animation, AndroidX.Preference, AndroidX.Core compat helpers, ViewPager and Material tabs,
+// Stand-in for Android.Animation, AndroidX.Core compat helpers, ViewPager and Material tabs,
 // Android.Provider.Settings, Android.Text.Style and Android.Manifest.
 using System;
 using System.Collections.Generic;

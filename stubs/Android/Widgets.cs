@@ -325,17 +325,6 @@ namespace Google.Android.Material.FloatingActionButton
     }
 }
 
-namespace Google.Android.Material.Button
-{
-    public class MaterialButton : global::Android.Widget.Button
-    {
-        public MaterialButton(Context c) : base(c) { }
-        public MaterialButton(Context c, IAttributeSet a) : base(c, a) { }
-        public bool Checkable { get; set; }
-        public bool Checked { get; set; }
-    }
-}
-
 namespace Google.Android.Material.TextField
 {
     public class TextInputLayout : global::Android.Widget.LinearLayout

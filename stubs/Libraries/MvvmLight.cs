@@ -1,4 +1,4 @@
-// Stand-in for MvvmLight (GalaSoft.MvvmLight): observable objects, relay commands, SimpleIoc, a messenger, and the Android
+// Stand-in for MvvmLight (GalaSoft.MvvmLight): observable objects, relay commands, SimpleIoc, and the Android
 // binding helpers (SetBinding that follows the source path's property changes, GetAdapter over a list or collection).
 using System;
 using System.Collections;
@@ -36,41 +36,6 @@ namespace GalaSoft.MvvmLight
     }
 
     public abstract class ViewModelBase : ObservableObject { }
-}
-
-namespace GalaSoft.MvvmLight.Messaging
-{
-    public interface IMessenger
-    {
-        void Register<TMessage>(object recipient, Action<TMessage> action);
-        void Send<TMessage>(TMessage message);
-        void Unregister(object recipient);
-    }
-
-    public class Messenger : IMessenger
-    {
-        private readonly List<(object Recipient, Type Type, Delegate Action)> registrations = new List<(object, Type, Delegate)>();
-        public static Messenger Default { get; } = new Messenger();
-        public void Register<TMessage>(object recipient, Action<TMessage> action) { lock (registrations) registrations.Add((recipient, typeof(TMessage), action)); }
-        public void Unregister(object recipient) { lock (registrations) registrations.RemoveAll(r => r.Recipient == recipient); }
-        public void Send<TMessage>(TMessage message)
-        {
-            List<Delegate> targets;
-            lock (registrations) targets = registrations.Where(r => r.Type.IsAssignableFrom(typeof(TMessage))).Select(r => r.Action).ToList();
-            foreach (var action in targets) action.DynamicInvoke(message);
-        }
-    }
-}
-
-namespace GalaSoft.MvvmLight.Views
-{
-    public interface INavigationService
-    {
-        string CurrentPageKey { get; }
-        void GoBack();
-        void NavigateTo(string pageKey);
-        void NavigateTo(string pageKey, object parameter);
-    }
 }
 
 namespace GalaSoft.MvvmLight.Command

@@ -17,7 +17,6 @@ using AndroidX.CardView.Widget;
 using AndroidX.Fragment.App;
 using AndroidX.RecyclerView.Widget;
 
-using Google.Android.Material.Button;
 using Google.Android.Material.FloatingActionButton;
 
 using Newtonsoft.Json;
