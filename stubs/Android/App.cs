@@ -16,16 +16,6 @@ namespace Android.App
         public string Label { get; set; }
         public bool MainLauncher { get; set; }
         public string Theme { get; set; }
-        public string Icon { get; set; }
-        public string Name { get; set; }
-        public bool Exported { get; set; }
-        public LaunchMode LaunchMode { get; set; }
-        public ScreenOrientation ScreenOrientation { get; set; }
-        public ConfigChanges ConfigurationChanges { get; set; }
-        public bool NoHistory { get; set; }
-        public string ParentActivity { get; set; }
-        public string RoundIcon { get; set; }
-        public Type ParentActivityType { get; set; }
     }
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class ServiceAttribute : Attribute
@@ -33,24 +23,18 @@ namespace Android.App
         public string Name { get; set; }
         public string Permission { get; set; }
         public bool Exported { get; set; }
-        public bool Enabled { get; set; }
     }
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class BroadcastReceiverAttribute : Attribute
     {
         public string Label { get; set; }
         public string Name { get; set; }
-        public bool Exported { get; set; }
-        public bool Enabled { get; set; }
     }
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class IntentFilterAttribute : Attribute
     {
         public IntentFilterAttribute(string[] actions) { Actions = actions; }
         public string[] Actions { get; }
-        public string[] Categories { get; set; }
-        public string DataScheme { get; set; }
-        public int Priority { get; set; }
     }
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class MetaDataAttribute : Attribute
@@ -58,17 +42,11 @@ namespace Android.App
         public MetaDataAttribute(string name) { Name = name; }
         public string Name { get; }
         public string Resource { get; set; }
-        public string Value { get; set; }
     }
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed class ApplicationAttribute : Attribute { public string Label { get; set; } }
-
-    public enum LaunchMode { Multiple = 0, SingleTop = 1, SingleTask = 2, SingleInstance = 3 }
 
     public class Application : ContextWrapper
     {
         public static Context Context { get; internal set; }
-        public virtual void OnCreate() { }
     }
 
     public class ContextThemeWrapper : ContextWrapper { }
@@ -83,28 +61,18 @@ namespace Android.App
         public bool IsDestroyed { get; private set; }
         public Menu OptionsMenu { get; private set; }
         public virtual string Title { get => title; set => title = value; }
-        public Activity Parent => null;
         public MenuInflater MenuInflater => new MenuInflater(this);
         public LayoutInflater LayoutInflater => LayoutInflater.From(this);
-        public IWindowManager WindowManager => null;
         public ViewGroup Content { get; private set; }
 
         public void SetContentView(int layoutResId) { Content = new Android.Widget.FrameLayout(this); LayoutInflater.Inflate(layoutResId, Content, true); Attach(); }
         public void SetContentView(View view) { Content = new Android.Widget.FrameLayout(this); Content.AddView(view); Attach(); }
         private void Attach() { Content.Parent = Window.DecorRoot; Window.DecorView = Content; }
         public T FindViewById<T>(int id) where T : View => Content?.FindViewById(id) as T;
-        public View FindViewById(int id) => Content?.FindViewById(id);
         public void RunOnUiThread(Action action) => Phone.Ui.Post(_ => action(), null);
-        public void RunOnUiThread(Java.Lang.IRunnable action) => RunOnUiThread(action.Run);
         public virtual void Finish() { IsFinishing = true; Phone.Ui.Post(_ => FinishNow(), null); }
-        public void SetTitle(int resId) => Title = Resources.GetString(resId);
-        public void SetResult(Result result) { }
-        public void SetResult(Result result, Intent data) { }
         public void InvalidateOptionsMenu() => OptionsMenu = null;
         public void RequestPermissions(string[] permissions, int requestCode) => Phone.RequestPermissions(this, permissions, requestCode);
-        public override Permission CheckSelfPermission(string permission) => Phone.Permission(permission);
-        public void OverridePendingTransition(int enterAnim, int exitAnim) { }
-        public void StartActivityForResult(Intent intent, int requestCode) => StartActivity(intent);
 
         protected virtual void OnCreate(Bundle savedInstanceState) { }
         protected virtual void OnStart() { }
@@ -114,14 +82,10 @@ namespace Android.App
         protected virtual void OnStop() { }
         protected virtual void OnDestroy() { }
         protected virtual void OnRestart() { }
-        protected virtual void OnNewIntent(Intent intent) { }
-        protected virtual void OnActivityResult(int requestCode, Result resultCode, Intent data) { }
         public virtual void OnBackPressed() => Finish();
         public virtual bool OnCreateOptionsMenu(IMenu menu) => true;
-        public virtual bool OnPrepareOptionsMenu(IMenu menu) => true;
         public virtual bool OnOptionsItemSelected(IMenuItem item) => false;
         public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults) { }
-        public virtual void OnAttachedToWindow() { }
 
         // The lifecycle as the system drives it.
         internal protected virtual void DispatchCreate() { OnCreate(null); }
@@ -144,8 +108,6 @@ namespace Android.App
         }
         public void PerformPause() { if (!IsResumed) return; IsResumed = false; DispatchPause(); }
         public void PerformStop() { PerformPause(); if (IsStopped) return; IsStopped = true; DispatchStop(); }
-        public void PerformNewIntent(Intent intent) { OnNewIntent(intent); }
-        public void PerformActivityResult(int requestCode, Result resultCode, Intent data) => OnActivityResult(requestCode, resultCode, data);
 
         /// <summary>Builds the options menu as the action bar shows it.</summary>
         public Menu GetOptionsMenu()
@@ -169,13 +131,10 @@ namespace Android.App
         }
     }
 
-    public enum Result { Canceled = 0, Ok = -1, FirstUser = 1 }
-
     public class Dialog : Java.Lang.Object, IDialogInterface
     {
         private readonly List<IDialogInterfaceOnDismissListener> dismissListeners = new List<IDialogInterfaceOnDismissListener>();
         public Dialog(Context context) { Context = context; }
-        public Dialog(Context context, int themeResId) : this(context) { }
         public Context Context { get; }
         public Window Window { get; } = new Window();
         public View ContentView { get; private set; }
@@ -187,12 +146,8 @@ namespace Android.App
         public event EventHandler ShowEvent;
 
         public void SetContentView(View view) { ContentView = view; view.Parent = Window.DecorRoot; }
-        public void SetContentView(int layoutResId) => SetContentView(LayoutInflater.From(Context).Inflate(layoutResId, null));
-        public T FindViewById<T>(int id) where T : View => ContentView?.FindViewById(id) as T;
         public void SetTitle(string title) => Title = title;
-        public void SetTitle(int titleId) => Title = Context.Resources.GetString(titleId);
         public void SetCanceledOnTouchOutside(bool cancel) { }
-        public void SetCancelable(bool flag) => Cancelable = flag;
         public void SetOnDismissListener(IDialogInterfaceOnDismissListener listener) => dismissListeners.Add(listener);
         public virtual void Show()
         {
@@ -213,7 +168,6 @@ namespace Android.App
             foreach (var l in dismissListeners.ToList()) l.OnDismiss(this);
             DismissEvent?.Invoke(this, EventArgs.Empty);
         }
-        public void Hide() => Dismiss();
         public virtual void Cancel()
         {
             CancelEvent?.Invoke(this, EventArgs.Empty);
@@ -222,12 +176,5 @@ namespace Android.App
 
         /// <summary>The dialog's button of that kind, if it has one (alert dialogs).</summary>
         public virtual bool PressButton(DialogButtonType which) => false;
-    }
-
-    public class ProgressDialog : Dialog
-    {
-        public ProgressDialog(Context context) : base(context) { }
-        public void SetMessage(string message) => SetTitle(message);
-        public bool Indeterminate { get; set; }
     }
 }

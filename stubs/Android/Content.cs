@@ -14,12 +14,6 @@ namespace Android.Content
     {
         public const string WindowService = "window";
         public const string NotificationService = "notification";
-        public const string LocationService = "location";
-        public const string InputMethodService = "input_method";
-        public const string ConnectivityService = "connectivity";
-        public const string LayoutInflaterService = "layout_inflater";
-        public const string AlarmService = "alarm";
-        public const string JobSchedulerService = "jobscheduler";
         public const string AppwidgetService = "appwidget";
 
         public virtual Res.Resources Resources => Res.Resources.Instance;
@@ -27,38 +21,27 @@ namespace Android.Content
         public virtual string PackageName => Phone.PackageName;
         public virtual Context ApplicationContext => Phone.Application;
         public virtual PM.PackageManager PackageManager => PM.PackageManager.Instance;
-        public virtual Java.IO.File FilesDir => new Java.IO.File(Phone.DataDir);
-        public virtual Res.Resources.Theme Theme => new Res.Resources.Theme();
         public virtual void StartActivity(Intent intent) => Phone.StartActivity(this, intent);
         public virtual void SendBroadcast(Intent intent) => Phone.SendBroadcast(this, intent);
         public virtual ComponentName StartService(Intent intent) => null;
-        public virtual ISharedPreferences GetSharedPreferences(string name, FileCreationMode mode) => SharedPreferences.Get(name);
         public string GetString(int resId) => Resources.GetString(resId);
-        public string GetString(int resId, params Java.Lang.Object[] args) => Resources.GetString(resId, args);
         public virtual Java.Lang.Object GetSystemService(string name) => Phone.SystemService(this, name);
-        public virtual PM.Permission CheckSelfPermission(string permission) => Phone.Permission(permission);
     }
 
     public class ContextWrapper : Context
     {
         public ContextWrapper() { }
-        public ContextWrapper(Context baseContext) { BaseContext = baseContext; }
-        public Context BaseContext { get; protected set; }
     }
-
-    public enum FileCreationMode { Private = 0, Append = 32768, WorldReadable = 1, WorldWriteable = 2 }
 
     [Flags]
     public enum ActivityFlags
     {
-        NewTask = 0x10000000, ClearTop = 0x04000000, SingleTop = 0x20000000, ClearTask = 0x00008000,
-        NoHistory = 0x40000000, ReorderToFront = 0x00020000, BroughtToFront = 0x00400000, MultipleTask = 0x08000000
+        ClearTop = 0x04000000, SingleTop = 0x20000000,
+        ReorderToFront = 0x00020000
     }
 
     public class ComponentName : Java.Lang.Object
     {
-        public ComponentName(Context context, Type type) { Type = type; PackageName = context?.PackageName; }
-        public ComponentName(Context context, Java.Lang.Class cls) : this(context, cls.Type) { }
         public ComponentName(string package, string cls) { PackageName = package; ClassName = cls; }
         public ComponentName(Context context, string cls) : this(context?.PackageName, cls) { Type = Phone.AppAssembly.GetTypes().FirstOrDefault(t => t.FullName == cls || t.Name == cls); }
         public Type Type { get; }
@@ -70,15 +53,12 @@ namespace Android.Content
     {
         public const string ActionView = "android.intent.action.VIEW";
         public const string ActionMain = "android.intent.action.MAIN";
-        public const string ActionSend = "android.intent.action.SEND";
         public const string CategoryLauncher = "android.intent.category.LAUNCHER";
-        public const string ExtraText = "android.intent.extra.TEXT";
 
         public Intent() { }
         public Intent(string action) { Action = action; }
         public Intent(string action, Android.Net.Uri uri) { Action = action; Data = uri; }
         public Intent(Context context, Type type) { ComponentType = type; Package = context?.PackageName; }
-        public Intent(Context context, Java.Lang.Class cls) : this(context, cls.Type) { }
         public Intent(Intent other) { Action = other.Action; Data = other.Data; ComponentType = other.ComponentType; Package = other.Package; Flags = other.Flags; Extras = new Bundle(other.Extras); }
 
         public string Action { get; set; }
@@ -88,35 +68,21 @@ namespace Android.Content
         public ActivityFlags Flags { get; set; }
         public Bundle Extras { get; private set; } = new Bundle();
         public List<string> Categories { get; } = new List<string>();
-        public ComponentName Component => ComponentType == null ? null : new ComponentName(null, ComponentType);
 
         public Intent SetAction(string action) { Action = action; return this; }
         public Intent SetData(Android.Net.Uri uri) { Data = uri; return this; }
         public Intent SetPackage(string package) { Package = package; return this; }
-        public Intent SetClass(Context context, Type type) { ComponentType = type; return this; }
-        public Intent SetComponent(ComponentName name) { ComponentType = name?.Type; return this; }
         public Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
-        public Intent SetFlags(ActivityFlags flags) { Flags = flags; return this; }
         public Intent AddCategory(string category) { Categories.Add(category); return this; }
 
         public Intent PutExtra(string key, string value) { Extras.PutString(key, value); return this; }
         public Intent PutExtra(string key, int value) { Extras.PutInt(key, value); return this; }
         public Intent PutExtra(string key, bool value) { Extras.PutBoolean(key, value); return this; }
-        public Intent PutExtra(string key, long value) { Extras.PutLong(key, value); return this; }
-        public Intent PutExtra(string key, float value) { Extras.PutFloat(key, value); return this; }
-        public Intent PutExtra(string key, double value) { Extras.PutDouble(key, value); return this; }
-        public Intent PutExtra(string key, int[] value) { Extras.PutIntArray(key, value); return this; }
-        public Intent PutExtras(Bundle extras) { Extras.PutAll(extras); return this; }
-        public int[] GetIntArrayExtra(string key) => Extras.GetIntArray(key);
         /// <summary>The intent written as a URI (intent: scheme), so equal intents give equal URIs.</summary>
         public string ToUri(IntentUriType flags) => "intent:" + (Data?.ToString() ?? "") + "#Intent;" + (Action != null ? "action=" + Action + ";" : "") + (ComponentType != null ? "component=" + ComponentType.FullName + ";" : "") + string.Concat(Extras.KeySet().OrderBy(k => k).Select(k => "S." + k + "=" + Extras.Get(k) + ";")) + "end";
         public string GetStringExtra(string key) => Extras.GetString(key);
         public int GetIntExtra(string key, int defaultValue) => Extras.GetInt(key, defaultValue);
         public bool GetBooleanExtra(string key, bool defaultValue) => Extras.GetBoolean(key, defaultValue);
-        public long GetLongExtra(string key, long defaultValue) => Extras.GetLong(key, defaultValue);
-        public float GetFloatExtra(string key, float defaultValue) => Extras.GetFloat(key, defaultValue);
-        public double GetDoubleExtra(string key, double defaultValue) => Extras.GetDouble(key, defaultValue);
-        public bool HasExtra(string key) => Extras.ContainsKey(key);
 
         /// <summary>Fills this intent's empty parts from another (the template filled in by a list row).</summary>
         public int FillIn(Intent other, int flags)
@@ -138,17 +104,14 @@ namespace Android.Content
         }
     }
 
-    public enum IntentUriType { None = 0, Scheme = 1, AndroidAppScheme = 2 }
+    public enum IntentUriType { AndroidAppScheme = 2 }
 
     public interface IDialogInterface
     {
-        void Dismiss();
-        void Cancel();
     }
 
     public interface IDialogInterfaceOnClickListener { void OnClick(IDialogInterface dialog, int which); }
     public interface IDialogInterfaceOnDismissListener { void OnDismiss(IDialogInterface dialog); }
-    public interface IDialogInterfaceOnCancelListener { void OnCancel(IDialogInterface dialog); }
 
     public enum DialogButtonType { Positive = -1, Negative = -2, Neutral = -3 }
 
@@ -167,13 +130,9 @@ namespace Android.Content
         float GetFloat(string key, float defValue);
         ICollection<string> GetStringSet(string key, ICollection<string> defValues);
         bool Contains(string key);
-        IDictionary<string, object> All { get; }
         ISharedPreferencesEditor Edit();
-        void RegisterOnSharedPreferenceChangeListener(ISharedPreferencesOnSharedPreferenceChangeListener listener);
-        void UnregisterOnSharedPreferenceChangeListener(ISharedPreferencesOnSharedPreferenceChangeListener listener);
     }
 
-    public interface ISharedPreferencesOnSharedPreferenceChangeListener { void OnSharedPreferenceChanged(ISharedPreferences sharedPreferences, string key); }
 
     public interface ISharedPreferencesEditor
     {
@@ -183,10 +142,7 @@ namespace Android.Content
         ISharedPreferencesEditor PutLong(string key, long value);
         ISharedPreferencesEditor PutFloat(string key, float value);
         ISharedPreferencesEditor PutStringSet(string key, ICollection<string> values);
-        ISharedPreferencesEditor Remove(string key);
-        ISharedPreferencesEditor Clear();
         bool Commit();
-        void Apply();
     }
 
     /// <summary>Preferences kept in a JSON file under the data folder, as Android keeps them in shared_prefs/.</summary>
@@ -194,7 +150,6 @@ namespace Android.Content
     {
         private static readonly Dictionary<string, SharedPreferences> opened = new Dictionary<string, SharedPreferences>();
         private readonly string path;
-        private readonly List<ISharedPreferencesOnSharedPreferenceChangeListener> listeners = new List<ISharedPreferencesOnSharedPreferenceChangeListener>();
         private JObject values;
 
         public static SharedPreferences Get(string name)
@@ -221,16 +176,12 @@ namespace Android.Content
         public float GetFloat(string key, float defValue) => Read(key, defValue);
         public ICollection<string> GetStringSet(string key, ICollection<string> defValues) => Read<List<string>>(key, null) ?? defValues;
         public bool Contains(string key) { lock (this) return values.ContainsKey(key); }
-        public IDictionary<string, object> All { get { lock (this) return values.Properties().ToDictionary(p => p.Name, p => (object)p.Value.ToString()); } }
         public ISharedPreferencesEditor Edit() => new Editor(this);
-        public void RegisterOnSharedPreferenceChangeListener(ISharedPreferencesOnSharedPreferenceChangeListener listener) => listeners.Add(listener);
-        public void UnregisterOnSharedPreferenceChangeListener(ISharedPreferencesOnSharedPreferenceChangeListener listener) => listeners.Remove(listener);
 
         private sealed class Editor : Java.Lang.Object, ISharedPreferencesEditor
         {
             private readonly SharedPreferences prefs;
             private readonly Dictionary<string, JToken> changes = new Dictionary<string, JToken>();
-            private bool clear;
             public Editor(SharedPreferences prefs) { this.prefs = prefs; }
             private ISharedPreferencesEditor Put(string key, JToken value) { changes[key] = value; return this; }
             public ISharedPreferencesEditor PutString(string key, string value) => Put(key, value == null ? JValue.CreateNull() : new JValue(value));
@@ -239,21 +190,15 @@ namespace Android.Content
             public ISharedPreferencesEditor PutLong(string key, long value) => Put(key, new JValue(value));
             public ISharedPreferencesEditor PutFloat(string key, float value) => Put(key, new JValue(value));
             public ISharedPreferencesEditor PutStringSet(string key, ICollection<string> values) => Put(key, new JArray(values.ToArray()));
-            public ISharedPreferencesEditor Remove(string key) => Put(key, null);
-            public ISharedPreferencesEditor Clear() { clear = true; return this; }
-            public void Apply() => Commit();
             public bool Commit()
             {
                 lock (prefs)
                 {
-                    if (clear) prefs.values.RemoveAll();
                     foreach (var change in changes)
                         if (change.Value == null) prefs.values.Remove(change.Key); else prefs.values[change.Key] = change.Value;
                     Directory.CreateDirectory(Path.GetDirectoryName(prefs.path));
                     File.WriteAllText(prefs.path, prefs.values.ToString());
                 }
-                foreach (var key in changes.Keys)
-                    foreach (var listener in prefs.listeners.ToList()) listener.OnSharedPreferenceChanged(prefs, key);
                 return true;
             }
         }
@@ -270,35 +215,12 @@ namespace Android.Content.Res
     public class Resources : Java.Lang.Object
     {
         public static readonly Resources Instance = new Resources();
-        public static Resources System => Instance;
         private static ResourceTable Table => Phone.Resources;
 
         public string GetString(int id) => Table.String(id);
-        public string GetString(int id, params Java.Lang.Object[] args) => string.Format(ToNetFormat(Table.String(id)), args.Select(a => (object)a?.ToString()).ToArray());
         public string[] GetStringArray(int id) => Table.Array(id);
-        public Java.Lang.ICharSequence GetText(int id) => new Java.Lang.String(Table.String(id));
-        public string GetTextFormatted(int id) => Table.String(id);
-        public int GetColor(int id) => Table.Color(id);
-        public int GetColor(int id, Theme theme) => Table.Color(id);
         public float GetDimension(int id) => Table.Dimension(id) * DisplayMetrics.Density;
-        public int GetDimensionPixelSize(int id) => (int)GetDimension(id);
-        public int GetInteger(int id) => Table.Integer(id);
-        public Android.Graphics.Drawables.Drawable GetDrawable(int id) => new Android.Graphics.Drawables.Drawable(id);
-        public Android.Graphics.Drawables.Drawable GetDrawable(int id, Theme theme) => GetDrawable(id);
-        public string GetResourceEntryName(int id) => Table.NameOf(id);
-        public int GetIdentifier(string name, string type, string package) => Table.IdOf(char.ToUpper(type[0]) + type.Substring(1), name);
         public Android.Util.DisplayMetrics DisplayMetrics { get; } = new Android.Util.DisplayMetrics();
-        public Configuration Configuration { get; } = new Configuration();
-
-        /// <summary>Turns Android's %1$s / %s / %d into .NET's {0}.</summary>
-        private static string ToNetFormat(string format)
-        {
-            int index = 0;
-            var text = format.Replace("{", "{{").Replace("}", "}}");
-            return global::System.Text.RegularExpressions.Regex.Replace(text, @"%(?:(\d+)\$)?[sdf]", m => "{" + (m.Groups[1].Success ? int.Parse(m.Groups[1].Value) - 1 : index++) + "}");
-        }
-
-        public class Theme : Java.Lang.Object { }
 
         public class NotFoundException : global::System.Exception
         {
@@ -306,28 +228,19 @@ namespace Android.Content.Res
         }
     }
 
-    public class Configuration : Java.Lang.Object
-    {
-        public Java.Util.Locale Locale { get; set; } = Java.Util.Locale.Default;
-        public int Orientation { get; set; } = 1;
-    }
-
     public class AssetManager : Java.Lang.Object
     {
         public static readonly AssetManager Instance = new AssetManager();
         public Stream Open(string fileName) => File.OpenRead(Path.Combine(Phone.PackageDir, "Assets", fileName));
-        public string[] List(string path) => Directory.GetFiles(Path.Combine(Phone.PackageDir, "Assets", path)).Select(Path.GetFileName).ToArray();
     }
 }
 
 namespace Android.Content.PM
 {
     public enum Permission { Granted = 0, Denied = -1 }
-    public enum ScreenOrientation { Unspecified = -1, Landscape = 0, Portrait = 1 }
-    [Flags] public enum ConfigChanges { Orientation = 128, ScreenSize = 1024, KeyboardHidden = 32, Keyboard = 16, Locale = 4 }
 
     [Flags]
-    public enum PackageInfoFlags { Activities = 1, MetaData = 128 }
+    public enum PackageInfoFlags { }
 
     public class ResolveInfo : Java.Lang.Object { }
 
@@ -347,14 +260,12 @@ namespace Android.Content.PM
         /// <summary>Only the app itself is installed: intents of other apps find no activity.</summary>
         public IList<ResolveInfo> QueryIntentActivities(Intent intent, PackageInfoFlags flags) =>
             Phone.FindActivity(intent) != null ? new List<ResolveInfo> { new ResolveInfo() } : new List<ResolveInfo>();
-        public IList<ResolveInfo> QueryIntentActivities(Intent intent, int flags) => QueryIntentActivities(intent, (PackageInfoFlags)flags);
 
         public Intent GetLaunchIntentForPackage(string packageName) =>
             packageName == Phone.PackageName ? new Intent(Intent.ActionMain) { Package = packageName }.AddCategory(Intent.CategoryLauncher) : null;
 
         public PackageInfo GetPackageInfo(string packageName, int flags) =>
             packageName == Phone.PackageName ? new PackageInfo { PackageName = packageName, VersionName = Phone.VersionName, VersionCode = 1, LongVersionCode = 1 } : throw new NameNotFoundException(packageName);
-        public PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags) => GetPackageInfo(packageName, (int)flags);
     }
 }
 
@@ -367,60 +278,28 @@ namespace Android.OS
         public Bundle(Bundle other) { if (other != null) PutAll(other); }
         public int Count => map.Count;
         public ICollection<string> KeySet() => map.Keys;
-        public bool ContainsKey(string key) => map.ContainsKey(key);
         public void PutAll(Bundle other) { foreach (var kv in other.map) map[kv.Key] = kv.Value; }
-        public void Remove(string key) => map.Remove(key);
         private T Get<T>(string key, T defaultValue) => map.TryGetValue(key, out var v) && v is T t ? t : defaultValue;
         public void PutString(string key, string value) => map[key] = value;
         public void PutInt(string key, int value) => map[key] = value;
         public void PutBoolean(string key, bool value) => map[key] = value;
-        public void PutLong(string key, long value) => map[key] = value;
         public void PutFloat(string key, float value) => map[key] = value;
-        public void PutDouble(string key, double value) => map[key] = value;
-        public void PutIntArray(string key, int[] value) => map[key] = value;
-        public int[] GetIntArray(string key) => Get<int[]>(key, null);
         public object Get(string key) => map.TryGetValue(key, out var v) ? v : null;
         public string GetString(string key) => Get<string>(key, null);
-        public string GetString(string key, string defaultValue) => Get(key, defaultValue);
         public int GetInt(string key, int defaultValue = 0) => Get(key, defaultValue);
         public bool GetBoolean(string key, bool defaultValue = false) => Get(key, defaultValue);
-        public long GetLong(string key, long defaultValue = 0) => Get(key, defaultValue);
         public float GetFloat(string key, float defaultValue = 0) => Get(key, defaultValue);
-        public double GetDouble(string key, double defaultValue = 0) => Get(key, defaultValue);
         public override string ToString() => "{" + string.Join(", ", map.Select(kv => kv.Key + "=" + kv.Value)) + "}";
     }
 
-    public enum BuildVersionCodes { Base = 1, Lollipop = 21, M = 23, N = 24, O = 26, P = 28, Q = 29, R = 30, S = 31, Tiramisu = 33 }
+    public enum BuildVersionCodes { O = 26, Tiramisu = 33 }
 
     public static class Build
     {
         public static class VERSION
         {
             public static BuildVersionCodes SdkInt => BuildVersionCodes.Tiramisu;
-            public static string Release => "13";
         }
-        public static string Model => "Stand-in";
-        public static string Manufacturer => "Stand-in";
-    }
-
-    public class Handler : Java.Lang.Object
-    {
-        public Handler() { }
-        public Handler(Looper looper) { }
-        public bool Post(Action action) { Phone.Ui.Post(_ => action(), null); return true; }
-        public bool PostDelayed(Action action, long delayMillis) => Post(action);
-    }
-
-    public class Looper : Java.Lang.Object
-    {
-        public static Looper MainLooper { get; } = new Looper();
-        public static Looper MyLooper() => MainLooper;
-    }
-
-    public class CancellationSignal : Java.Lang.Object
-    {
-        public bool IsCanceled { get; private set; }
-        public void Cancel() => IsCanceled = true;
     }
 }
 
@@ -431,22 +310,9 @@ namespace Android.Net
         private readonly string text;
         private Uri(string text) { this.text = text; }
         public static Uri Parse(string text) => new Uri(text);
-        public static Uri FromParts(string scheme, string ssp, string fragment) => new Uri(scheme + ":" + ssp + (fragment == null ? "" : "#" + fragment));
-        public string Scheme => text.Contains(':') ? text.Substring(0, text.IndexOf(':')) : null;
         public override string ToString() => text;
         public override bool Equals(object obj) => obj is Uri u && u.text == text;
         public override int GetHashCode() => text.GetHashCode();
-    }
-}
-
-namespace Java.IO
-{
-    public class File : Java.Lang.Object
-    {
-        public File(string path) { AbsolutePath = path; }
-        public File(File parent, string name) { AbsolutePath = System.IO.Path.Combine(parent.AbsolutePath, name); }
-        public string AbsolutePath { get; }
-        public string Path => AbsolutePath;
     }
 }
 

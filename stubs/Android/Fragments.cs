@@ -23,22 +23,12 @@ namespace AndroidX.Fragment.App
         public bool HasOptionsMenu { get; set; }
         public bool IsAdded => Activity != null;
         public bool IsResumed { get; private set; }
-        public bool IsVisible => IsAdded && View != null && View.IsShown;
-        public bool IsDetached => Activity == null;
-        public bool RetainInstance { get; set; }
         public FragmentManager FragmentManager => Activity?.SupportFragmentManager;
-        public FragmentManager ParentFragmentManager => FragmentManager;
         public FragmentManager ChildFragmentManager => childManager ??= new FragmentManager(Activity);
         private FragmentManager childManager;
         public LayoutInflater LayoutInflater => LayoutInflater.From(Activity);
 
-        public Context RequireContext() => Context ?? throw new Java.Lang.IllegalStateException("Fragment not attached to a context.");
-        public FragmentActivity RequireActivity() => Activity ?? throw new Java.Lang.IllegalStateException("Fragment not attached to an activity.");
-        public string GetString(int resId) => Resources.GetString(resId);
         public void StartActivity(Intent intent) => Activity.StartActivity(intent);
-        public void StartActivityForResult(Intent intent, int requestCode) => Activity.StartActivity(intent);
-        public void RequestPermissions(string[] permissions, int requestCode) => Activity.RequestPermissions(permissions, requestCode);
-        public void SetHasOptionsMenu(bool hasMenu) => HasOptionsMenu = hasMenu;
 
         public virtual void OnAttach(Context context) { }
         public virtual void OnCreate(Bundle savedInstanceState) { }
@@ -53,11 +43,9 @@ namespace AndroidX.Fragment.App
         public virtual void OnDestroy() { }
         public virtual void OnDetach() { }
         public virtual void OnLowMemory() { }
-        public virtual void OnHiddenChanged(bool hidden) { }
         public virtual void OnCreateOptionsMenu(IMenu menu, MenuInflater inflater) { }
         public virtual bool OnOptionsItemSelected(IMenuItem item) => false;
         public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, Android.Content.PM.Permission[] grantResults) { }
-        public virtual void OnActivityResult(int requestCode, int resultCode, Intent data) { }
 
         // The lifecycle as the fragment manager drives it.
         internal virtual void PerformCreate(FragmentActivity activity, ViewGroup container)
@@ -96,12 +84,8 @@ namespace AndroidX.Fragment.App
         public FragmentManager(FragmentActivity activity) { this.activity = activity; }
 
         public IList<Fragment> Fragments => added.ToList();
-        public int BackStackEntryCount => backStack.Count;
         public FragmentTransaction BeginTransaction() => new FragmentTransaction(this);
-        public Fragment FindFragmentByTag(string tag) => added.LastOrDefault(f => f.Tag == tag);
-        public Fragment FindFragmentById(int id) => added.LastOrDefault(f => f.ContainerId == id);
         public bool ExecutePendingTransactions() { bool any = pending.Count > 0; while (pending.Count > 0) Run(pending.Dequeue(), false); return any; }
-        public void PopBackStack() => Phone.Ui.Post(_ => PopBackStackImmediate(), null);
         public bool PopBackStackImmediate()
         {
             ExecutePendingTransactions();
@@ -179,20 +163,13 @@ namespace AndroidX.Fragment.App
         internal string BackStackName;
         internal FragmentTransaction(FragmentManager manager) { this.manager = manager; }
 
-        public FragmentTransaction Add(int containerViewId, Fragment fragment) => Add(containerViewId, fragment, null);
         public FragmentTransaction Add(int containerViewId, Fragment fragment, string tag) { Ops.Add(new Op { Kind = OpKind.Add, Fragment = fragment, ContainerId = containerViewId, Tag = tag }); return this; }
         public FragmentTransaction Add(Fragment fragment, string tag) => Add(0, fragment, tag);
         public FragmentTransaction Replace(int containerViewId, Fragment fragment) => Replace(containerViewId, fragment, null);
         public FragmentTransaction Replace(int containerViewId, Fragment fragment, string tag) { Ops.Add(new Op { Kind = OpKind.Replace, Fragment = fragment, ContainerId = containerViewId, Tag = tag }); return this; }
         public FragmentTransaction Remove(Fragment fragment) { Ops.Add(new Op { Kind = OpKind.Remove, Fragment = fragment, ContainerId = fragment.ContainerId, Tag = fragment.Tag }); return this; }
         public FragmentTransaction AddToBackStack(string name) { BackStackName = name ?? ""; return this; }
-        public FragmentTransaction SetTransition(int transit) => this;
-        public FragmentTransaction SetCustomAnimations(int enter, int exit) => this;
-        public FragmentTransaction SetCustomAnimations(int enter, int exit, int popEnter, int popExit) => this;
-        public FragmentTransaction SetReorderingAllowed(bool allowed) => this;
         public int Commit() { manager.Enqueue(this); return 0; }
-        public int CommitAllowingStateLoss() => Commit();
-        public void CommitNow() { Commit(); manager.ExecutePendingTransactions(); }
     }
 
     public class FragmentActivity : Android.App.Activity
@@ -225,20 +202,15 @@ namespace AndroidX.Fragment.App
     public class DialogFragment : Fragment, IDialogInterfaceOnDismissListener
     {
         public Dialog Dialog { get; private set; }
-        public bool Cancelable { get; set; } = true;
-        public bool ShowsDialog { get; set; } = true;
 
         public virtual Dialog OnCreateDialog(Bundle savedInstanceState) => new Dialog(Activity);
         public virtual void OnDismiss(IDialogInterface dialog) { }
-        public virtual void OnCancel(IDialogInterface dialog) { }
         public void Show(FragmentManager manager, string tag) => manager.BeginTransaction().Add(this, tag).Commit();
-        public void SetStyle(int style, int theme) { }
         public virtual void Dismiss()
         {
             if (Dialog != null && Dialog.IsShowing) Dialog.Dismiss();
             else FragmentManager?.BeginTransaction().Remove(this).Commit();
         }
-        public void DismissAllowingStateLoss() => Dismiss();
 
         internal override void PerformCreate(FragmentActivity activity, ViewGroup container)
         {
@@ -283,14 +255,7 @@ namespace AndroidX.AppCompat.App
         private readonly AndroidX.AppCompat.Widget.Toolbar toolbar;
         public ActionBar(AndroidX.AppCompat.Widget.Toolbar toolbar) { this.toolbar = toolbar; }
         public string Title { get => toolbar.Title; set => toolbar.Title = value; }
-        public string Subtitle { get => toolbar.Subtitle; set => toolbar.Subtitle = value; }
         public int Height => toolbar.Height;
-        public bool IsShowing => toolbar.Visibility == ViewStates.Visible;
-        public void Show() => toolbar.Visibility = ViewStates.Visible;
-        public void Hide() => toolbar.Visibility = ViewStates.Gone;
-        public void SetDisplayHomeAsUpEnabled(bool enabled) { }
-        public void SetHomeButtonEnabled(bool enabled) { }
-        public void SetDisplayShowTitleEnabled(bool enabled) { }
     }
 
     /// <summary>An alert dialog: title, message, view and up to three buttons.</summary>
@@ -299,9 +264,6 @@ namespace AndroidX.AppCompat.App
         internal readonly Dictionary<DialogButtonType, (string Text, Action<IDialogInterface, int> Handler)> Buttons = new Dictionary<DialogButtonType, (string, Action<IDialogInterface, int>)>();
         public AlertDialog(Context context) : base(context) { }
         public string Message { get; internal set; }
-        public void SetMessage(string message) => Message = message;
-        public void SetView(View view) => SetContentView(view);
-        public void SetButton(int whichButton, string text, EventHandler<DialogClickEventArgs> handler) => Buttons[(DialogButtonType)whichButton] = (text, (d, w) => handler?.Invoke(d, new DialogClickEventArgs(w)));
         public override bool PressButton(DialogButtonType which)
         {
             if (!Buttons.TryGetValue(which, out var button)) return false;
@@ -314,26 +276,16 @@ namespace AndroidX.AppCompat.App
         {
             protected readonly AlertDialog dialog;
             public Builder(Context context) { dialog = new AlertDialog(context); }
-            public Builder(Context context, int themeResId) : this(context) { }
             public Builder SetTitle(string title) { dialog.SetTitle(title); return this; }
-            public Builder SetTitle(int titleId) { dialog.SetTitle(titleId); return this; }
             public Builder SetMessage(string message) { dialog.Message = message; return this; }
-            public Builder SetMessage(int messageId) { dialog.Message = dialog.Context.Resources.GetString(messageId); return this; }
             public Builder SetView(View view) { dialog.SetContentView(view); return this; }
-            public Builder SetView(int layoutResId) { dialog.SetContentView(layoutResId); return this; }
-            public Builder SetCancelable(bool cancelable) { dialog.SetCancelable(cancelable); return this; }
-            public Builder SetIcon(int iconId) => this;
             private Builder Button(DialogButtonType which, string text, Action<IDialogInterface, int> handler) { dialog.Buttons[which] = (text, handler); return this; }
             public Builder SetPositiveButton(string text, IDialogInterfaceOnClickListener listener) => Button(DialogButtonType.Positive, text, (d, w) => listener?.OnClick(d, w));
             public Builder SetNegativeButton(string text, IDialogInterfaceOnClickListener listener) => Button(DialogButtonType.Negative, text, (d, w) => listener?.OnClick(d, w));
             public Builder SetNeutralButton(string text, IDialogInterfaceOnClickListener listener) => Button(DialogButtonType.Neutral, text, (d, w) => listener?.OnClick(d, w));
             public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) => Button(DialogButtonType.Positive, text, (d, w) => handler?.Invoke(d, new DialogClickEventArgs(w)));
             public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) => Button(DialogButtonType.Negative, text, (d, w) => handler?.Invoke(d, new DialogClickEventArgs(w)));
-            public Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler) => Button(DialogButtonType.Neutral, text, (d, w) => handler?.Invoke(d, new DialogClickEventArgs(w)));
-            public Builder SetPositiveButton(int textId, EventHandler<DialogClickEventArgs> handler) => SetPositiveButton(dialog.Context.Resources.GetString(textId), handler);
-            public Builder SetNegativeButton(int textId, EventHandler<DialogClickEventArgs> handler) => SetNegativeButton(dialog.Context.Resources.GetString(textId), handler);
             public AlertDialog Create() => dialog;
-            public AlertDialog Show() { dialog.Show(); return dialog; }
         }
     }
 }
@@ -354,7 +306,6 @@ namespace Google.Android.Material.Dialog
 {
     public class MaterialAlertDialogBuilder : AndroidX.AppCompat.App.AlertDialog.Builder
     {
-        public MaterialAlertDialogBuilder(Context context) : base(context) { }
         public MaterialAlertDialogBuilder(Context context, int overrideThemeResId) : base(context) { }
     }
 }

@@ -18,7 +18,6 @@ namespace Android.Host
         private readonly BlockingCollection<(SendOrPostCallback, object)> queue = new BlockingCollection<(SendOrPostCallback, object)>();
         private int pending;
         public Thread Thread { get; } = Thread.CurrentThread;
-        public int Pending => pending;
 
         public override void Post(SendOrPostCallback d, object state) => queue.Add((d, state));
         public override void Send(SendOrPostCallback d, object state)
@@ -80,7 +79,6 @@ namespace Android.Host
         public static readonly List<Intent> OutsideIntents = new List<Intent>();
         public static readonly List<string> LogLines = new List<string>();
         public static Locations.Location Location { get; set; }
-        public static DateTime? Now { get; set; }
         /// <summary>Work outside the UI queue that the Device waits for.</summary>
         public static int Busy;
         private static int httpInFlight;

@@ -13,7 +13,6 @@ namespace Android.Database
     public class DataSetObserver : Java.Lang.Object
     {
         public virtual void OnChanged() { }
-        public virtual void OnInvalidated() { }
     }
 }
 
@@ -38,9 +37,7 @@ namespace Android.Widget
         public abstract Java.Lang.Object GetItem(int position);
         public abstract long GetItemId(int position);
         public abstract View GetView(int position, View convertView, ViewGroup parent);
-        public virtual bool HasStableIds => false;
         public void NotifyDataSetChanged() { foreach (var o in observers.ToList()) o.OnChanged(); }
-        public void NotifyDataSetInvalidated() { foreach (var o in observers.ToList()) o.OnInvalidated(); }
         public void RegisterDataSetObserver(Android.Database.DataSetObserver observer) => observers.Add(observer);
         public void UnregisterDataSetObserver(Android.Database.DataSetObserver observer) => observers.Remove(observer);
     }
@@ -62,10 +59,7 @@ namespace Android.Widget
         public override int Count => items.Count;
         public override T this[int position] => items[position];
         public override long GetItemId(int position) => position;
-        public void Add(T item) { items.Add(item); NotifyDataSetChanged(); }
         public void AddAll(ICollection<T> collection) { items.AddRange(collection); NotifyDataSetChanged(); }
-        public void Clear() { items.Clear(); NotifyDataSetChanged(); }
-        public void SetDropDownViewResource(int resource) { }
         public override View GetView(int position, View convertView, ViewGroup parent)
         {
             var view = convertView ?? LayoutInflater.From(context).Inflate(resource, parent, false);
@@ -77,7 +71,6 @@ namespace Android.Widget
 
     public class AdapterView : ViewGroup
     {
-        public AdapterView(Context c) : base(c) { }
         public AdapterView(Context c, IAttributeSet a) : base(c, a) { }
         public class ItemClickEventArgs : EventArgs
         {
@@ -96,7 +89,6 @@ namespace Android.Widget
     {
         private IListAdapter adapter;
         private readonly Observer observer;
-        public AbsListView(Context c) : base(c) { observer = new Observer(this); }
         public AbsListView(Context c, IAttributeSet a) : base(c, a) { observer = new Observer(this); }
         public IListAdapter Adapter
         {
@@ -106,7 +98,6 @@ namespace Android.Widget
         public event EventHandler<ItemClickEventArgs> ItemClick;
         public event EventHandler<ItemLongClickEventArgs> ItemLongClick;
         public int Count => adapter?.Count ?? 0;
-        public Java.Lang.Object GetItemAtPosition(int position) => adapter.GetItem(position);
 
         public void Populate()
         {
@@ -133,27 +124,21 @@ namespace Android.Widget
             private readonly AbsListView list;
             public Observer(AbsListView list) { this.list = list; }
             public override void OnChanged() => list.Populate();
-            public override void OnInvalidated() => list.Populate();
         }
     }
 
     public class ListView : AbsListView
     {
-        public ListView(Context c) : base(c) { }
         public ListView(Context c, IAttributeSet a) : base(c, a) { }
         public int DividerHeight { get; set; }
     }
-
-    public class GridView : AbsListView { public GridView(Context c) : base(c) { } public GridView(Context c, IAttributeSet a) : base(c, a) { } }
 
     public class Spinner : AdapterView, IInflatable
     {
         private ISpinnerAdapter adapter;
         private int selected;
-        public Spinner(Context c) : base(c) { }
         public Spinner(Context c, IAttributeSet a) : base(c, a) { }
         public ISpinnerAdapter Adapter { get => adapter; set { adapter = value; Show(); } }
-        public int SelectedItemPosition => selected;
         public Java.Lang.Object SelectedItem => adapter?.Count > selected ? adapter.GetItem(selected) : null;
         public event EventHandler<ItemSelectedEventArgs> ItemSelected;
         public void SetSelection(int position)
@@ -186,7 +171,6 @@ namespace AndroidX.RecyclerView.Widget
         public RecyclerView(Context c, IAttributeSet a) : base(c, a) { }
 
         public Adapter GetAdapter() => adapter;
-        public LayoutManager GetLayoutManager() => layoutManager;
         private LayoutManager layoutManager;
         public void SetLayoutManager(LayoutManager manager) => layoutManager = manager;
         public void SetAdapter(Adapter newAdapter)
@@ -198,19 +182,10 @@ namespace AndroidX.RecyclerView.Widget
             adapter?.Attach(this);
             LayoutNow();
         }
-        public bool HasFixedSize { get; set; }
-        public void SetHasFixedSize(bool fixedSize) => HasFixedSize = fixedSize;
-        public void AddItemDecoration(ItemDecoration decoration) { }
-        public void ScrollToPosition(int position) { }
-        public void SmoothScrollToPosition(int position) { }
-        public IReadOnlyList<ViewHolder> Holders { get { LayoutNow(); return holders; } }
-        public event EventHandler<ScrollChangeEventArgs> ScrollChange;
         public ItemTouchHelper TouchHelper { get; internal set; }
 
         public int GetChildAdapterPosition(View child) => holders.FindIndex(h => h.ItemView == child);
-        public int GetChildLayoutPosition(View child) => GetChildAdapterPosition(child);
         public ViewHolder FindViewHolderForAdapterPosition(int position) { LayoutNow(); return position >= 0 && position < holders.Count ? holders[position] : null; }
-        public ViewHolder GetChildViewHolder(View child) => holders.FirstOrDefault(h => h.ItemView == child);
 
         internal void PostLayout()
         {
@@ -277,15 +252,9 @@ namespace AndroidX.RecyclerView.Widget
             public abstract ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType);
             public abstract void OnBindViewHolder(ViewHolder holder, int position);
             public virtual int GetItemViewType(int position) => 0;
-            public virtual long GetItemId(int position) => position;
             public void NotifyDataSetChanged() { foreach (var v in views) v.PostLayout(); }
             public void NotifyItemChanged(int position) { foreach (var v in views) v.Rebind(position); }
-            public void NotifyItemInserted(int position) { foreach (var v in views) v.PostLayout(); }
-            public void NotifyItemRemoved(int position) { foreach (var v in views) v.PostLayout(); }
             public void NotifyItemMoved(int from, int to) { foreach (var v in views) v.Move(from, to); }
-            public void NotifyItemRangeChanged(int start, int count) { foreach (var v in views) v.PostLayout(); }
-            public void NotifyItemRangeInserted(int start, int count) { foreach (var v in views) v.PostLayout(); }
-            public void NotifyItemRangeRemoved(int start, int count) { foreach (var v in views) v.PostLayout(); }
         }
 
         public abstract class ViewHolder : Java.Lang.Object
@@ -293,37 +262,26 @@ namespace AndroidX.RecyclerView.Widget
             protected ViewHolder(View itemView) { ItemView = itemView; }
             public View ItemView { get; }
             internal int Position = -1;
-            public int AdapterPosition => Position;
             public int BindingAdapterPosition => Position;
-            public int AbsoluteAdapterPosition => Position;
-            public int LayoutPosition => Position;
-            public int ItemViewType => 0;
         }
 
         public abstract class LayoutManager : Java.Lang.Object { }
         public abstract class ItemDecoration : Java.Lang.Object { }
-        public class ScrollChangeEventArgs : EventArgs { }
     }
 
     public class LinearLayoutManager : RecyclerView.LayoutManager
     {
         public const int Vertical = 1;
-        public const int Horizontal = 0;
         public LinearLayoutManager(Context context) { }
         public LinearLayoutManager(Context context, int orientation, bool reverseLayout) { Orientation = orientation; }
         public int Orientation { get; set; } = Vertical;
     }
 
-    public class DividerItemDecoration : RecyclerView.ItemDecoration
-    {
-        public DividerItemDecoration(Context context, int orientation) { }
-    }
-
     /// <summary>Drives a callback as a finger does: swipes draw the row past an offset then lift; drags move then clear.</summary>
     public class ItemTouchHelper : RecyclerView.ItemDecoration
     {
-        public const int Up = 1, Down = 2, Left = 4, Right = 8, Start = 16, End = 32;
-        public const int ActionStateIdle = 0, ActionStateSwipe = 1, ActionStateDrag = 2;
+        public const int Up = 1, Down = 2, Left = 4, Right = 8;
+        public const int ActionStateSwipe = 1, ActionStateDrag = 2;
         private readonly Callback callback;
         public ItemTouchHelper(Callback callback) { this.callback = callback; }
         public RecyclerView RecyclerView { get; private set; }
@@ -375,8 +333,6 @@ namespace AndroidX.RecyclerView.Widget
             public virtual void ClearView(RecyclerView recyclerView, RecyclerView.ViewHolder viewHolder) { viewHolder.ItemView.TranslationX = 0; viewHolder.ItemView.TranslationY = 0; }
             public virtual void OnChildDraw(Android.Graphics.Canvas c, RecyclerView recyclerView, RecyclerView.ViewHolder viewHolder, float dX, float dY, int actionState, bool isCurrentlyActive)
             { viewHolder.ItemView.TranslationX = dX; viewHolder.ItemView.TranslationY = dY; }
-            public virtual bool IsLongPressDragEnabled => true;
-            public virtual bool IsItemViewSwipeEnabled => true;
         }
     }
 }

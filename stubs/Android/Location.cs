@@ -14,26 +14,5 @@ namespace Android.Locations
         public float Speed { get; set; }
         public float Bearing { get; set; }
         public long Time { get; set; } = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
-        public bool HasAccuracy => true;
-        public float DistanceTo(Location dest)
-        {
-            double r = 6371000, dLat = (dest.Latitude - Latitude) * Math.PI / 180, dLon = (dest.Longitude - Longitude) * Math.PI / 180;
-            double a = Math.Sin(dLat / 2) * Math.Sin(dLat / 2) + Math.Cos(Latitude * Math.PI / 180) * Math.Cos(dest.Latitude * Math.PI / 180) * Math.Sin(dLon / 2) * Math.Sin(dLon / 2);
-            return (float)(r * 2 * Math.Atan2(Math.Sqrt(a), Math.Sqrt(1 - a)));
-        }
-    }
-}
-
-namespace Android.Views.Animations
-{
-    public class Animation : Java.Lang.Object
-    {
-        public long Duration { get; set; }
-        public event EventHandler AnimationEnd;
-        public event EventHandler AnimationStart;
-    }
-    public static class AnimationUtils
-    {
-        public static Animation LoadAnimation(Android.Content.Context context, int id) => new Animation();
     }
 }

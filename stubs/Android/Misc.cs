@@ -2,8 +2,6 @@
 // Android.Provider.Settings, Android.Text.Style and Android.Manifest.
 using System;
 using System.Collections.Generic;
-using System.Linq;
-using System.Xml.Linq;
 using Android.Content;
 using Android.Host;
 using Android.Util;
@@ -15,7 +13,6 @@ namespace Android.Animation
     {
         public event EventHandler AnimationStart;
         public event EventHandler AnimationEnd;
-        public event EventHandler AnimationCancel;
         public long Duration { get; protected set; }
         public bool IsRunning { get; protected set; }
         public virtual Animator SetDuration(long duration) { Duration = duration; return this; }
@@ -35,10 +32,7 @@ namespace Android.Animation
             AnimationEnd?.Invoke(this, EventArgs.Empty);
         }
         protected virtual void Run() { }
-        public void Cancel() { if (IsRunning) { IsRunning = false; AnimationCancel?.Invoke(this, EventArgs.Empty); } }
-        public void End() { }
         public void Pause() => IsRunning = false;
-        public void Resume() { }
     }
 
     public interface ITimeInterpolator { }
@@ -49,7 +43,6 @@ namespace Android.Animation
         private readonly int[] ints;
         protected ValueAnimator(float[] floats, int[] ints) { this.floats = floats; this.ints = ints; }
         public static ValueAnimator OfInt(params int[] values) => new ValueAnimator(null, values);
-        public static ValueAnimator OfFloat(params float[] values) => new ValueAnimator(values, null);
         public Java.Lang.Object AnimatedValue { get; private set; }
         public event EventHandler<AnimatorUpdateEventArgs> Update;
         public override Animator SetDuration(long duration) { Duration = duration; return this; }
@@ -96,7 +89,6 @@ namespace Android.Animation
     {
         private readonly List<Animator> animators = new List<Animator>();
         public void PlayTogether(params Animator[] items) => animators.AddRange(items);
-        public void PlaySequentially(params Animator[] items) => animators.AddRange(items);
         public override Animator SetDuration(long duration) { Duration = duration; return this; }
         protected override void Run() { foreach (var a in animators) a.Finish(); }
     }
@@ -105,7 +97,6 @@ namespace Android.Animation
 namespace Android.Views.Animations
 {
     public class LinearInterpolator : Java.Lang.Object, Android.Animation.ITimeInterpolator { }
-    public class AccelerateDecelerateInterpolator : Java.Lang.Object, Android.Animation.ITimeInterpolator { }
 }
 
 namespace Android
@@ -116,7 +107,6 @@ namespace Android
         {
             public const string AccessFineLocation = "android.permission.ACCESS_FINE_LOCATION";
             public const string AccessCoarseLocation = "android.permission.ACCESS_COARSE_LOCATION";
-            public const string Internet = "android.permission.INTERNET";
         }
     }
 }
@@ -126,7 +116,6 @@ namespace Android.Provider
     public static class Settings
     {
         public const string ActionApplicationDetailsSettings = "android.settings.APPLICATION_DETAILS_SETTINGS";
-        public const string ActionLocationSourceSettings = "android.settings.LOCATION_SOURCE_SETTINGS";
     }
 }
 
@@ -141,7 +130,7 @@ namespace Android.Text
         public void SetSpan(Java.Lang.Object what, int start, int end, SpanTypes flags) => Spans.Add((what, start, end));
         public override string ToString() => text;
     }
-    public enum SpanTypes { ExclusiveExclusive = 33, InclusiveInclusive = 18 }
+    public enum SpanTypes { ExclusiveExclusive = 33 }
 }
 
 namespace Android.Text.Style
@@ -168,7 +157,6 @@ namespace AndroidX.Core.App
     public static class ActivityCompat
     {
         public static void RequestPermissions(Android.App.Activity activity, string[] permissions, int requestCode) => activity.RequestPermissions(permissions, requestCode);
-        public static bool ShouldShowRequestPermissionRationale(Android.App.Activity activity, string permission) => false;
     }
 }
 
@@ -176,7 +164,6 @@ namespace AndroidX.Core.Graphics.Drawable
 {
     public static class DrawableCompat
     {
-        public static Android.Graphics.Drawables.Drawable Wrap(Android.Graphics.Drawables.Drawable drawable) => drawable;
         public static void SetTint(Android.Graphics.Drawables.Drawable drawable, int tint) => drawable.SetTint(tint);
     }
 }
@@ -195,7 +182,6 @@ namespace AndroidX.ViewPager.Widget
     {
         private PagerAdapter adapter;
         private int current;
-        public ViewPager(Context c) : base(c) { }
         public ViewPager(Context c, IAttributeSet a) : base(c, a) { }
         public event EventHandler<PageSelectedEventArgs> PageSelected;
         public PagerAdapter Adapter { get => adapter; set { adapter = value; current = 0; Show(); } }
@@ -216,7 +202,6 @@ namespace AndroidX.Fragment.App
         private readonly FragmentManager manager;
         private Fragment shown;
         protected FragmentPagerAdapter(FragmentManager fm) { manager = fm; }
-        protected FragmentPagerAdapter(FragmentManager fm, int behavior) : this(fm) { }
         public abstract Fragment GetItem(int position);
         internal override View Page(AndroidX.ViewPager.Widget.ViewPager pager, int position)
         {
@@ -233,7 +218,6 @@ namespace Google.Android.Material.Tabs
     /// <summary>Tabs made from a view pager's pages; each tab is a child view carrying the layout's id.</summary>
     public class TabLayout : global::Android.Widget.LinearLayout
     {
-        public TabLayout(Context c) : base(c) { }
         public TabLayout(Context c, IAttributeSet a) : base(c, a) { }
         public void SetupWithViewPager(AndroidX.ViewPager.Widget.ViewPager pager)
         {

@@ -25,7 +25,6 @@ namespace AndroidX.Preference
         public string Summary { get; set; }
         public bool Enabled { get; set; } = true;
         public bool Visible { get; set; } = true;
-        public string Dependency { get; set; }
         internal string DefaultValue { get; set; }
         public event EventHandler<PreferenceChangeEventArgs> PreferenceChange;
         public event EventHandler<PreferenceClickEventArgs> PreferenceClick;
@@ -83,8 +82,6 @@ namespace AndroidX.Preference
     {
         public PreferenceGroup(Context context) : base(context) { }
         public List<Preference> Children { get; } = new List<Preference>();
-        public int PreferenceCount => Children.Count;
-        public Preference GetPreference(int index) => Children[index];
         public void AddPreference(Preference preference) => Children.Add(preference);
         public IEnumerable<Preference> All => Children.SelectMany(c => new[] { c }.Concat(c is PreferenceGroup g ? g.All : Enumerable.Empty<Preference>()));
         public Preference FindPreference(string key) => All.FirstOrDefault(p => p.Key == key);
@@ -171,7 +168,6 @@ namespace AndroidX.Preference
         }
 
         public Preference FindPreference(string key) => PreferenceScreen?.FindPreference(key);
-        public T FindPreference<T>(string key) where T : Preference => FindPreference(key) as T;
 
         private Preference Build(XElement e)
         {

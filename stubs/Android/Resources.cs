@@ -44,7 +44,6 @@ namespace Android.Host
         };
 
         public string NameOf(int id) => byId.TryGetValue(id, out var n) ? n.Name : null;
-        public string KindOfId(int id) => byId.TryGetValue(id, out var n) ? n.Kind : null;
         public int IdOf(string kind, string name) => byName.TryGetValue((kind, name.Replace('.', '_')), out var id) ? id : 0;
 
         /// <summary>Resolves a reference such as "@+id/name", "@string/name" or "@android:id/text1" to an id.</summary>
@@ -85,7 +84,6 @@ namespace Android.Host
         public string[] Array(int id) => Value("Array", id).Elements("item").Select(i => Text(Unescape(i.Value))).ToArray();
         public int Color(int id) => ParseColor(Value("Color", id).Value.Trim());
         public float Dimension(int id) => float.Parse(new string(Value("Dimension", id).Value.Trim().TakeWhile(c => char.IsDigit(c) || c == '.').ToArray()), CultureInfo.InvariantCulture);
-        public int Integer(int id) => int.Parse(Value("Integer", id).Value.Trim(), CultureInfo.InvariantCulture);
 
         /// <summary>The text of a literal or of a "@string/..." reference.</summary>
         public string Text(string value)

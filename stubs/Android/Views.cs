@@ -19,45 +19,27 @@ namespace Android.Views
         void RequestLayout();
     }
 
-    public interface IOnClickListener { void OnClick(View v); }
 
     public class View : Java.Lang.Object, IViewParent
     {
-        public const int Visible = 0;
-        public const int Invisible = 4;
-        public const int Gone = 8;
-        public static int GenerateViewId() => ++nextId;
-        private static int nextId = 0x00ff0000;
-
         private ViewStates visibility;
-        private IOnClickListener clickListener;
 
         public View(Context context) { Context = context; }
         public View(Context context, IAttributeSet attrs) : this(context) { Attributes = attrs; }
-        public View(Context context, IAttributeSet attrs, int defStyleAttr) : this(context, attrs) { }
 
         public Context Context { get; }
         public IAttributeSet Attributes { get; }
         public int Id { get; set; }
         public IViewParent Parent { get; internal set; }
-        public View RootView { get { View v = this; while (v.Parent is View p) v = p; return v; } }
         public virtual ViewStates Visibility { get => visibility; set => visibility = value; }
         public bool Enabled { get; set; } = true;
         public bool Clickable { get; set; }
-        public bool LongClickable { get; set; }
-        public bool Focusable { get; set; }
-        public bool Selected { get; set; }
-        public bool Activated { get; set; }
         public Java.Lang.Object Tag { get; set; }
         public float Alpha { get; set; } = 1;
         public float ScaleX { get; set; } = 1;
         public float ScaleY { get; set; } = 1;
         public float TranslationX { get; set; }
         public float TranslationY { get; set; }
-        public float Rotation { get; set; }
-        public float Elevation { get; set; }
-        public float GetX() => Left + TranslationX;
-        public float GetY() => Top + TranslationY;
         public void SetX(float x) => TranslationX = x - Left;
         public void SetY(float y) => TranslationY = y - Top;
         public ViewGroup.LayoutParams LayoutParameters { get; set; }
@@ -65,7 +47,6 @@ namespace Android.Views
         public int Top { get; set; }
         public int Width { get; set; } = 1080;
         public int Height { get; set; } = 150;
-        public int Right => Left + Width;
         public int Bottom => Top + Height;
         public int MeasuredWidth => Width;
         public int MeasuredHeight => Height;
@@ -74,51 +55,26 @@ namespace Android.Views
         public int PaddingRight { get; private set; }
         public int PaddingBottom { get; private set; }
         public Graphics.Drawables.Drawable Background { get; set; }
-        public int BackgroundColor { get; private set; }
-        public bool HasOnClickListeners => Click != null || clickListener != null;
-        public bool IsShown { get { for (View v = this; v != null; v = v.Parent as View) if (v.Visibility != ViewStates.Visible) return false; return true; } }
-        public bool IsAttachedToWindow => RootView.Parent is Window.Root;
+        public bool HasOnClickListeners => Click != null;
         public ViewTreeObserver ViewTreeObserver { get; } = new ViewTreeObserver();
-        public Android.Content.Res.Resources Resources => Context.Resources;
 
         public event EventHandler Click;
         public event EventHandler<LongClickEventArgs> LongClick;
         public event EventHandler<TouchEventArgs> Touch;
-        public event EventHandler<FocusChangeEventArgs> FocusChange;
-        public event EventHandler<LayoutChangeEventArgs> LayoutChange;
 
-        public void SetOnClickListener(IOnClickListener listener) => clickListener = listener;
         public void SetOnTouchListener(IOnTouchListener listener) => Touch += (s, e) => e.Handled = listener.OnTouch(this, e.Event);
         public interface IOnTouchListener { bool OnTouch(View v, MotionEvent e); }
         public static View Inflate(Context context, int resource, ViewGroup root) => LayoutInflater.From(context).Inflate(resource, root);
         public void SetPadding(int left, int top, int right, int bottom) { PaddingLeft = left; PaddingTop = top; PaddingRight = right; PaddingBottom = bottom; }
-        public void SetBackgroundColor(Graphics.Color color) { BackgroundColor = color.ToArgb(); Background = new Graphics.Drawables.ColorDrawable(color); }
-        public void SetBackgroundResource(int resId) => Background = new Graphics.Drawables.Drawable(resId);
-        public void SetBackgroundDrawable(Graphics.Drawables.Drawable drawable) => Background = drawable;
-        public void SetMinimumHeight(int height) { }
-        public void SetMinimumWidth(int width) { }
         public virtual void RequestLayout() => Parent?.RequestLayout();
         public void Invalidate() => Draw();
-        public void PostInvalidate() => Invalidate();
         public void Measure(int widthMeasureSpec, int heightMeasureSpec) { }
         public void ForceLayout() { }
         public bool SaveEnabled { get; set; } = true;
         public bool SaveFromParentEnabled { get; set; } = true;
-        public void Layout(int l, int t, int r, int b) { Left = l; Top = t; Width = r - l; Height = b - t; }
-        public bool Post(Action action) { Phone.Ui.Post(_ => action(), null); return true; }
-        public bool PostDelayed(Action action, long delay) => Post(action);
-        public bool RequestFocus() => true;
-        public void ClearFocus() { }
-        public void BringToFront() { }
-        public void GetLocationOnScreen(int[] location) { location[0] = Left; location[1] = Top; }
-        public void GetLocationInWindow(int[] location) => GetLocationOnScreen(location);
-        public ViewPropertyAnimator Animate() => new ViewPropertyAnimator(this);
-        public void StartAnimation(Animations.Animation animation) { }
-        public void ClearAnimation() { }
 
         public T FindViewById<T>(int id) where T : View => FindViewById(id) as T;
         public virtual View FindViewById(int id) => Id == id && id != 0 ? this : null;
-        public T FindViewWithTag<T>(Java.Lang.Object tag) where T : View => FindViewWithTag(tag) as T;
         public virtual View FindViewWithTag(Java.Lang.Object tag) => Equals(Tag, tag) ? this : null;
 
         /// <summary>Draws the view on the stand-in canvas, which keeps what is drawn.</summary>
@@ -132,12 +88,6 @@ namespace Android.Views
         }
         protected virtual void OnDraw(Graphics.Canvas canvas) { }
         protected virtual void DispatchDraw(Graphics.Canvas canvas) { }
-        protected virtual void OnMeasure(int widthMeasureSpec, int heightMeasureSpec) { }
-        protected virtual void OnLayout(bool changed, int left, int top, int right, int bottom) { }
-        protected virtual void OnSizeChanged(int w, int h, int oldw, int oldh) { }
-        protected void SetMeasuredDimension(int width, int height) { Width = width; Height = height; }
-        protected virtual void OnAttachedToWindow() { }
-        protected virtual void OnDetachedFromWindow() { }
         protected virtual void OnFinishInflate() { }
         internal void FinishInflate() => OnFinishInflate();
         public virtual bool OnTouchEvent(MotionEvent e) => false;
@@ -145,9 +95,8 @@ namespace Android.Views
         public virtual bool PerformClick()
         {
             if (!Enabled) return false;
-            if (Click == null && clickListener == null) return false;
+            if (Click == null) return false;
             Click?.Invoke(this, EventArgs.Empty);
-            clickListener?.OnClick(this);
             return true;
         }
 
@@ -184,41 +133,19 @@ namespace Android.Views
             public bool Handled { get; set; }
             public MotionEvent Event { get; }
         }
-        public class FocusChangeEventArgs : EventArgs
-        {
-            public FocusChangeEventArgs(bool hasFocus) { HasFocus = hasFocus; }
-            public bool HasFocus { get; }
-        }
-        public class LayoutChangeEventArgs : EventArgs { }
         public static class MeasureSpec
         {
             public static int MakeMeasureSpec(int size, MeasureSpecMode mode) => size;
-            public static int GetSize(int spec) => spec;
         }
     }
 
-    public enum DescendantFocusability { BeforeDescendants = 131072, AfterDescendants = 262144, BlockDescendants = 393216 }
+    public enum DescendantFocusability { BlockDescendants = 393216 }
 
-    public enum MeasureSpecMode { Unspecified = 0, Exactly = 1073741824, AtMost = -2147483648 }
+    public enum MeasureSpecMode { Unspecified = 0 }
 
     public class ViewTreeObserver : Java.Lang.Object
     {
         public event EventHandler GlobalLayout;
-        public bool IsAlive => true;
-    }
-
-    public class ViewPropertyAnimator : Java.Lang.Object
-    {
-        private readonly View view;
-        public ViewPropertyAnimator(View view) { this.view = view; }
-        public ViewPropertyAnimator Alpha(float value) { view.Alpha = value; return this; }
-        public ViewPropertyAnimator TranslationX(float value) { view.TranslationX = value; return this; }
-        public ViewPropertyAnimator TranslationY(float value) { view.TranslationY = value; return this; }
-        public ViewPropertyAnimator ScaleX(float value) { view.ScaleX = value; return this; }
-        public ViewPropertyAnimator ScaleY(float value) { view.ScaleY = value; return this; }
-        public ViewPropertyAnimator SetDuration(long duration) => this;
-        public ViewPropertyAnimator WithEndAction(Java.Lang.IRunnable action) { action.Run(); return this; }
-        public void Start() { }
     }
 
     public class ViewGroup : View
@@ -226,13 +153,10 @@ namespace Android.Views
         private readonly List<View> children = new List<View>();
         public ViewGroup(Context context) : base(context) { }
         public ViewGroup(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public ViewGroup(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs) { }
 
-        public int ChildCount => children.Count;
         public DescendantFocusability DescendantFocusability { get; set; }
         public IReadOnlyList<View> Children => children;
         public View GetChildAt(int index) => index >= 0 && index < children.Count ? children[index] : null;
-        public int IndexOfChild(View child) => children.IndexOf(child);
         public virtual void AddView(View child) => AddView(child, -1);
         public virtual void AddView(View child, int index)
         {
@@ -240,14 +164,8 @@ namespace Android.Views
             if (index < 0 || index > children.Count) children.Add(child); else children.Insert(index, child);
             child.Parent = this;
         }
-        public void AddView(View child, LayoutParams layoutParams) { child.LayoutParameters = layoutParams; AddView(child); }
-        public void AddView(View child, int width, int height) => AddView(child, new LayoutParams(width, height));
-        public void AddView(View child, int index, LayoutParams layoutParams) { child.LayoutParameters = layoutParams; AddView(child, index); }
         public virtual void RemoveView(View child) { if (children.Remove(child)) child.Parent = null; }
-        public void RemoveViewAt(int index) => RemoveView(children[index]);
         public virtual void RemoveAllViews() { foreach (var c in children.ToList()) RemoveView(c); }
-        public void SetClipChildren(bool clip) { }
-        public void SetClipToPadding(bool clip) { }
 
         public override View FindViewById(int id)
         {
@@ -267,7 +185,6 @@ namespace Android.Views
             public const int MatchParent = -1;
             public const int WrapContent = -2;
             public LayoutParams(int width, int height) { Width = width; Height = height; }
-            public LayoutParams(LayoutParams source) : this(source.Width, source.Height) { }
             public int Width { get; set; }
             public int Height { get; set; }
         }
@@ -275,37 +192,21 @@ namespace Android.Views
         public class MarginLayoutParams : LayoutParams
         {
             public MarginLayoutParams(int width, int height) : base(width, height) { }
-            public MarginLayoutParams(LayoutParams source) : base(source) { }
-            public int LeftMargin { get; set; }
-            public int TopMargin { get; set; }
-            public int RightMargin { get; set; }
-            public int BottomMargin { get; set; }
-            public void SetMargins(int left, int top, int right, int bottom) { LeftMargin = left; TopMargin = top; RightMargin = right; BottomMargin = bottom; }
         }
     }
 
-    public enum MotionEventActions { Down = 0, Up = 1, Move = 2, Cancel = 3, Outside = 4 }
+    public enum MotionEventActions { Down = 0, Up = 1, Cancel = 3 }
 
     public class MotionEvent : Java.Lang.Object
     {
         public MotionEvent(MotionEventActions action, float x, float y) { Action = action; X = x; Y = y; }
-        public static MotionEvent Obtain(long downTime, long eventTime, MotionEventActions action, float x, float y, int metaState) => new MotionEvent(action, x, y);
         public MotionEventActions Action { get; }
-        public MotionEventActions ActionMasked => Action;
         public float X { get; }
         public float Y { get; }
-        public float RawX => X;
-        public float RawY => Y;
-        public float GetX() => X;
-        public float GetY() => Y;
-        public void Recycle() { }
     }
 
     [Flags]
-    public enum GravityFlags { NoGravity = 0, Top = 48, Bottom = 80, Left = 3, Right = 5, Center = 17, CenterHorizontal = 1, CenterVertical = 16, Start = 8388611, End = 8388613, FillHorizontal = 7 }
-
-    [Flags]
-    public enum ShowAsAction { Never = 0, IfRoom = 1, Always = 2, WithText = 4 }
+    public enum GravityFlags { NoGravity = 0, Center = 17 }
 
     public class Window : Java.Lang.Object
     {
@@ -324,26 +225,17 @@ namespace Android.Views
             public void UpdateViewLayout(View view, ViewGroup.LayoutParams layoutParams) => view.LayoutParameters = layoutParams;
         }
         public View DecorView { get; set; }
-        public WindowManagerLayoutParams Attributes { get; set; } = new WindowManagerLayoutParams();
-        public void SetSoftInputMode(SoftInput mode) { }
-        public void AddFlags(WindowManagerFlags flags) { }
-        public void ClearFlags(WindowManagerFlags flags) { }
         public void SetLayout(int width, int height) { }
-        public void SetBackgroundDrawable(Graphics.Drawables.Drawable drawable) { }
-        public void SetBackgroundDrawableResource(int resId) { }
         public void SetGravity(GravityFlags gravity) { }
-        public void SetStatusBarColor(Graphics.Color color) { }
         public void RequestFeature(WindowFeatures feature) { }
     }
 
     public enum WindowFeatures { NoTitle = 1 }
-    [Flags] public enum WindowManagerFlags { DimBehind = 2, KeepScreenOn = 128, Fullscreen = 1024, DrawsSystemBarBackgrounds = -2147483648, TranslucentStatus = 67108864 }
-    [Flags] public enum SoftInput { AdjustResize = 16, AdjustPan = 32, StateHidden = 2, StateVisible = 4 }
+    [Flags] public enum WindowManagerFlags { DimBehind = 2 }
 
     public class WindowManagerLayoutParams : ViewGroup.LayoutParams
     {
         public WindowManagerLayoutParams() : base(-1, -1) { }
-        public GravityFlags Gravity { get; set; }
         public WindowManagerFlags Flags { get; set; }
         public float DimAmount { get; set; }
     }
@@ -356,41 +248,21 @@ namespace Android.Views
 
     public class Display : Java.Lang.Object
     {
-        public void GetMetrics(DisplayMetrics metrics) { }
         public void GetSize(Graphics.Point size) { size.X = 1080; size.Y = 1920; }
-        public int Width => 1080;
-        public int Height => 1920;
     }
 
     public interface IMenuItem
     {
         int ItemId { get; }
-        int GroupId { get; }
-        int Order { get; }
-        string TitleFormatted { get; }
         IMenuItem SetEnabled(bool enabled);
-        IMenuItem SetVisible(bool visible);
-        IMenuItem SetChecked(bool isChecked);
-        IMenuItem SetTitle(string title);
-        IMenuItem SetTitle(int titleRes);
-        IMenuItem SetIcon(int iconRes);
-        IMenuItem SetShowAsAction(ShowAsAction action);
         bool IsEnabled { get; }
-        bool IsVisible { get; }
-        bool IsChecked { get; }
-        bool HasSubMenu { get; }
     }
 
     public interface IMenu
     {
         IMenuItem Add(int groupId, int itemId, int order, string title);
-        IMenuItem Add(string title);
         IMenuItem FindItem(int id);
-        IMenuItem GetItem(int index);
         int Size();
-        void Clear();
-        void RemoveItem(int id);
-        bool HasVisibleItems { get; }
     }
 
     public sealed class MenuItem : Java.Lang.Object, IMenuItem
@@ -402,35 +274,23 @@ namespace Android.Views
         public string TitleFormatted { get; private set; }
         public bool IsEnabled { get; private set; } = true;
         public bool IsVisible { get; private set; } = true;
-        public bool IsChecked { get; private set; }
-        public bool HasSubMenu => false;
         public int IconRes { get; private set; }
         public IMenuItem SetEnabled(bool enabled) { IsEnabled = enabled; return this; }
         public IMenuItem SetVisible(bool visible) { IsVisible = visible; return this; }
-        public IMenuItem SetChecked(bool isChecked) { IsChecked = isChecked; return this; }
-        public IMenuItem SetTitle(string title) { TitleFormatted = title; return this; }
-        public IMenuItem SetTitle(int titleRes) => SetTitle(Phone.Resources.String(titleRes));
         public IMenuItem SetIcon(int iconRes) { IconRes = iconRes; return this; }
-        public IMenuItem SetShowAsAction(ShowAsAction action) => this;
     }
 
     public sealed class Menu : Java.Lang.Object, IMenu
     {
         public List<MenuItem> Items { get; } = new List<MenuItem>();
         public IMenuItem Add(int groupId, int itemId, int order, string title) { var item = new MenuItem(groupId, itemId, order, title); Items.Add(item); return item; }
-        public IMenuItem Add(string title) => Add(0, 0, Items.Count, title);
         public IMenuItem FindItem(int id) => Items.FirstOrDefault(i => i.ItemId == id);
-        public IMenuItem GetItem(int index) => Items[index];
         public int Size() => Items.Count;
-        public void Clear() => Items.Clear();
-        public void RemoveItem(int id) => Items.RemoveAll(i => i.ItemId == id);
-        public bool HasVisibleItems => Items.Any(i => i.IsVisible);
     }
 
     public class MenuInflater : Java.Lang.Object
     {
         public MenuInflater(Context context) { }
-        public MenuInflater() { }
         /// <summary>Adds the items of a menu XML file to the menu.</summary>
         public void Inflate(int menuRes, IMenu menu)
         {
@@ -450,7 +310,6 @@ namespace Android.Views
         private readonly Context context;
         private LayoutInflater(Context context) { this.context = context; }
         public static LayoutInflater From(Context context) => new LayoutInflater(context);
-        public Context Context => context;
 
         public View Inflate(int resource, ViewGroup root) => Inflate(resource, root, root != null);
 
@@ -565,8 +424,6 @@ namespace Android.Views
     {
         private readonly XElement element;
         public AttributeSet(XElement element) { this.element = element; }
-        public int AttributeCount => element.Attributes().Count();
-        public string GetAttributeValue(string ns, string name) => (string)element.Attribute(XName.Get(name, ns ?? ""));
         /// <summary>An android: or app: attribute's value.</summary>
         public string Get(string name) => (string)element.Attribute(ResourceTable.AndroidNs + name) ?? (string)element.Attribute(ResourceTable.AppNs + name);
         public string Text(string name) => Phone.Resources.Text(Get(name));
@@ -575,30 +432,16 @@ namespace Android.Views
 
 namespace Android.Util
 {
-    public interface IAttributeSet { int AttributeCount { get; } string GetAttributeValue(string ns, string name); }
+    public interface IAttributeSet { }
 
     public class DisplayMetrics : Java.Lang.Object
     {
         public float Density { get; set; } = 1;
-        public float ScaledDensity { get; set; } = 1;
-        public int WidthPixels { get; set; } = 1080;
-        public int HeightPixels { get; set; } = 1920;
-        public int DensityDpi { get; set; } = 160;
-    }
-
-    public enum ComplexUnitType { Px = 0, Dip = 1, Sp = 2 }
-
-    public static class TypedValue
-    {
-        public static float ApplyDimension(ComplexUnitType unit, float value, DisplayMetrics metrics) => unit == ComplexUnitType.Px ? value : value * metrics.Density;
     }
 
     public static class Log
     {
         public static int Debug(string tag, string msg) { Phone.Log("D", tag, msg); return 0; }
         public static int Info(string tag, string msg) { Phone.Log("I", tag, msg); return 0; }
-        public static int Warn(string tag, string msg) { Phone.Log("W", tag, msg); return 0; }
-        public static int Error(string tag, string msg) { Phone.Log("E", tag, msg); return 0; }
-        public static int Verbose(string tag, string msg) { Phone.Log("V", tag, msg); return 0; }
     }
 }

@@ -1,7 +1,6 @@
 // Stand-in for Android.Widget, AndroidX widgets and Material views: views that keep their text, checked state,
 // images and adapters, popups, toasts and menus.
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using Android.Content;
 using Android.Host;
@@ -10,16 +9,12 @@ using Android.Views;
 
 namespace Android.Widget
 {
-    public enum Orientation { Horizontal = 0, Vertical = 1 }
-    public enum ToastLength { Short = 0, Long = 1 }
-    public enum ImeAction { Done = 6, Go = 2, Search = 3, Next = 5 }
+    public enum Orientation { Vertical = 1 }
+    public enum ToastLength { Long = 1 }
 
     public class FrameLayout : ViewGroup { public FrameLayout(Context c) : base(c) { } public FrameLayout(Context c, IAttributeSet a) : base(c, a) { } }
-    public class RelativeLayout : ViewGroup { public RelativeLayout(Context c) : base(c) { } public RelativeLayout(Context c, IAttributeSet a) : base(c, a) { } }
-    public class ScrollView : FrameLayout { public ScrollView(Context c) : base(c) { } public ScrollView(Context c, IAttributeSet a) : base(c, a) { } }
-    public class HorizontalScrollView : FrameLayout { public HorizontalScrollView(Context c) : base(c) { } public HorizontalScrollView(Context c, IAttributeSet a) : base(c, a) { } }
-    public class TableLayout : LinearLayout { public TableLayout(Context c) : base(c) { } public TableLayout(Context c, IAttributeSet a) : base(c, a) { } }
-    public class TableRow : LinearLayout { public TableRow(Context c) : base(c) { } public TableRow(Context c, IAttributeSet a) : base(c, a) { } }
+    public class RelativeLayout : ViewGroup { public RelativeLayout(Context c, IAttributeSet a) : base(c, a) { } }
+    public class ScrollView : FrameLayout { public ScrollView(Context c, IAttributeSet a) : base(c, a) { } }
 
     public class LinearLayout : ViewGroup, IInflatable
     {
@@ -28,13 +23,6 @@ namespace Android.Widget
         public LinearLayout(Context c, IAttributeSet a, int defStyle) : base(c, a) { }
         public Orientation Orientation { get; set; }
         public virtual void ApplyAttributes(AttributeSet attrs) { if (attrs.Get("orientation") == "vertical") Orientation = Orientation.Vertical; }
-        public new class LayoutParams : ViewGroup.MarginLayoutParams
-        {
-            public LayoutParams(int width, int height) : base(width, height) { }
-            public LayoutParams(int width, int height, float weight) : base(width, height) { Weight = weight; }
-            public float Weight { get; set; }
-            public GravityFlags Gravity { get; set; }
-        }
     }
 
     public class TextView : View, IInflatable
@@ -43,66 +31,39 @@ namespace Android.Widget
         public TextView(Context c) : base(c) { }
         public TextView(Context c, IAttributeSet a) : base(c, a) { }
         public virtual string Text { get => text; set { var old = text; text = value ?? ""; if (old != text) TextChanged?.Invoke(this, new Android.Text.TextChangedEventArgs(text)); } }
-        public string TextFormatted { get => Text; set => Text = value; }
         public string Hint { get; set; }
         public int CurrentTextColor { get; private set; } = unchecked((int)0xFF000000);
-        public float TextSize { get; set; } = 14;
         public Android.Graphics.Typeface Typeface { get; set; }
-        public GravityFlags Gravity { get; set; }
-        public int MaxLines { get; set; }
-        public ImeAction ImeOptions { get; set; }
-        public Android.Text.InputTypes InputType { get; set; }
         public event EventHandler<Android.Text.TextChangedEventArgs> TextChanged;
-        public event EventHandler<Android.Text.AfterTextChangedEventArgs> AfterTextChanged;
-        public event EventHandler<EditorActionEventArgs> EditorAction;
-        public void SetText(string value, BufferType type) => Text = value;
-        public void SetText(int resId) => Text = Context.Resources.GetString(resId);
         public void SetTextColor(Android.Graphics.Color color) => CurrentTextColor = color.ToArgb();
-        public void SetTextSize(ComplexUnitType unit, float size) => TextSize = size;
         public void SetTypeface(Android.Graphics.Typeface typeface, Android.Graphics.TypefaceStyle style) => Typeface = typeface;
-        public void SetCompoundDrawablesWithIntrinsicBounds(int left, int top, int right, int bottom) { }
-        public void SetSingleLine(bool singleLine) { }
-        public void Append(string value) => Text += value;
         public virtual void ApplyAttributes(AttributeSet attrs)
         {
             if (attrs.Text("text") is string t) text = t;
             if (attrs.Text("hint") is string h) Hint = h;
         }
         public override string Describe() => Text.Length > 0 ? "\"" + Text.Replace("\n", "\\n") + "\"" : (Hint != null ? "hint \"" + Hint + "\"" : null);
-        public enum BufferType { Normal, Spannable, Editable }
-        public class EditorActionEventArgs : EventArgs { public bool Handled { get; set; } = true; public ImeAction ActionId { get; set; } }
     }
 
     public class EditText : TextView
     {
-        public EditText(Context c) : base(c) { }
         public EditText(Context c, IAttributeSet a) : base(c, a) { }
-        public void SetSelection(int index) { }
-        public void SelectAll() { }
     }
 
     public class AutoCompleteTextView : EditText
     {
-        public AutoCompleteTextView(Context c) : base(c) { }
         public AutoCompleteTextView(Context c, IAttributeSet a) : base(c, a) { }
         public IListAdapter Adapter { get; set; }
-        public int Threshold { get; set; }
-        public event EventHandler<AdapterView.ItemClickEventArgs> ItemClick;
-        public void SetAdapter(IListAdapter adapter) => Adapter = adapter;
-        public void DismissDropDown() { }
-        public void ShowDropDown() { }
     }
 
     public class Button : TextView
     {
-        public Button(Context c) : base(c) { Clickable = true; }
         public Button(Context c, IAttributeSet a) : base(c, a) { Clickable = true; }
     }
 
     public class CompoundButton : Button
     {
         private bool isChecked;
-        public CompoundButton(Context c) : base(c) { }
         public CompoundButton(Context c, IAttributeSet a) : base(c, a) { }
         public virtual bool Checked
         {
@@ -117,24 +78,16 @@ namespace Android.Widget
         public class CheckedChangeEventArgs : EventArgs { public CheckedChangeEventArgs(bool isChecked) { IsChecked = isChecked; } public bool IsChecked { get; } }
     }
 
-    public class CheckBox : CompoundButton { public CheckBox(Context c) : base(c) { } public CheckBox(Context c, IAttributeSet a) : base(c, a) { } }
-    public class RadioButton : CompoundButton { public RadioButton(Context c) : base(c) { } public RadioButton(Context c, IAttributeSet a) : base(c, a) { } }
-    public class Switch : CompoundButton { public Switch(Context c) : base(c) { } public Switch(Context c, IAttributeSet a) : base(c, a) { } }
+    public class RadioButton : CompoundButton { public RadioButton(Context c, IAttributeSet a) : base(c, a) { } }
     public class ToggleButton : CompoundButton
     {
-        public ToggleButton(Context c) : base(c) { }
         public ToggleButton(Context c, IAttributeSet a) : base(c, a) { }
-        public string TextOn { get; set; }
-        public string TextOff { get; set; }
     }
 
     public class RadioGroup : LinearLayout
     {
-        public RadioGroup(Context c) : base(c) { }
         public RadioGroup(Context c, IAttributeSet a) : base(c, a) { }
-        public int CheckedRadioButtonId => Children.OfType<RadioButton>().FirstOrDefault(r => r.Checked)?.Id ?? -1;
         public event EventHandler<CheckedChangeEventArgs> CheckedChange;
-        public void Check(int id) { if (FindViewById(id) is RadioButton r) r.Checked = true; }
         internal void ChildChecked(CompoundButton button)
         {
             if (!button.Checked) return;
@@ -149,16 +102,10 @@ namespace Android.Widget
         public ImageView(Context c) : base(c) { }
         public ImageView(Context c, IAttributeSet a) : base(c, a) { }
         public int ImageResource { get; private set; }
-        public Android.Graphics.Bitmap ImageBitmap { get; private set; }
         public Android.Graphics.Drawables.Drawable Drawable { get; private set; }
         public void SetImageResource(int resId) { ImageResource = resId; Drawable = new Android.Graphics.Drawables.Drawable(resId); }
-        public void SetImageBitmap(Android.Graphics.Bitmap bitmap) { ImageBitmap = bitmap; Drawable = new Android.Graphics.Drawables.BitmapDrawable(null, bitmap); }
-        public void SetImageDrawable(Android.Graphics.Drawables.Drawable drawable) => Drawable = drawable;
-        public void SetColorFilter(Android.Graphics.Color color) { }
-        public void SetScaleType(ScaleType type) { }
         public virtual void ApplyAttributes(AttributeSet attrs) { if (attrs.Get("src") is string src && src.StartsWith("@")) SetImageResource(Phone.Resources.Resolve(src)); }
         public override string Describe() => Drawable?.ToString();
-        public enum ScaleType { Center, CenterCrop, CenterInside, FitCenter, FitXy }
     }
 
     public class ImageButton : ImageView
@@ -170,7 +117,6 @@ namespace Android.Widget
 
     public class ProgressBar : View
     {
-        public ProgressBar(Context c) : base(c) { }
         public ProgressBar(Context c, IAttributeSet a) : base(c, a) { }
         public int Progress { get; set; }
         public int Max { get; set; } = 100;
@@ -178,12 +124,9 @@ namespace Android.Widget
         public override string Describe() => Indeterminate ? null : Progress + "/" + Max;
     }
 
-    public class SeekBar : ProgressBar { public SeekBar(Context c) : base(c) { } public SeekBar(Context c, IAttributeSet a) : base(c, a) { } }
-
     public class TimePicker : FrameLayout
     {
         private int hour, minute;
-        public TimePicker(Context c) : base(c) { }
         public TimePicker(Context c, IAttributeSet a) : base(c, a) { }
         public int Hour { get => hour; set { hour = value; TimeChanged?.Invoke(this, new TimeChangedEventArgs(hour, minute)); } }
         public int Minute { get => minute; set { minute = value; TimeChanged?.Invoke(this, new TimeChangedEventArgs(hour, minute)); } }
@@ -203,7 +146,6 @@ namespace Android.Widget
         public static Toast MakeText(Context context, string text, ToastLength duration) => new Toast(text);
         public static Toast MakeText(Context context, int resId, ToastLength duration) => new Toast(context.Resources.GetString(resId));
         public void Show() => Phone.Toasts.Add(text);
-        public void SetGravity(GravityFlags gravity, int xOffset, int yOffset) { }
     }
 
     public class PopupMenu : Java.Lang.Object
@@ -234,25 +176,16 @@ namespace Android.Widget
     public class PopupWindow : Java.Lang.Object
     {
         public PopupWindow() { }
-        public PopupWindow(Context context) { }
         public PopupWindow(View contentView, int width, int height) { ContentView = contentView; Width = width; Height = height; }
-        public PopupWindow(View contentView, int width, int height, bool focusable) : this(contentView, width, height) { Focusable = focusable; }
         public View ContentView { get; set; }
         public int Width { get; set; }
         public int Height { get; set; }
-        public bool Focusable { get; set; }
         public bool OutsideTouchable { get; set; }
-        public bool Touchable { get; set; } = true;
         public bool IsShowing => Phone.Popups.Contains(this);
-        public float Elevation { get; set; }
-        public int AnimationStyle { get; set; }
         public event EventHandler DismissEvent;
         public Android.Graphics.Drawables.Drawable Background { get; private set; }
         public void SetBackgroundDrawable(Android.Graphics.Drawables.Drawable background) => Background = background;
         public void ShowAtLocation(View parent, GravityFlags gravity, int x, int y) => Show();
-        public void ShowAsDropDown(View anchor) => Show();
-        public void ShowAsDropDown(View anchor, int xoff, int yoff) => Show();
-        public void Update(int x, int y, int width, int height) { }
         /// <summary>Shows the content in a window of its own, inside a background view when there is a background.</summary>
         private void Show()
         {
@@ -271,57 +204,36 @@ namespace Android.Widget
 namespace Android.Text
 {
     public class TextChangedEventArgs : EventArgs { public TextChangedEventArgs(string text) { Text = text; } public string Text { get; } }
-    public class AfterTextChangedEventArgs : EventArgs { }
-    [Flags] public enum InputTypes { ClassText = 1, ClassNumber = 2, TextFlagCapWords = 8192 }
-    public static class TextUtils { public static bool IsEmpty(string text) => string.IsNullOrEmpty(text); }
 }
 
 namespace AndroidX.AppCompat.Widget
 {
     public class Toolbar : Android.Views.ViewGroup
     {
-        public Toolbar(Context c) : base(c) { }
         public Toolbar(Context c, IAttributeSet a) : base(c, a) { Height = 56; }
         public string Title { get; set; }
-        public string Subtitle { get; set; }
         public override string Describe() => Title == null ? null : "\"" + Title + "\"";
     }
-    public class AppCompatTextView : Android.Widget.TextView { public AppCompatTextView(Context c) : base(c) { } public AppCompatTextView(Context c, IAttributeSet a) : base(c, a) { } }
-    public class AppCompatButton : Android.Widget.Button { public AppCompatButton(Context c) : base(c) { } public AppCompatButton(Context c, IAttributeSet a) : base(c, a) { } }
-    public class AppCompatImageView : Android.Widget.ImageView { public AppCompatImageView(Context c) : base(c) { } public AppCompatImageView(Context c, IAttributeSet a) : base(c, a) { } }
-    public class SwitchCompat : Android.Widget.CompoundButton { public SwitchCompat(Context c) : base(c) { } public SwitchCompat(Context c, IAttributeSet a) : base(c, a) { } }
 }
 
 namespace AndroidX.CardView.Widget
 {
     public class CardView : Android.Widget.FrameLayout
     {
-        public CardView(Context c) : base(c) { }
         public CardView(Context c, IAttributeSet a) : base(c, a) { }
-        public void SetCardBackgroundColor(Android.Graphics.Color color) => SetBackgroundColor(color);
-        public float Radius { get; set; }
-        public float CardElevation { get; set; }
     }
-}
-
-namespace AndroidX.ConstraintLayout.Widget
-{
-    public class ConstraintLayout : Android.Views.ViewGroup { public ConstraintLayout(Context c) : base(c) { } public ConstraintLayout(Context c, IAttributeSet a) : base(c, a) { } }
 }
 
 namespace AndroidX.CoordinatorLayout.Widget
 {
-    public class CoordinatorLayout : Android.Views.ViewGroup { public CoordinatorLayout(Context c) : base(c) { } public CoordinatorLayout(Context c, IAttributeSet a) : base(c, a) { } }
+    public class CoordinatorLayout : Android.Views.ViewGroup { public CoordinatorLayout(Context c, IAttributeSet a) : base(c, a) { } }
 }
 
 namespace Google.Android.Material.FloatingActionButton
 {
     public class FloatingActionButton : global::Android.Widget.ImageButton
     {
-        public FloatingActionButton(Context c) : base(c) { }
         public FloatingActionButton(Context c, IAttributeSet a) : base(c, a) { }
-        public void Show() => Visibility = global::Android.Views.ViewStates.Visible;
-        public void Hide() => Visibility = global::Android.Views.ViewStates.Gone;
     }
 }
 
@@ -329,12 +241,9 @@ namespace Google.Android.Material.TextField
 {
     public class TextInputLayout : global::Android.Widget.LinearLayout
     {
-        public TextInputLayout(Context c) : base(c) { }
         public TextInputLayout(Context c, IAttributeSet a) : base(c, a) { }
         public string Hint { get; set; }
-        public string Error { get; set; }
         public override void ApplyAttributes(AttributeSet attrs) { base.ApplyAttributes(attrs); Hint = attrs.Text("hint"); }
         public override string Describe() => Hint == null ? null : "hint \"" + Hint + "\"";
     }
-    public class TextInputEditText : global::Android.Widget.EditText { public TextInputEditText(Context c) : base(c) { } public TextInputEditText(Context c, IAttributeSet a) : base(c, a) { } }
 }

@@ -17,7 +17,7 @@ using AndroidX.RecyclerView.Widget;
 
 namespace Device
 {
-    public sealed class Device : IDisposable
+    public sealed class Device
     {
         private static readonly CultureInfo Invariant = CultureInfo.InvariantCulture;
         private Servers.TrafficServer server;
@@ -38,7 +38,6 @@ namespace Device
             GalaSoft.MvvmLight.Ioc.SimpleIoc.Default.Register<Traffic_Assistant.ViewModel.MainViewModel>();
             Xamarin.Google.Android.Play.Core.Review.ReviewManagerFactory.Requests.Clear();
             Xamarin.Google.UserMesssagingPlatform.ConsentForm.Requests.Clear();
-            Android.Gms.Maps.MapsHost.Register();
             AndroidX.Work.WorkCommands.Install();
             server = Servers.TrafficServer.Start();
             var prefs = PreferenceManager.GetDefaultSharedPreferences(Phone.Application).Edit();
@@ -324,7 +323,5 @@ namespace Device
             server?.Stop();
             server = null;
         }
-
-        public void Dispose() => Quit();
     }
 }

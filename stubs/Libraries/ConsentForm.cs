@@ -6,10 +6,9 @@ namespace Xamarin.Google.UserMesssagingPlatform
 {
     public class ConsentInformation
     {
-        public static class ConsentStatus { public const int Unknown = 0, NotRequired = 1, Required = 2, Obtained = 3; }
+        public static class ConsentStatus { public const int Required = 2, Obtained = 3; }
         public static ConsentInformation Instance { get; } = new ConsentInformation();
         public bool IsUserInEeaOrUnknown => true;
-        public bool IsConsentFormAvailable => true;
         public int CurrentConsentStatus { get; internal set; } = ConsentStatus.Required;
     }
 

@@ -1,30 +1,22 @@
-// Stand-in for Plugin.InAppBilling (Google Play billing): the store answers unpaid (no purchases; a purchase attempt is
-// cancelled) unless a test sets the user's purchases with InAppBillingImplementation.SetPurchasesForTest.
+// Stand-in for Plugin.InAppBilling (Google Play billing): the store answers unpaid (no purchases) unless a test sets the
+// user's purchases with InAppBillingImplementation.SetPurchasesForTest.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Android.Host;
 
 namespace Plugin.InAppBilling
 {
-    public enum ItemType { InAppPurchase, Subscription }
-    public enum PurchaseState { Purchased, Canceled, Refunded, Purchasing, Failed, Restored, Deferred, FreeTrial, PaymentPending, Pending, Unknown }
-    public enum ConsumptionState { NoYetConsumed, Consumed }
-    public enum PurchaseError { BillingUnavailable, DeveloperError, ItemUnavailable, GeneralError, UserCancelled, AppStoreUnavailable, PaymentNotAllowed, PaymentInvalid, InvalidProduct, ProductRequestFailed, RestoreFailed, ServiceUnavailable, AlreadyOwned, NotOwned, FeatureNotSupported, ServiceDisconnected, ServiceTimeout }
+    public enum ItemType { InAppPurchase }
+    public enum PurchaseState { Purchased, Refunded }
+    public enum PurchaseError { NotOwned, ServiceDisconnected }
 
     public class InAppBillingPurchase
     {
-        public string Id { get; set; }
-        public DateTime TransactionDateUtc { get; set; }
         public string ProductId { get; set; }
-        public bool AutoRenewing { get; set; }
         public string PurchaseToken { get; set; }
         public PurchaseState State { get; set; }
-        public ConsumptionState ConsumptionState { get; set; }
         public bool IsAcknowledged { get; set; }
-        public string Payload { get; set; }
-        public override string ToString() => $"{ProductId} {State}{(IsAcknowledged ? " acknowledged" : "")}";
     }
 
     public class InAppBillingPurchaseException : Exception
@@ -33,19 +25,16 @@ namespace Plugin.InAppBilling
         public PurchaseError PurchaseError { get; }
     }
 
-    public interface IInAppBilling : IDisposable
+    public interface IInAppBilling
     {
-        bool IsConnected { get; }
         Task<bool> ConnectAsync(bool enablePendingPurchases = true);
         Task DisconnectAsync();
         Task<IEnumerable<InAppBillingPurchase>> GetPurchasesAsync(ItemType itemType);
-        Task<InAppBillingPurchase> PurchaseAsync(string productId, ItemType itemType, string obfuscatedAccountId = null, string obfuscatedProfileId = null);
         Task<bool> AcknowledgePurchaseAsync(string purchaseToken);
     }
 
     public static class CrossInAppBilling
     {
-        public static bool IsSupported => true;
         public static IInAppBilling Current { get; } = new InAppBillingImplementation();
     }
 
@@ -77,16 +66,6 @@ namespace Plugin.InAppBilling
             return Task.FromResult<IEnumerable<InAppBillingPurchase>>(Owned);
         }
 
-        /// <summary>Returns the user's purchase of that product when a test set one; otherwise the purchase is cancelled, as when the user backs out.</summary>
-        public Task<InAppBillingPurchase> PurchaseAsync(string productId, ItemType itemType, string obfuscatedAccountId = null, string obfuscatedProfileId = null)
-        {
-            EnsureConnected();
-            var owned = Owned.FirstOrDefault(p => p.ProductId == productId);
-            Phone.Log("I", "InAppBilling", "purchase " + productId + ": " + (owned != null ? owned.State.ToString() : "cancelled"));
-            if (owned == null) throw new InAppBillingPurchaseException(PurchaseError.UserCancelled, "Purchase of " + productId + " was cancelled");
-            return Task.FromResult(owned);
-        }
-
         public Task<bool> AcknowledgePurchaseAsync(string purchaseToken)
         {
             EnsureConnected();
@@ -95,7 +74,5 @@ namespace Plugin.InAppBilling
             owned.IsAcknowledged = true;
             return Task.FromResult(true);
         }
-
-        public void Dispose() => IsConnected = false;
     }
 }

@@ -1,7 +1,6 @@
 // Stand-in for MvvmLight (GalaSoft.MvvmLight): observable objects, relay commands, SimpleIoc, and the Android
 // binding helpers (SetBinding that follows the source path's property changes, GetAdapter over a list or collection).
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.ComponentModel;
@@ -19,20 +18,9 @@ namespace GalaSoft.MvvmLight
     public class ObservableObject : INotifyPropertyChanged
     {
         public event PropertyChangedEventHandler PropertyChanged;
-        protected PropertyChangedEventHandler PropertyChangedHandler => PropertyChanged;
 
         public virtual void RaisePropertyChanged([CallerMemberName] string propertyName = null) =>
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-
-        protected bool Set<T>(string propertyName, ref T field, T newValue)
-        {
-            if (EqualityComparer<T>.Default.Equals(field, newValue)) return false;
-            field = newValue;
-            RaisePropertyChanged(propertyName);
-            return true;
-        }
-
-        protected bool Set<T>(ref T field, T newValue, [CallerMemberName] string propertyName = null) => Set(propertyName, ref field, newValue);
     }
 
     public abstract class ViewModelBase : ObservableObject { }
@@ -40,24 +28,20 @@ namespace GalaSoft.MvvmLight
 
 namespace GalaSoft.MvvmLight.Command
 {
-    public class RelayCommand : System.Windows.Input.ICommand
+    public class RelayCommand
     {
         private readonly Action execute;
         private readonly Func<bool> canExecute;
         public RelayCommand(Action execute, Func<bool> canExecute = null) { this.execute = execute ?? throw new ArgumentNullException(nameof(execute)); this.canExecute = canExecute; }
-        public event EventHandler CanExecuteChanged;
-        public void RaiseCanExecuteChanged() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
         public bool CanExecute(object parameter) => canExecute == null || canExecute();
         public virtual void Execute(object parameter) { if (CanExecute(parameter)) execute(); }
     }
 
-    public class RelayCommand<T> : System.Windows.Input.ICommand
+    public class RelayCommand<T>
     {
         private readonly Action<T> execute;
         private readonly Func<T, bool> canExecute;
         public RelayCommand(Action<T> execute, Func<T, bool> canExecute = null) { this.execute = execute ?? throw new ArgumentNullException(nameof(execute)); this.canExecute = canExecute; }
-        public event EventHandler CanExecuteChanged;
-        public void RaiseCanExecuteChanged() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
 
         public bool CanExecute(object parameter)
         {
@@ -95,17 +79,7 @@ namespace GalaSoft.MvvmLight.Ioc
                 classes[typeof(TInterface)] = typeof(TClass);
             }
         }
-        public void Register<TClass>(Func<TClass> factory) where TClass : class
-        {
-            lock (classes)
-            {
-                if (classes.ContainsKey(typeof(TClass)) || factories.ContainsKey(typeof(TClass))) throw new InvalidOperationException("There is already a factory registered for " + typeof(TClass).FullName);
-                factories[typeof(TClass)] = factory;
-            }
-        }
-        public bool IsRegistered<T>() { lock (classes) return classes.ContainsKey(typeof(T)) || factories.ContainsKey(typeof(T)); }
         public void Unregister<TClass>() where TClass : class { lock (classes) { classes.Remove(typeof(TClass)); factories.Remove(typeof(TClass)); instances.Remove(typeof(TClass)); } }
-        public void Reset() { lock (classes) { classes.Clear(); factories.Clear(); instances.Clear(); } }
 
         public object GetInstance(Type serviceType)
         {
@@ -135,7 +109,7 @@ namespace GalaSoft.MvvmLight.Ioc
 
 namespace GalaSoft.MvvmLight.Helpers
 {
-    public enum BindingMode { Default = 0, OneTime = 1, OneWay = 2, TwoWay = 3 }
+    public enum BindingMode { Default = 0, OneTime = 1, TwoWay = 3 }
 
     public abstract class Binding
     {
@@ -169,9 +143,7 @@ namespace GalaSoft.MvvmLight.Helpers
             else { var compiled = Expression.Lambda<Func<object>>(Expression.Convert(body, typeof(object))).Compile(); root = compiled; }
             members = chain.ToArray();
         }
-        public string Text => string.Join(".", members.Select(m => m.Name));
         public string Leaf => members[^1].Name;
-        public Type LeafType => members[^1] is PropertyInfo p ? p.PropertyType : ((FieldInfo)members[^1]).FieldType;
 
         private static object Get(MemberInfo member, object owner) => member is PropertyInfo p ? p.GetValue(owner) : ((FieldInfo)member).GetValue(owner);
         private static bool IsStatic(MemberInfo member) => member is PropertyInfo p ? p.GetMethod.IsStatic : ((FieldInfo)member).IsStatic;
@@ -227,15 +199,11 @@ namespace GalaSoft.MvvmLight.Helpers
     {
         private readonly PropertyPath source, target;
         private Func<TSource, TTarget> toTarget;
-        private Func<TTarget, TSource> toSource;
-        private Action sourceChanged;
         private Action unhookSource, unhookTarget;
         private bool detached, updating;
 
         public TSource FallbackValue { get; set; }
         public TSource TargetNullValue { get; set; }
-        public string SourcePath => source.Text;
-        public string TargetPath => target?.Text;
         public TSource Value { get; private set; }
         public event EventHandler ValueChanged;
 
@@ -286,7 +254,6 @@ namespace GalaSoft.MvvmLight.Helpers
                 try { target.Set(converted); } finally { updating = false; }
             }
             ValueChanged?.Invoke(this, EventArgs.Empty);
-            sourceChanged?.Invoke();
         }
 
         private bool TryConvert(TSource value, out TTarget converted)
@@ -300,8 +267,6 @@ namespace GalaSoft.MvvmLight.Helpers
         }
 
         public Binding<TSource, TTarget> ConvertSourceToTarget(Func<TSource, TTarget> convert) { toTarget = convert; ForceUpdateValueFromSourceToTarget(); return this; }
-        public Binding<TSource, TTarget> ConvertTargetToSource(Func<TTarget, TSource> convert) { toSource = convert; return this; }
-        public Binding<TSource, TTarget> WhenSourceChanges(Action callback) { sourceChanged = callback; if (!detached) callback(); return this; }
 
         public override void ForceUpdateValueFromSourceToTarget() => Update();
 
@@ -309,7 +274,7 @@ namespace GalaSoft.MvvmLight.Helpers
         {
             if (detached || target == null || !target.TryGet(out var raw)) return;
             var value = raw == null ? default : (TTarget)raw;
-            object back = toSource != null ? toSource(value) : value is TSource s ? s : typeof(TSource) == typeof(string) ? Convert.ToString(value) : Convert.ChangeType(value, typeof(TSource));
+            object back = value is TSource s ? s : typeof(TSource) == typeof(string) ? Convert.ToString(value) : Convert.ChangeType(value, typeof(TSource));
             source.Set(back);
         }
 
@@ -331,11 +296,6 @@ namespace GalaSoft.MvvmLight.Helpers
         public static Binding<TSource, TTarget> SetBinding<TSource, TTarget>(this object source, Expression<Func<TSource>> sourcePropertyExpression,
             Expression<Func<TTarget>> targetPropertyExpression, BindingMode mode = BindingMode.Default, TSource fallbackValue = default, TSource targetNullValue = default) =>
             new Binding<TSource, TTarget>(sourcePropertyExpression, targetPropertyExpression, mode, fallbackValue, targetNullValue);
-
-        /// <summary>A binding without target, to follow the source path with WhenSourceChanges.</summary>
-        public static Binding<TSource, TSource> SetBinding<TSource>(this object source, Expression<Func<TSource>> sourcePropertyExpression,
-            BindingMode mode = BindingMode.Default, TSource fallbackValue = default, TSource targetNullValue = default) =>
-            new Binding<TSource, TSource>(sourcePropertyExpression, null, mode, fallbackValue, targetNullValue);
     }
 
     /// <summary>What a Java-side adapter hands out for a managed item (Xamarin's JavaObject): the item is in Instance.</summary>
@@ -343,7 +303,6 @@ namespace GalaSoft.MvvmLight.Helpers
     {
         public JavaObjectHolder(object instance) { Instance = instance; }
         public object Instance { get; }
-        public override string ToString() => Instance?.ToString();
     }
 
     /// <summary>A list adapter over a list or collection whose rows come from a template delegate; follows the collection's changes.</summary>
@@ -377,8 +336,5 @@ namespace GalaSoft.MvvmLight.Helpers
     {
         public static ObservableAdapter<T> GetAdapter<T>(this IList<T> list, Func<int, T, View, View> getTemplateDelegate) =>
             new ObservableAdapter<T> { DataSource = list, GetTemplateDelegate = getTemplateDelegate };
-
-        public static ObservableAdapter<T> GetAdapter<T>(this System.Collections.ObjectModel.ObservableCollection<T> collection, Func<int, T, View, View> getTemplateDelegate) =>
-            new ObservableAdapter<T> { DataSource = collection, GetTemplateDelegate = getTemplateDelegate };
     }
 }

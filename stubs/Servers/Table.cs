@@ -23,7 +23,6 @@ namespace Servers
 
     public class Place
     {
-        public string Name { get; set; }
         public string Street { get; set; }
         public string Number { get; set; } = "";
         public string PostalCode { get; set; }

@@ -129,7 +129,6 @@ namespace Servers
                 new XElement("currentTravelTime", (int)Math.Round(len / (road.CurrentKmh / 3.6))),
                 new XElement("freeFlowTravelTime", (int)Math.Round(len / (road.FreeFlowKmh / 3.6))),
                 new XElement("confidence", F(road.Confidence)),
-                new XElement("roadClosure", road.Incident == "ROAD_CLOSURE" ? "true" : "false"),
                 new XElement("coordinates", points.Select(c => new XElement("coordinate", new XElement("latitude", F(c[0])), new XElement("longitude", F(c[1])))))));
         }
 
@@ -158,7 +157,7 @@ namespace Servers
         {
             var p = LatLon(latlng);
             if (p == null)
-                return (400, new XElement("GeocodeResponse", new XElement("status", "INVALID_REQUEST"), new XElement("error_message", "Invalid request. Invalid 'latlng' parameter.")));
+                return (400, new XElement("GeocodeResponse", new XElement("status", "INVALID_REQUEST")));
             var place = Table.Places.OrderBy(x => Geo.Meters(p, x.Point)).First();
             string number = Table.Roads.FirstOrDefault(r => r.Name == place.Street)?.Number;
             XElement Component(string longName, string shortName, params string[] types) =>

@@ -16,15 +16,11 @@ namespace Android.Gms.Maps
     {
         internal static readonly List<GoogleMap> LiveMaps = new List<GoogleMap>();
 
-        /// <summary>Called by the Device at boot: loads this assembly (so layouts find MapView) and registers Context.LocationService.</summary>
-        public static void Register() => Phone.Services[Context.LocationService] = _ => LocationManager.Instance;
-
-        /// <summary>Called by the Device after `gps`: maps showing my location and location listeners get the new fix.</summary>
+        /// <summary>Called by the Device after `gps`: maps showing my location get the new fix.</summary>
         public static void LocationChanged()
         {
             if (Phone.Location == null) return;
             lock (LiveMaps) foreach (var map in LiveMaps.ToList()) if (map.MyLocationEnabled) map.PostMyLocation();
-            LocationManager.Instance.LocationChanged();
         }
 
         /// <summary>A fresh fix at the device's location, or null when it has none.</summary>

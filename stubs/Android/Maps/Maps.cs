@@ -22,18 +22,14 @@ namespace Android.Gms.Maps
     public class MapView : FrameLayout
     {
         private GoogleMap map;
-        public MapView(Context context) : base(context) { Height = 1600; }
         public MapView(Context context, IAttributeSet attrs) : base(context, attrs) { Height = 1600; }
         internal GoogleMap Map => map;
         internal bool Destroyed { get; private set; }
 
         public void OnCreate(Bundle savedInstanceState) { Destroyed = false; }
-        public void OnStart() { }
         public void OnResume() { }
         public void OnPause() { }
-        public void OnStop() { }
         public void OnLowMemory() { }
-        public void OnSaveInstanceState(Bundle outState) { }
         public void OnDestroy()
         {
             Destroyed = true;
@@ -55,22 +51,8 @@ namespace Android.Gms.Maps
         public override string Describe() => map == null ? null : $"{map.CameraPosition}, {map.Markers.Count} markers, {map.Polylines.Count} polylines";
     }
 
-    public sealed class UiSettings : Java.Lang.Object
-    {
-        public bool ZoomControlsEnabled { get; set; }
-        public bool CompassEnabled { get; set; } = true;
-        public bool MyLocationButtonEnabled { get; set; } = true;
-        public bool MapToolbarEnabled { get; set; } = true;
-        public bool ScrollGesturesEnabled { get; set; } = true;
-        public bool ZoomGesturesEnabled { get; set; } = true;
-        public bool RotateGesturesEnabled { get; set; } = true;
-        public bool TiltGesturesEnabled { get; set; } = true;
-        public void SetAllGesturesEnabled(bool enabled) => ScrollGesturesEnabled = ZoomGesturesEnabled = RotateGesturesEnabled = TiltGesturesEnabled = enabled;
-    }
-
     public sealed class GoogleMap : Java.Lang.Object
     {
-        public const int MapTypeNone = 0, MapTypeNormal = 1, MapTypeSatellite = 2, MapTypeTerrain = 3, MapTypeHybrid = 4;
         private const int ReasonDeveloperAnimation = 3;
         private readonly List<Marker> markers = new List<Marker>();
         private readonly List<Polyline> polylines = new List<Polyline>();
@@ -89,17 +71,13 @@ namespace Android.Gms.Maps
         public float MaxZoomLevel => 21;
         public float MinZoomLevel => 2;
         public Projection Projection => new Projection(CameraPosition, View.Width, View.Height);
-        public UiSettings UiSettings { get; } = new UiSettings();
-        public int MapType { get; set; } = MapTypeNormal;
         public bool TrafficEnabled { get; set; }
-        public bool BuildingsEnabled { get; set; } = true;
         /// <summary>Shows the blue dot; the map then reports the device's fixes through MyLocationChange.</summary>
         public bool MyLocationEnabled
         {
             get => myLocationEnabled;
             set { bool was = myLocationEnabled; myLocationEnabled = value; if (value && !was) PostMyLocation(); }
         }
-        public Android.Locations.Location MyLocation => myLocationEnabled ? MapsHost.Fix("fused") : null;
 
         public event EventHandler<MapClickEventArgs> MapClick;
         public event EventHandler<MapLongClickEventArgs> MapLongClick;
@@ -127,9 +105,7 @@ namespace Android.Gms.Maps
 
         public void MoveCamera(CameraUpdate update) => Move(update, null);
         public void AnimateCamera(CameraUpdate update) => Move(update, null);
-        public void AnimateCamera(CameraUpdate update, ICancelableCallback callback) => Move(update, callback);
         public void AnimateCamera(CameraUpdate update, int durationMs, ICancelableCallback callback) => Move(update, callback);
-        public void StopAnimation() => moveSerial++;
 
         /// <summary>The camera takes its new place at once; the move's events and the callback's OnFinish follow on the UI queue
         /// (OnCancel instead when another move came first).</summary>
@@ -179,8 +155,8 @@ namespace Android.Gms.Maps
             public Marker Marker { get; }
         }
         public class PolylineClickEventArgs : EventArgs { public PolylineClickEventArgs(Polyline polyline) { Polyline = polyline; } public Polyline Polyline { get; } }
-        public class MarkerDragStartEventArgs : EventArgs { public MarkerDragStartEventArgs(Marker marker) { Marker = marker; } public Marker Marker { get; } }
-        public class MarkerDragEndEventArgs : EventArgs { public MarkerDragEndEventArgs(Marker marker) { Marker = marker; } public Marker Marker { get; } }
+        public class MarkerDragStartEventArgs : EventArgs { }
+        public class MarkerDragEndEventArgs : EventArgs { }
         public class MyLocationChangeEventArgs : EventArgs { public MyLocationChangeEventArgs(Android.Locations.Location location) { Location = location; } public Android.Locations.Location Location { get; } }
         public class CameraMoveStartedEventArgs : EventArgs { public CameraMoveStartedEventArgs(int reason) { Reason = reason; } public int Reason { get; } }
     }
@@ -203,11 +179,7 @@ namespace Android.Gms.Maps
         public static CameraUpdate NewLatLng(LatLng target) => With(c => new CameraPosition(target, c.Zoom, c.Tilt, c.Bearing));
         public static CameraUpdate NewLatLngZoom(LatLng target, float zoom) => With(c => new CameraPosition(target, zoom, c.Tilt, c.Bearing));
         public static CameraUpdate ZoomTo(float zoom) => With(c => new CameraPosition(c.Target, zoom, c.Tilt, c.Bearing));
-        public static CameraUpdate ZoomBy(float amount) => With(c => new CameraPosition(c.Target, c.Zoom + amount, c.Tilt, c.Bearing));
-        public static CameraUpdate ZoomIn() => ZoomBy(1);
-        public static CameraUpdate ZoomOut() => ZoomBy(-1);
         public static CameraUpdate NewLatLngBounds(LatLngBounds bounds, int padding) => new CameraUpdate(map => Fit(bounds, map.View.Width, map.View.Height, padding));
-        public static CameraUpdate NewLatLngBounds(LatLngBounds bounds, int width, int height, int padding) => new CameraUpdate(_ => Fit(bounds, width, height, padding));
 
         /// <summary>The largest zoom at which the bounds fit the view inside the padding, centred on them.</summary>
         private static CameraPosition Fit(LatLngBounds bounds, int width, int height, int padding)
@@ -241,9 +213,5 @@ namespace Android.Gms.Maps
         public Point ToScreenLocation(LatLng location) => new Point(
             (int)Math.Round(width / 2.0 + (WorldX(location.Longitude) - WorldX(camera.Target.Longitude)) * Scale),
             (int)Math.Round(height / 2.0 + (WorldY(location.Latitude) - WorldY(camera.Target.Latitude)) * Scale));
-
-        public LatLng FromScreenLocation(Point point) => FromWorld(
-            WorldX(camera.Target.Longitude) + (point.X - width / 2.0) / Scale,
-            WorldY(camera.Target.Latitude) + (point.Y - height / 2.0) / Scale);
     }
 }

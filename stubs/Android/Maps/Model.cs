@@ -17,8 +17,6 @@ namespace Android.Gms.Maps.Model
         }
         public double Latitude { get; }
         public double Longitude { get; }
-        public override bool Equals(object obj) => obj is LatLng o && o.Latitude == Latitude && o.Longitude == Longitude;
-        public override int GetHashCode() => HashCode.Combine(Latitude, Longitude);
         public override string ToString() => Latitude.ToString("F5", CultureInfo.InvariantCulture) + "," + Longitude.ToString("F5", CultureInfo.InvariantCulture);
     }
 
@@ -27,19 +25,6 @@ namespace Android.Gms.Maps.Model
         public LatLngBounds(LatLng southwest, LatLng northeast) { Southwest = southwest; Northeast = northeast; }
         public LatLng Southwest { get; }
         public LatLng Northeast { get; }
-        public LatLng Center => new LatLng((Southwest.Latitude + Northeast.Latitude) / 2, (Southwest.Longitude + Northeast.Longitude) / 2);
-        public bool Contains(LatLng p) => p.Latitude >= Southwest.Latitude && p.Latitude <= Northeast.Latitude && p.Longitude >= Southwest.Longitude && p.Longitude <= Northeast.Longitude;
-
-        public sealed class Builder : Java.Lang.Object
-        {
-            private readonly List<LatLng> points = new List<LatLng>();
-            public Builder Include(LatLng point) { points.Add(point); return this; }
-            public LatLngBounds Build()
-            {
-                if (points.Count == 0) throw new Java.Lang.IllegalStateException("no included points");
-                return new LatLngBounds(new LatLng(points.Min(p => p.Latitude), points.Min(p => p.Longitude)), new LatLng(points.Max(p => p.Latitude), points.Max(p => p.Longitude)));
-            }
-        }
     }
 
     public sealed class CameraPosition : Java.Lang.Object
@@ -49,20 +34,16 @@ namespace Android.Gms.Maps.Model
         public float Zoom { get; }
         public float Tilt { get; }
         public float Bearing { get; }
-        public static CameraPosition FromLatLngZoom(LatLng target, float zoom) => new CameraPosition(target, zoom, 0, 0);
         public override string ToString() => Target + " zoom " + Zoom.ToString("F1", CultureInfo.InvariantCulture);
 
         public sealed class Builder : Java.Lang.Object
         {
             private LatLng target = new LatLng(0, 0);
-            private float zoom, tilt, bearing;
+            private float zoom;
             public Builder() { }
-            public Builder(CameraPosition from) { target = from.Target; zoom = from.Zoom; tilt = from.Tilt; bearing = from.Bearing; }
             public Builder Target(LatLng value) { target = value; return this; }
             public Builder Zoom(float value) { zoom = value; return this; }
-            public Builder Tilt(float value) { tilt = value; return this; }
-            public Builder Bearing(float value) { bearing = value; return this; }
-            public CameraPosition Build() => new CameraPosition(target, zoom, tilt, bearing);
+            public CameraPosition Build() => new CameraPosition(target, zoom, 0, 0);
         }
     }
 
@@ -80,11 +61,8 @@ namespace Android.Gms.Maps.Model
 
     public static class BitmapDescriptorFactory
     {
-        public const float HueRed = 0, HueOrange = 30, HueYellow = 60, HueGreen = 120, HueCyan = 180, HueAzure = 210, HueBlue = 240, HueViolet = 270, HueMagenta = 300, HueRose = 330;
+        public const float HueRed = 0;
         public static BitmapDescriptor FromBitmap(Bitmap image) => new BitmapDescriptor(image, 0, HueRed);
-        public static BitmapDescriptor FromResource(int resourceId) => new BitmapDescriptor(null, resourceId, HueRed);
-        public static BitmapDescriptor DefaultMarker() => new BitmapDescriptor(null, 0, HueRed);
-        public static BitmapDescriptor DefaultMarker(float hue) => new BitmapDescriptor(null, 0, hue);
     }
 
     public sealed class MarkerOptions : Java.Lang.Object
@@ -103,15 +81,10 @@ namespace Android.Gms.Maps.Model
         public bool IsFlat { get; private set; }
         public MarkerOptions SetPosition(LatLng position) { Position = position; return this; }
         public MarkerOptions SetTitle(string title) { Title = title; return this; }
-        public MarkerOptions SetSnippet(string snippet) { Snippet = snippet; return this; }
         public MarkerOptions SetIcon(BitmapDescriptor icon) { Icon = icon; return this; }
         public MarkerOptions Anchor(float u, float v) { AnchorU = u; AnchorV = v; return this; }
         public MarkerOptions SetRotation(float rotation) { Rotation = rotation; return this; }
         public MarkerOptions InvokeZIndex(float zIndex) { ZIndex = zIndex; return this; }
-        public MarkerOptions SetAlpha(float alpha) { Alpha = alpha; return this; }
-        public MarkerOptions Visible(bool visible) { IsVisible = visible; return this; }
-        public MarkerOptions Draggable(bool draggable) { IsDraggable = draggable; return this; }
-        public MarkerOptions Flat(bool flat) { IsFlat = flat; return this; }
     }
 
     public sealed class Marker : Java.Lang.Object
@@ -141,10 +114,6 @@ namespace Android.Gms.Maps.Model
         public bool Flat { get; set; }
         public Java.Lang.Object Tag { get; set; }
         public bool IsInfoWindowShown => map.InfoWindowMarker == this;
-        public void SetIcon(BitmapDescriptor icon) => Icon = icon;
-        public void SetAnchor(float u, float v) { AnchorU = u; AnchorV = v; }
-        public void ShowInfoWindow() => map.ShowInfoWindow(this);
-        public void HideInfoWindow() { if (IsInfoWindowShown) map.ShowInfoWindow(null); }
         public void Remove() => map.Remove(this);
     }
 
@@ -159,14 +128,10 @@ namespace Android.Gms.Maps.Model
         public bool IsVisible { get; private set; } = true;
         public bool IsGeodesic { get; private set; }
         public PolylineOptions Add(LatLng point) { points.Add(point); return this; }
-        public PolylineOptions Add(params LatLng[] more) { points.AddRange(more); return this; }
-        public PolylineOptions AddAll(IEnumerable<LatLng> more) { points.AddRange(more); return this; }
         public PolylineOptions InvokeColor(int color) { Color = color; return this; }
         public PolylineOptions InvokeWidth(float width) { Width = width; return this; }
         public PolylineOptions InvokeZIndex(float zIndex) { ZIndex = zIndex; return this; }
         public PolylineOptions Clickable(bool clickable) { IsClickable = clickable; return this; }
-        public PolylineOptions Visible(bool visible) { IsVisible = visible; return this; }
-        public PolylineOptions Geodesic(bool geodesic) { IsGeodesic = geodesic; return this; }
     }
 
     public sealed class Polyline : Java.Lang.Object
@@ -189,7 +154,6 @@ namespace Android.Gms.Maps.Model
         public bool Clickable { get; set; }
         public bool Visible { get; set; }
         public bool Geodesic { get; set; }
-        public Java.Lang.Object Tag { get; set; }
         public void Remove() => map.Remove(this);
     }
 

@@ -10,20 +10,20 @@ using AndroidX.Work;
 
 namespace Android.App
 {
-    public enum NotificationImportance { Unspecified = -1000, None = 0, Min = 1, Low = 2, Default = 3, High = 4, Max = 5 }
-    public enum NotificationVisibility { Secret = -1, Private = 0, Public = 1 }
+    public enum NotificationImportance { High = 4 }
+    public enum NotificationVisibility { Public = 1 }
 
     [Flags]
     public enum PendingIntentFlags
     {
-        OneShot = 0x40000000, NoCreate = 0x20000000, CancelCurrent = 0x10000000, UpdateCurrent = 0x08000000,
+        NoCreate = 0x20000000, CancelCurrent = 0x10000000, UpdateCurrent = 0x08000000,
         Immutable = 0x04000000, Mutable = 0x02000000
     }
 
     /// <summary>An intent to be sent later on the app's behalf: tokens are shared by equal intents, as on Android.</summary>
     public sealed class PendingIntent : Java.Lang.Object
     {
-        private enum Kind { Activity, Broadcast, Service }
+        private enum Kind { Activity, Broadcast }
         private static readonly PerBoot<Dictionary<string, PendingIntent>> tokens = new PerBoot<Dictionary<string, PendingIntent>>(() => new Dictionary<string, PendingIntent>());
         private readonly Kind kind;
         private readonly Context context;
@@ -34,7 +34,6 @@ namespace Android.App
 
         public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => Get(Kind.Activity, context, requestCode, intent, flags);
         public static PendingIntent GetBroadcast(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => Get(Kind.Broadcast, context, requestCode, intent, flags);
-        public static PendingIntent GetService(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => Get(Kind.Service, context, requestCode, intent, flags);
 
         private static PendingIntent Get(Kind kind, Context context, int requestCode, Intent intent, PendingIntentFlags flags)
         {
@@ -71,8 +70,6 @@ namespace Android.App
             if (Thread.CurrentThread == Phone.Ui.Thread) Deliver(); else Phone.Ui.Post(_ => Deliver(), null);
             return intent;
         }
-
-        public override string ToString() => $"PendingIntent {{ {kind.ToString().ToLowerInvariant()} {Intent} }}";
     }
 
     public class NotificationChannel : Java.Lang.Object
@@ -85,8 +82,6 @@ namespace Android.App
         public NotificationVisibility LockscreenVisibility { get; set; }
         public void EnableVibration(bool vibration) => this.vibration = vibration;
         public void EnableLights(bool lights) => this.lights = lights;
-        public bool ShouldVibrate() => vibration;
-        public bool ShouldShowLights() => lights;
     }
 
     public class Notification : Java.Lang.Object
@@ -178,18 +173,14 @@ namespace AndroidX.Core.App
                 var n = new Notification { ChannelId = channelId, Icon = icon, ContentIntent = contentIntent, Actions = actions.ToArray() };
                 n.Extras.PutString(Notification.ExtraTitle, title);
                 n.Extras.PutString(Notification.ExtraText, text);
-                if (style is BigTextStyle big) n.Extras.PutString(Notification.ExtraBigText, big.Text ?? text);
+                if (style is BigTextStyle) n.Extras.PutString(Notification.ExtraBigText, text);
                 return n;
             }
         }
 
         public abstract class Style : Java.Lang.Object { }
 
-        public class BigTextStyle : Style
-        {
-            internal string Text;
-            public BigTextStyle BigText(string text) { Text = text; return this; }
-        }
+        public class BigTextStyle : Style { }
 
         public class Action : Notification.Action
         {

@@ -16,7 +16,6 @@ namespace Android.App
 {
     public abstract class Service : ContextWrapper
     {
-        protected Service() : base(Phone.Application) { }
         public virtual void OnCreate() { }
         public virtual void OnDestroy() { }
     }
@@ -26,7 +25,6 @@ namespace Android.App.Job
 {
     public sealed class JobParameters : Java.Lang.Object
     {
-        internal JobParameters(int jobId) { JobId = jobId; }
         public int JobId { get; }
     }
 
@@ -69,7 +67,6 @@ namespace Android.Widget
         public void SetImageViewResource(int viewId, int srcId) => Set(viewId, "image", srcId);
         public void SetImageViewBitmap(int viewId, Bitmap bitmap) => Set(viewId, "bitmap", bitmap);
         public void SetViewVisibility(int viewId, ViewStates visibility) => Set(viewId, "visibility", visibility);
-        public void SetOnClickPendingIntent(int viewId, PendingIntent pendingIntent) => Set(viewId, "click", pendingIntent);
         public void SetPendingIntentTemplate(int viewId, PendingIntent pendingIntentTemplate) => Set(viewId, "template", pendingIntentTemplate);
         public void SetOnClickFillInIntent(int viewId, Intent fillInIntent) => Set(viewId, "fill-in", new Intent(fillInIntent));
         public void SetRemoteAdapter(int viewId, Intent intent) => Set(viewId, "adapter", new Intent(intent));
@@ -136,8 +133,6 @@ namespace Android.Appwidget
     public class AppWidgetManager : Java.Lang.Object
     {
         public const string ActionAppwidgetUpdate = "android.appwidget.action.APPWIDGET_UPDATE";
-        public const string ExtraAppwidgetId = "appWidgetId";
-        public const string ExtraAppwidgetIds = "appWidgetIds";
         public const string MetaDataAppwidgetProvider = "android.appwidget.provider";
 
         private sealed class Placed { public int Id; public Type Provider; public RemoteViews Views; }
@@ -262,8 +257,7 @@ namespace Android.Appwidget
             if (own)
             {
                 if (row >= 0 && rowViews == null && !widget.Views.LayoutIds().Contains(viewId)) return $"no row {row}";
-                var click = widget.Views.Find<PendingIntent>(viewId, "click");
-                return click == null ? $"{viewIdName}: nothing happens" : "sent " + click.Send(null);
+                return $"{viewIdName}: nothing happens";
             }
             var fillIn = rowViews.Find<Intent>(viewId, "fill-in");
             if (fillIn == null) return $"row {row} {viewIdName}: nothing happens";

@@ -8,7 +8,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Android.Content;
 using Android.Host;
-using AndroidX.Concurrent.Futures;
 using Google.Common.Util.Concurrent;
 using Newtonsoft.Json;
 
@@ -17,7 +16,6 @@ namespace Google.Common.Util.Concurrent
     public interface IListenableFuture
     {
         bool IsDone { get; }
-        bool IsCancelled { get; }
         Java.Lang.Object Get();
     }
 }
@@ -32,8 +30,6 @@ namespace AndroidX.Concurrent.Futures
         {
             internal readonly Future Future = new Future();
             public bool Set(Java.Lang.Object value) => Future.Done.TrySetResult(value);
-            public bool SetException(Java.Lang.Throwable error) => Future.Done.TrySetException(error);
-            public bool SetCancelled() => Future.Done.TrySetCanceled();
         }
 
         public static IListenableFuture GetFuture(IResolver resolver)
@@ -48,7 +44,6 @@ namespace AndroidX.Concurrent.Futures
         {
             internal readonly TaskCompletionSource<Java.Lang.Object> Done = new TaskCompletionSource<Java.Lang.Object>(TaskCreationOptions.RunContinuationsAsynchronously);
             public bool IsDone => Done.Task.IsCompleted;
-            public bool IsCancelled => Done.Task.IsCanceled;
             public Java.Lang.Object Get() => Done.Task.GetAwaiter().GetResult();
         }
     }
@@ -56,9 +51,9 @@ namespace AndroidX.Concurrent.Futures
 
 namespace AndroidX.Work
 {
-    public enum ExistingWorkPolicy { Replace, Keep, Append, AppendOrReplace }
-    public enum ExistingPeriodicWorkPolicy { Replace, Keep, Update }
-    public enum NetworkType { NotRequired, Connected, Unmetered, NotRoaming, Metered }
+    public enum ExistingWorkPolicy { Replace, Keep, Append }
+    public enum ExistingPeriodicWorkPolicy { Keep }
+    public enum NetworkType { NotRequired, Connected }
 
     public sealed class Data : Java.Lang.Object
     {
@@ -66,7 +61,6 @@ namespace AndroidX.Work
         internal readonly Dictionary<string, object> Values;
         internal Data(Dictionary<string, object> values) { Values = values; }
         public int GetInt(string key, int defaultValue) => Values.TryGetValue(key, out var v) ? Convert.ToInt32(v) : defaultValue;
-        public override string ToString() => "Data {" + string.Join(", ", Values.Select(kv => kv.Key + " : " + kv.Value)) + "}";
 
         public sealed class Builder : Java.Lang.Object
         {
@@ -120,7 +114,6 @@ namespace AndroidX.Work
         public sealed class Builder : Builder<Builder, PeriodicWorkRequest>
         {
             public Builder(Type workerClass, TimeSpan repeatInterval) : base(workerClass) { Request.Interval = repeatInterval < MinPeriodicInterval ? MinPeriodicInterval : repeatInterval; }
-            public static Builder From<TWorker>(TimeSpan repeatInterval) where TWorker : ListenableWorker => new Builder(typeof(TWorker), repeatInterval);
         }
     }
 
@@ -145,7 +138,6 @@ namespace AndroidX.Work
             private Result(string kind) { this.kind = kind; }
             public static Result InvokeSuccess() => new Result("Success");
             public static Result InvokeFailure() => new Result("Failure");
-            public static Result InvokeRetry() => new Result("Retry");
             public override string ToString() => kind;
         }
     }
@@ -170,7 +162,6 @@ namespace AndroidX.Work
         internal static WorkManager Instance => instance.Value;
         public static WorkManager GetInstance(Context context) => Instance;
 
-        public void Enqueue(WorkRequest request) => Add(null, request, ExistingWorkPolicy.Append);
         public void EnqueueUniqueWork(string uniqueWorkName, ExistingWorkPolicy policy, OneTimeWorkRequest request) => Add(uniqueWorkName, request, policy);
         public void EnqueueUniquePeriodicWork(string uniqueWorkName, ExistingPeriodicWorkPolicy policy, PeriodicWorkRequest request) =>
             Add(uniqueWorkName, request, policy == ExistingPeriodicWorkPolicy.Keep ? ExistingWorkPolicy.Keep : ExistingWorkPolicy.Replace);
