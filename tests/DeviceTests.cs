@@ -37,6 +37,17 @@ namespace Tests
             return output;
         }
 
+        protected string PreferencesFile => Path.Combine(DataDir, "shared_prefs", "com.company.Traffic_Assistant_preferences.json");
+
+        /// <summary>Prepares the data folder before a first launch: the saved list (the asset, changed by items) and the preferences.</summary>
+        protected void Prepare(Action<JArray> items, string preferences = "{\"FirstLaunchPassed\": true}")
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(PreferencesFile));
+            File.Copy(Path.Combine(AppContext.BaseDirectory, "Assets", "UserData"), Path.Combine(DataDir, "UserData"));
+            if (items != null) EditSavedList(items);
+            File.WriteAllText(PreferencesFile, preferences);
+        }
+
         /// <summary>Changes the saved list while the app is not running.</summary>
         protected void EditSavedList(Action<JArray> edit)
         {
@@ -74,7 +85,7 @@ namespace Tests
             Device.Quit();
             EditSavedList(items => items.RemoveAt(0));
             Start();
-            Assert.Contains("\"LaunchCount\": 2", File.ReadAllText(Path.Combine(DataDir, "shared_prefs", "com.company.Traffic_Assistant_preferences.json")));
+            Assert.Contains("\"LaunchCount\": 2", File.ReadAllText(PreferencesFile));
             screen = Run("screen");
             Assert.Equal(new[] { "itemName TextView \"Ludwigstrasse\"" }, Lines(screen, "itemName"));
         }

@@ -2,7 +2,7 @@ using Xunit;
 
 namespace Tests
 {
-    public class HelpAboutTests : PreparedDeviceTest
+    public class HelpAboutTests : DeviceTest
     {
         [Fact]
         public void HelpPagesFollowTheTabsAndAboutShowsTheVersion()

@@ -5,20 +5,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Prepares the data folder before a launch: the saved list (from the asset) and the default preferences.</summary>
-    public abstract class PreparedDeviceTest : DeviceTest
-    {
-        protected void Prepare(Action<JArray> items, string preferences = "{\"FirstLaunchPassed\": true}")
-        {
-            var list = JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Assets", "UserData")));
-            items?.Invoke((JArray)list["$values"]);
-            Directory.CreateDirectory(Path.Combine(DataDir, "shared_prefs"));
-            File.WriteAllText(Path.Combine(DataDir, "UserData"), list.ToString());
-            File.WriteAllText(Path.Combine(DataDir, "shared_prefs", "com.company.Traffic_Assistant_preferences.json"), preferences);
-        }
-    }
-
-    public class SettingsTests : PreparedDeviceTest
+    public class SettingsTests : DeviceTest
     {
         [Fact]
         public void SettingsChangeTheListAndHoldInTheNextRun()
@@ -79,7 +66,7 @@ namespace Tests
             Assert.Contains("notifyEnable \"Notifications after background checks\" = on (Yes)", settings);
             Assert.Contains("notifyLimit \"Notify when the delay exceeds (percent of free travel time)\" = 50\n", settings);
             Assert.Contains("notifyJam \"Always notify on a traffic jam\" = off (No)\n", settings);
-            var prefs = JObject.Parse(File.ReadAllText(Path.Combine(DataDir, "shared_prefs", "com.company.Traffic_Assistant_preferences.json")));
+            var prefs = JObject.Parse(File.ReadAllText(PreferencesFile));
             Assert.Equal(JTokenType.Integer, prefs["notifyLimit"].Type);
             Assert.Equal("km", (string)prefs["unitSelector"]);
         }
