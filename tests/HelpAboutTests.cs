@@ -33,7 +33,7 @@ namespace Tests
             string intents = Run("intents");
             Assert.Contains("review: review requested", intents);
             Assert.Contains("review: review flow launched", intents);
-            Assert.DoesNotContain("market://", intents);
+            Assert.Contains("dat=market://details?id=com.company.Traffic_Assistant", intents);
 
             Restart();
             Assert.Equal("", Run("intents"));

@@ -31,6 +31,7 @@ namespace Tests
             // The first tap selects the saved segment, the second opens its popup.
             Assert.Contains("popup\n  btn_MapPopup_addSegment", Run("map marker 2", "map marker 2", "screen"));
             Assert.DoesNotContain("[42km/h]", Run("tap btn_MapPopup_addSegment", "map"));
+            Assert.Contains("delayValSec TextView \"12\"", Run("map marker 0", "map marker 0", "tap btn_MapPopup_saveSegment", "screen")); // not the travel time
         }
 
         [Fact]

@@ -19,12 +19,9 @@ namespace Tests
                 pieces.Add(jam);
             });
             Start();
-            Run("menu menu_settings");
-            Run("pref speedType 0");
-            Run("back");
             Run("swipe my_list 1 left");
             Run("wait");
-            Assert.Contains("speedValue TextView \"14\"", Run("screen")); // the slowest piece
+            Assert.Contains("speedValue TextView \"14\"", Run("screen")); // the slowest piece, the default before Settings is opened
 
             Run("menu menu_settings");
             Run("pref unitSelector mi");

@@ -21,7 +21,7 @@ namespace Tests
             Assert.Contains("GetTransportDataWorker: Success", Run("work"));
             widget = Run("widget");
             Assert.Contains("TrafficImage image=ic_trafic_jam visibility=Visible", widget);
-            Assert.Contains("widget_image bitmap=300x10 [rect ", widget);
+            Assert.Contains("widget_image bitmap=300x10 [rect 222.7-300 ", widget); // the jam from 74 % to the end, as in the row
 
             Run("widget tap 0 headerContainer");
             string screen = Run("screen");

@@ -5,6 +5,7 @@ using Android.Content.PM;
 using Android.OS;
 using Android.Views;
 using AndroidX.AppCompat.App;
+using AndroidX.Preference;
 using AndroidX.Work;
 using Traffic_Assistant.Fragments;
 using Traffic_Assistant.ViewModel;
@@ -21,6 +22,7 @@ namespace Traffic_Assistant
         protected override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
+            PreferenceManager.SetDefaultValues(this, Resource.Xml.preferences, false);
             SetContentView(Resource.Layout.activity_main);
             SetSupportActionBar(FindViewById<AndroidX.AppCompat.Widget.Toolbar>(Resource.Id.toolbar));
             InAppReview.Activity = this;

@@ -257,9 +257,9 @@ namespace Android.Content.PM
         public static readonly PackageManager Instance = new PackageManager();
         public class NameNotFoundException : Java.Lang.Exception { public NameNotFoundException(string message) : base(message) { } }
 
-        /// <summary>Only the app itself is installed: intents of other apps find no activity.</summary>
+        /// <summary>The app itself and the store are installed: the store takes market: URIs, other apps' intents find no activity.</summary>
         public IList<ResolveInfo> QueryIntentActivities(Intent intent, PackageInfoFlags flags) =>
-            Phone.FindActivity(intent) != null ? new List<ResolveInfo> { new ResolveInfo() } : new List<ResolveInfo>();
+            Phone.FindActivity(intent) != null || intent.Data?.ToString().StartsWith("market:") == true ? new List<ResolveInfo> { new ResolveInfo() } : new List<ResolveInfo>();
 
         public Intent GetLaunchIntentForPackage(string packageName) =>
             packageName == Phone.PackageName ? new Intent(Intent.ActionMain) { Package = packageName }.AddCategory(Intent.CategoryLauncher) : null;

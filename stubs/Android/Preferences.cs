@@ -14,6 +14,12 @@ namespace AndroidX.Preference
     public static class PreferenceManager
     {
         public static ISharedPreferences GetDefaultSharedPreferences(Context context) => SharedPreferences.Get(Phone.PackageName + "_preferences");
+
+        /// <summary>Stores each default value of the preference XML whose key holds no value yet.</summary>
+        public static void SetDefaultValues(Context context, int resId, bool readAgain)
+        {
+            foreach (var e in Phone.Resources.File("xml", resId).Root.Elements()) PreferenceFragmentCompat.Build(context, e);
+        }
     }
 
     public class Preference : Java.Lang.Object
@@ -164,26 +170,26 @@ namespace AndroidX.Preference
         public void SetPreferencesFromResource(int preferencesResId, string rootKey)
         {
             PreferenceScreen ??= new PreferenceScreen(Activity);
-            foreach (var e in Phone.Resources.File("xml", preferencesResId).Root.Elements()) PreferenceScreen.AddPreference(Build(e));
+            foreach (var e in Phone.Resources.File("xml", preferencesResId).Root.Elements()) PreferenceScreen.AddPreference(Build(Activity, e));
         }
 
         public Preference FindPreference(string key) => PreferenceScreen?.FindPreference(key);
 
-        private Preference Build(XElement e)
+        internal static Preference Build(Context context, XElement e)
         {
             string Attr(string name) => (string)e.Attribute(Android.Host.ResourceTable.AndroidNs + name) ?? (string)e.Attribute(Android.Host.ResourceTable.AppNs + name);
             string[] Array(string name) => Attr(name) is string r ? Phone.Resources.Array(Phone.Resources.Resolve(r)) : new string[0];
             Preference p = e.Name.LocalName.Split('.').Last() switch
             {
-                "PreferenceCategory" => new PreferenceCategory(Activity),
-                "PreferenceScreen" => new PreferenceScreen(Activity),
-                "ListPreference" => new ListPreference(Activity) { Entries = Array("entries"), EntryValues = Array("entryValues") },
-                "EditTextPreference" => new EditTextPreference(Activity),
-                "SwitchPreference" => new SwitchPreference(Activity),
-                "SwitchPreferenceCompat" => new SwitchPreferenceCompat(Activity),
-                "CheckBoxPreference" => new CheckBoxPreference(Activity),
-                "SeekBarPreference" => new SeekBarPreference(Activity) { Min = int.TryParse(Attr("min"), out var min) ? min : 0, Max = int.TryParse(Attr("max"), out var max) ? max : 100 },
-                _ => new Preference(Activity),
+                "PreferenceCategory" => new PreferenceCategory(context),
+                "PreferenceScreen" => new PreferenceScreen(context),
+                "ListPreference" => new ListPreference(context) { Entries = Array("entries"), EntryValues = Array("entryValues") },
+                "EditTextPreference" => new EditTextPreference(context),
+                "SwitchPreference" => new SwitchPreference(context),
+                "SwitchPreferenceCompat" => new SwitchPreferenceCompat(context),
+                "CheckBoxPreference" => new CheckBoxPreference(context),
+                "SeekBarPreference" => new SeekBarPreference(context) { Min = int.TryParse(Attr("min"), out var min) ? min : 0, Max = int.TryParse(Attr("max"), out var max) ? max : 100 },
+                _ => new Preference(context),
             };
             p.Key = Attr("key");
             p.Title = Phone.Resources.Text(Attr("title"));
@@ -192,7 +198,7 @@ namespace AndroidX.Preference
             p.Enabled = Attr("enabled") != "false";
             p.Visible = Attr("isPreferenceVisible") != "false";
             p.SetInitialValue();
-            if (p is PreferenceGroup g) foreach (var c in e.Elements()) g.AddPreference(Build(c));
+            if (p is PreferenceGroup g) foreach (var c in e.Elements()) g.AddPreference(Build(context, c));
             return p;
         }
     }

@@ -268,7 +268,7 @@ namespace Traffic_Assistant
 
             if ((points != null && points.Count() > 1))
             {
-                for (int i = startIndex; i < endIndex - 1; i++)
+                for (int i = startIndex; i < endIndex; i++)
                 {
 
                     distance += HaversineFormula.CalculateDistance(false, points[i].latitude, points[i].longitude, points[i + 1].latitude, points[i + 1].longitude);

@@ -112,7 +112,7 @@ namespace Traffic_Assistant
         public int FreeFlowTravelTime
         {
             get { return freeFlowTravelTime; }
-            set { freeFlowTravelTime = value; RaisePropertyChanged(nameof(FreeFlowTravelTime)); }
+            set { freeFlowTravelTime = value; RaisePropertyChanged(nameof(FreeFlowTravelTime)); RaisePropertyChanged(nameof(Delay)); }
         }
         public point_impl OriginPoint
         {
