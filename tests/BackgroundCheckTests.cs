@@ -1,4 +1,5 @@
 using System;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Tests
@@ -50,6 +51,31 @@ namespace Tests
             var rows = RowsAfterRestart();
             Assert.DoesNotContain("updateTime TextView \"N/A\"", rows[0]);
             Assert.Contains("updateTime TextView \"N/A\"", rows[1]);
+        }
+
+        [Fact]
+        public void ARouteFromTheDevicesPositionWithAStopIsCheckedOverAllItsLegs()
+        {
+            Prepare(items =>
+            {
+                items[0]["StartFromGPS"] = true;
+                var waypoints = (JArray)items[0]["Waypoints"]["$values"];
+                var stop = waypoints[0].DeepClone();
+                stop["PointType"] = 1;
+                stop["Point"]["latitude"] = 48.1430;
+                stop["Point"]["longitude"] = 11.5748;
+                waypoints.Insert(1, stop);
+            });
+            Start();
+            Run("gps");
+            Timed(0, DateTime.Now);
+            Run("back");
+            Assert.Equal("PeriodicGetTrafficWorker: Success", Run("work"));
+
+            string checkedRow = RowsAfterRestart()[0];
+            string updatedRow = Run("gps", "swipe my_list 0 left", "wait", "screen").Split("row 1")[0];
+            Assert.Equal(Lines(updatedRow, "timeValMin"), Lines(checkedRow, "timeValMin"));
+            Assert.Equal(Lines(updatedRow, "timeValSec"), Lines(checkedRow, "timeValSec"));
         }
 
         [Fact]

@@ -58,6 +58,18 @@ namespace Tests
         }
 
         [Fact]
+        public void ALongPressOnAZoomedOutMapOffersThePointAndAStopAfterALoneStartFollowsIt()
+        {
+            Start();
+            Assert.StartsWith("camera 0.00000,0.00000 zoom 2.0", Run("tap fab", "set editText Trip", "button positive", "row my_list 2", "map"));
+            Assert.Contains("popup\n  button_add_start", Run("map longclick 48.1476 11.5799", "screen"));
+            Run("tap button_add_start", "menu menu_set_start");
+            string screen = AddPoint("48.1430", "11.5748", "menu_set_waypoint");
+            Assert.Contains("hint \"Start address\"\n            address AutoCompleteTextView \"Maxvorstadt,München,Ludwigstraße,80539\"", screen);
+            Assert.Contains("address AutoCompleteTextView \"Maxvorstadt,München,Brienner Straße,80333\"", screen);
+        }
+
+        [Fact]
         public void RouteDetailsListRoadsSegmentsAndEventsAndLeadToTheMap()
         {
             Start();

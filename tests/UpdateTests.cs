@@ -59,6 +59,7 @@ namespace Tests
         public void ChartsFollowUpdatesFromTwoMinutesAndOpenAsHistoryScreens()
         {
             Start();
+            Run("drag my_list 0 1"); // the segment first: after its delete, its row shows the route
             Update();
             Assert.DoesNotContain("chartView", Run("screen"));
             Device.Quit();
@@ -76,6 +77,12 @@ namespace Tests
             Assert.Matches("activity ChartDialogActivity \"Delay history\"\\n  - ChartView LineChart: \\S+=\\d+ .*, \\S+=\\d+ ", Run("longrow my_list 0", "menu delay", "screen"));
             Assert.StartsWith("activity MainActivity", Run("back", "screen"));
             Assert.StartsWith("activity ChartDialogActivity \"Speed history\"", Run("tap chartViewSpeed#1", "screen"));
+
+            screen = Run("back", "swipe my_list 0 right", "button positive", "screen");
+            Assert.Equal("eventIcon ImageView ic_trafic_jam", Lines(screen, "eventIcon")[0]);
+            Assert.Matches("routeProgressBar RouteProgressBar drawn \\[rect .*#FFFF4444\\]", Lines(screen, "routeProgressBar")[0]);
+            string firstDelay = Lines(screen, "chartViewDelay")[0].Split(": ")[1].Split(", ")[0];
+            Assert.Contains("LineChart: " + firstDelay + " (", Run("tap chartViewDelay#0", "screen"));
         }
     }
 }

@@ -751,7 +751,7 @@ namespace Traffic_Assistant.Fragments
 
         private void _map_CameraMoveStarted(object sender, GoogleMap.CameraMoveStartedEventArgs e)
         {
-            if (addMarker != null)
+            if (addMarker != null && e.Reason == GoogleMap.OnCameraMoveStartedListener.ReasonGesture)
             {
                 addMarker.Remove();
                 addMarker = null;
@@ -1008,7 +1008,7 @@ namespace Traffic_Assistant.Fragments
                     }
                     if (arg1.Item.ItemId == Resource.Id.menu_set_waypoint)
                     {
-                        (Vm.SelectedItem as ItemRoute).Waypoints.Insert((Vm.SelectedItem as ItemRoute).Waypoints.Count > 0 ? (Vm.SelectedItem as ItemRoute).Waypoints.Count - 1 : 0, new Waypoint { PointType = enumWaypoints.Waypoint, Point = new point_impl { latitude = (float)e.Marker.Position.Latitude, longitude = (float)e.Marker.Position.Longitude }, WaypointAddress = Vm.ActualSegment.Address });
+                        (Vm.SelectedItem as ItemRoute).Waypoints.Insert((Vm.SelectedItem as ItemRoute).Waypoints.Any(x => x.PointType == enumWaypoints.FinishPoint) ? (Vm.SelectedItem as ItemRoute).Waypoints.Count - 1 : (Vm.SelectedItem as ItemRoute).Waypoints.Count, new Waypoint { PointType = enumWaypoints.Waypoint, Point = new point_impl { latitude = (float)e.Marker.Position.Latitude, longitude = (float)e.Marker.Position.Longitude }, WaypointAddress = Vm.ActualSegment.Address });
                     }
                     if (arg1.Item.ItemId == Resource.Id.menu_set_finish)
                     {

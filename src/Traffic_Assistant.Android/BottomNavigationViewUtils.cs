@@ -31,6 +31,7 @@ namespace Traffic_Assistant
                     var item = menuView.GetChildAt(i) as BottomNavigationItemView;
                     if (item != null)
                     {
+                        item.SetShiftingMode(enableItemShiftMode);
                         item.SetChecked(item.ItemData.IsChecked);
                     }
                 }

@@ -329,7 +329,7 @@ namespace Traffic_Assistant.Fragments
 			}
 			var markerOpt = new MarkerOptions();
 
-			if (flowSegment.Coordinates.Length > 0)
+			if (flowSegment.Coordinates.Length > 1)
 			{
 				IconGenerator iconFactory = new IconGenerator(Context);
 
@@ -620,17 +620,17 @@ namespace Traffic_Assistant.Fragments
 
 
 			var _btnAddSegment = popup.FindViewById<RoundButton>(Resource.Id.btn_MapPopup_addSegment);
-			_btnAddSegment.Visibility = App.Locator.Main.NewSegmentFlag ? ViewStates.Gone : ViewStates.Visible;
+			_btnAddSegment.Visibility = (App.Locator.Main.NewSegmentFlag && ((App.Locator.Main.ActualSegment.Coordinates?.Count() ?? 0) > 0)) ? ViewStates.Visible : ViewStates.Gone;
 
 			var _btnRemoveSegment = popup.FindViewById<RoundButton>(Resource.Id.btn_MapPopup_removeSegment);
-			_btnRemoveSegment.Visibility = (App.Locator.Main.NewSegmentFlag && ((App.Locator.Main.ActualSegment.Coordinates?.Count() ?? 0) > 0)) ? ViewStates.Visible : ViewStates.Gone;
+			_btnRemoveSegment.Visibility = App.Locator.Main.NewSegmentFlag ? ViewStates.Gone : ViewStates.Visible;
 
 			var _btnSaveSegment = popup.FindViewById<RoundButton>(Resource.Id.btn_MapPopup_saveSegment);
 
 			this.popupWindow.ShowAtLocation(this._mapView, GravityFlags.NoGravity, screenPosition.X, screenPosition.Y + (this.Activity as AppCompatActivity).SupportActionBar.Height);
 			MapFragmentSegment.dimBehind(this.popupWindow);
 
-			_btnRemoveSegment.Click += (_sender, _e) =>
+			_btnAddSegment.Click += (_sender, _e) =>
 			{
 				if ((Vm.SelectedItem as ItemSegment).Items.Count >= 10 && Vm.Premium_noAds == true)
 				{
@@ -659,7 +659,7 @@ namespace Traffic_Assistant.Fragments
 				popupWindow.Dismiss();
 			};
 
-			_btnAddSegment.Click += (_sender, _e) =>
+			_btnRemoveSegment.Click += (_sender, _e) =>
 			{
 				Vm.RemoveSegmentCommand.Execute(null);
 				popupWindow.Dismiss();

@@ -19,6 +19,7 @@ namespace Traffic_Assistant
         ImageButton okButton;
 
         Spinner itemSpiner;
+        bool cleared;
 
         public List<string> Items { get; set; }
 
@@ -33,7 +34,8 @@ namespace Traffic_Assistant
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
-            Items.Insert(0, Resources.GetString(Resource.String.TypeCurrentCity));
+            List<string> items = new List<string>(Items ?? new List<string>());
+            items.Insert(0, Resources.GetString(Resource.String.TypeCurrentCity));
 
             var view = inflater.Inflate(Resource.Layout.Dialog_SelectCityNotification, container, false);
 
@@ -42,7 +44,7 @@ namespace Traffic_Assistant
             itemSpiner = view.FindViewById<Spinner>(Resource.Id.dialog_selectItem_spiner);
 
             var adapter = new ArrayAdapter<string>(Android.App.Application.Context, Resource.Layout.support_simple_spinner_dropdown_item);
-            adapter.AddAll(Items);
+            adapter.AddAll(items);
 
             itemSpiner.Adapter = adapter;
      
@@ -56,6 +58,7 @@ namespace Traffic_Assistant
 
             clearButton.Click += (c, d) =>
             {
+                cleared = true;
                 this.Dismiss();
             };
 
@@ -81,7 +84,7 @@ namespace Traffic_Assistant
         public override void OnDismiss(IDialogInterface dialog)
         {
             base.OnDismiss(dialog);
-            DialogClosed?.Invoke(this, new DialogEventArgs { ReturnValue = (string) itemSpiner.SelectedItem });
+            DialogClosed?.Invoke(this, new DialogEventArgs { ReturnValue = cleared ? string.Empty : (string) itemSpiner.SelectedItem });
         }
     }
 }

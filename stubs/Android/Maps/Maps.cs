@@ -53,7 +53,6 @@ namespace Android.Gms.Maps
 
     public sealed class GoogleMap : Java.Lang.Object
     {
-        private const int ReasonDeveloperAnimation = 3;
         private readonly List<Marker> markers = new List<Marker>();
         private readonly List<Polyline> polylines = new List<Polyline>();
         private IInfoWindowAdapter infoWindowAdapter;
@@ -116,7 +115,7 @@ namespace Android.Gms.Maps
             Phone.Ui.Post(_ =>
             {
                 if (serial != moveSerial) { callback?.OnCancel(); return; }
-                CameraMoveStarted?.Invoke(this, new CameraMoveStartedEventArgs(ReasonDeveloperAnimation));
+                CameraMoveStarted?.Invoke(this, new CameraMoveStartedEventArgs(OnCameraMoveStartedListener.ReasonDeveloperAnimation));
                 CameraMove?.Invoke(this, EventArgs.Empty);
                 callback?.OnFinish();
                 if (serial == moveSerial) CameraIdle?.Invoke(this, EventArgs.Empty);
@@ -143,6 +142,7 @@ namespace Android.Gms.Maps
             Move(CameraUpdateFactory.NewLatLng(marker.Position), null);
         }
 
+        public static class OnCameraMoveStartedListener { public const int ReasonGesture = 1, ReasonDeveloperAnimation = 3; }
         public interface ICancelableCallback { void OnCancel(); void OnFinish(); }
         public interface IInfoWindowAdapter { View GetInfoContents(Marker marker); View GetInfoWindow(Marker marker); }
 

@@ -89,7 +89,7 @@ namespace Traffic_Assistant.Fragments
 
         public override void OnDestroyView()
         {
-            base.OnDestroy();
+            base.OnDestroyView();
             Vm.ItemUpdated -= Vm_ItemUpdated;
         }
 

@@ -54,9 +54,9 @@ namespace Traffic_Assistant.Fragments
 
         private void Vm_ItemUpdated(object sender, EventArgs e)
         {
-            if (sender != null && sender is BaseItem)
+            if (sender != null && sender is SegmentFlowData)
             {
-                int index = Vm.Items.IndexOf(sender as BaseItem);
+                int index = (Vm.SelectedItem as ItemSegment).Items.IndexOf(sender as SegmentFlowData);
                 if (index > -1)
                 {
                     adapter?.NotifyItemChanged(index);
@@ -69,7 +69,7 @@ namespace Traffic_Assistant.Fragments
 
         public override void OnDestroyView()
         {
-            base.OnDestroy();
+            base.OnDestroyView();
             Vm.ItemUpdated -= Vm_ItemUpdated;
         }
 
@@ -126,6 +126,7 @@ namespace Traffic_Assistant.Fragments
                 if(record.TrafficEvent != enumTrafficEvents.NoEvent)
                 {
                     holder.eventIcon.SetImageResource(EventCategoryToResource.GetResource(record.TrafficEvent));
+                    holder.eventIcon.Visibility = ViewStates.Visible;
                 }
                 else
                 {
@@ -145,6 +146,10 @@ namespace Traffic_Assistant.Fragments
                 {
                     holder.currentFlowSpeed.SetTextColor(Color.Red);
                 }
+                else
+                {
+                    holder.currentFlowSpeed.SetTextColor(new Color(holder.freeFlowSpeed.CurrentTextColor));
+                }
 
                 if (record.Delay >= 60)
                 {
@@ -152,6 +157,10 @@ namespace Traffic_Assistant.Fragments
                     holder.delay.SetTextColor(Color.Red);
                     holder.delay.SetTypeface(null, TypefaceStyle.Bold);
                     holder.delayLayout.Visibility = ViewStates.Visible;
+                }
+                else
+                {
+                    holder.delayLayout.Visibility = ViewStates.Gone;
                 }
 
                 holder.baseLayout.Click -= BaseLayout_Click;

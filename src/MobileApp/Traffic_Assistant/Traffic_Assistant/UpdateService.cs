@@ -111,7 +111,7 @@ namespace Traffic_Assistant
                 {
                     (item as ItemRoute).Distance = customRouteResponse.route[0].summary[0].lengthInMeters;
                     (item as ItemRoute).FreeTravelTime = customRouteResponse.route[0].summary[0].noTrafficTravelTimeInSeconds;
-                    (item as ItemRoute).CurrentTravelTime = customRouteResponse.route[0].leg[0].summary[0].liveTrafficIncidentsTravelTimeInSeconds;
+                    (item as ItemRoute).CurrentTravelTime = customRouteResponse.route[0].summary[0].liveTrafficIncidentsTravelTimeInSeconds;
 
                     //clear older items 
                     (item as ItemRoute).Items.Clear();

@@ -240,7 +240,7 @@ namespace Traffic_Assistant.Fragments
 
         public override void OnDestroyView()
         {
-            base.OnDestroy();
+            base.OnDestroyView();
 
             adapter?.DestroyContextMenu(null, EventArgs.Empty);
             addButton.Click -= AddButton_Click;
@@ -315,6 +315,7 @@ namespace Traffic_Assistant.Fragments
                 if (item.TrafficEvent != enumTrafficEvents.NoEvent) //It's add information about traffic event
                 {
                     holder.eventIcon.SetImageResource(EventCategoryToResource.GetResource(item.TrafficEvent));
+                    holder.eventIcon.Visibility = ViewStates.Visible;
                 }
                 else
                 {
@@ -338,8 +339,8 @@ namespace Traffic_Assistant.Fragments
                     holder.gpsIcon.Visibility = (item as ItemRoute).StartFromGPS ? ViewStates.Visible : ViewStates.Gone;
                     holder.routeProgressBar.RoutePoints = (item as ItemRoute).RoutePoints;
                     holder.routeProgressBar.Items = (item as ItemRoute).Items;
-                    if (!(item as ItemRoute).Items.Any(x => x.TrafficEvent == enumTrafficEvents.TrafficJam || x.TrafficEvent == enumTrafficEvents.RoadWork))
-                        holder.routeProgressBarLayout.Visibility = ViewStates.Gone;
+                    holder.routeProgressBarLayout.Visibility = !(item as ItemRoute).Items.Any(x => x.TrafficEvent == enumTrafficEvents.TrafficJam || x.TrafficEvent == enumTrafficEvents.RoadWork)
+                        ? ViewStates.Gone : ViewStates.Visible;
                 }
 
 
@@ -429,12 +430,12 @@ namespace Traffic_Assistant.Fragments
                 // add charts onClick events
                 if (!holder.chartViewDelay.HasOnClickListeners)
                 {
-                    holder.chartViewDelay.Click += (object sender, EventArgs e) => { openDelayChart(item); };
+                    holder.chartViewDelay.Click += (object sender, EventArgs e) => { openDelayChart(items[holder.BindingAdapterPosition]); };
                 }
                 
                 if (!holder.chartViewSpeed.HasOnClickListeners)
                 {
-                    holder.chartViewSpeed.Click += (object sender, EventArgs e) => { openSpeedChart(item); };
+                    holder.chartViewSpeed.Click += (object sender, EventArgs e) => { openSpeedChart(items[holder.BindingAdapterPosition]); };
                 }
                 // end add charts onClick events
 
@@ -465,7 +466,8 @@ namespace Traffic_Assistant.Fragments
 
                     BaseItem item = items[position];
                     AnimatorSet animatorSet = buttonAnimation(sender as View);
-                    TimedUpdateFragment timedUpdateFragment = new TimedUpdateFragment() { Item = item };
+                    TimedUpdateFragment timedUpdateFragment = new TimedUpdateFragment() { Item = item, Arguments = new Bundle() };
+                    timedUpdateFragment.Arguments.PutInt("position", position);
                     animatorSet.Start();
                     animatorSet.AnimationEnd += (object _sender, EventArgs _e) =>
                     {

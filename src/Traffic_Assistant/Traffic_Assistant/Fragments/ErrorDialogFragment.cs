@@ -4,16 +4,25 @@ namespace Traffic_Assistant.Fragments
 {
     internal class ErrorDialogFragment : DialogFragment
     {
-        public ErrorDialogFragment(DialogFragment dialog)
+        public ErrorDialogFragment()
+        {
+        }
+
+        public ErrorDialogFragment(Android.App.Dialog dialog)
         {
             Dialog = dialog;
         }
 
-        public DialogFragment Dialog { get; private set; }
+        public new Android.App.Dialog Dialog { get; private set; }
 
         public override void OnCreate(Android.OS.Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
+        }
+
+        public override Android.App.Dialog OnCreateDialog(Android.OS.Bundle savedInstanceState)
+        {
+            return Dialog ?? base.OnCreateDialog(savedInstanceState);
         }
     }
 }

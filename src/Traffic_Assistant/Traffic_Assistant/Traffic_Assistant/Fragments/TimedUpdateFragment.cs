@@ -33,6 +33,7 @@ namespace Traffic_Assistant.Fragments
         public override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
+            Item = Item ?? App.Locator.Main.Items[Arguments.GetInt("position")];
         }
 
         public override Android.App.Dialog OnCreateDialog(Bundle savedInstanceState)
