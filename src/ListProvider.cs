@@ -109,13 +109,13 @@ namespace Traffic_Assistant
 
 
 
-            remoteView.SetTextColor(Resource.Id.txtInfo, item.Delay > 29 ? Color.Argb(255, 255, 0, 0) : new Color(ContextCompat.GetColor(context, Resource.Color.primaryTextColor)));
+            remoteView.SetTextColor(Resource.Id.txtInfo, item.Delay > 29 ? Color.Red : new Color(ContextCompat.GetColor(context, Resource.Color.primaryTextColor)));
 
 
             if (Settings.LoadValueString("timeType") == "1")
             {
                 remoteView.SetTextViewText(Resource.Id.txtTravelTime, Settings.GetUserTimeFormat(item.CurrentTravelTime, true));
-                remoteView.SetTextColor(Resource.Id.txtTravelTime, item.Delay > 29 ? Color.Argb(255, 255, 0, 0) : new Color(ContextCompat.GetColor(context, Resource.Color.primaryTextColor)));
+                remoteView.SetTextColor(Resource.Id.txtTravelTime, item.Delay > 29 ? Color.Red : new Color(ContextCompat.GetColor(context, Resource.Color.primaryTextColor)));
                 remoteView.SetViewVisibility(Resource.Id.txtTravelTime, Android.Views.ViewStates.Visible);
                 remoteView.SetViewVisibility(Resource.Id.txtInfo, Android.Views.ViewStates.Gone);
 

@@ -522,7 +522,7 @@ namespace Traffic_Assistant.Fragments
             View container = null;
             if (popupWindow.Background == null)
             {
-                if ((int)Build.VERSION.SdkInt >= 23)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
                 {
                     container = (View)popupWindow.ContentView.Parent;
                 }
@@ -533,7 +533,7 @@ namespace Traffic_Assistant.Fragments
             }
             else
             {
-                if ((int)Build.VERSION.SdkInt >= 23)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
                 {
                     container = (View)popupWindow.ContentView.Parent.Parent;
                 }

@@ -811,7 +811,7 @@ namespace Traffic_Assistant.Fragments
 
             if (popupWindow.Background == null)
             {
-                if ((int)Build.VERSION.SdkInt >= 23)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
                 {
                     container = (View)popupWindow.ContentView.Parent;
                 }
@@ -820,7 +820,7 @@ namespace Traffic_Assistant.Fragments
             }
             else
             {
-                if ((int)Build.VERSION.SdkInt >= 23)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
                 {
                     container = (View)popupWindow.ContentView.Parent.Parent;
                 }

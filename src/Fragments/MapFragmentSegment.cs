@@ -559,7 +559,7 @@ namespace Traffic_Assistant.Fragments
 			View container;
 			if (popupWindow.Background == null) 
 			{
-				if ((int)Build.VERSION.SdkInt >= 23)
+				if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
 				{
 					container = (View)popupWindow.ContentView.Parent;
 				}
@@ -570,7 +570,7 @@ namespace Traffic_Assistant.Fragments
 			}
 			else 
 			{
-				if ((int)Build.VERSION.SdkInt >= 23)
+				if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
 				{
 					container = (View)popupWindow.ContentView.Parent.Parent;
 				}
@@ -612,7 +612,7 @@ namespace Traffic_Assistant.Fragments
 			Point screenPosition = this._map.Projection.ToScreenLocation(e.Marker.Position);
 
 			View popup = this.LayoutInflater.Inflate(Resource.Layout.popup_new_segment, null);
-			this.popupWindow = new PopupWindow(popup, -2, -2)
+			this.popupWindow = new PopupWindow(popup, ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent)
 			{
 				OutsideTouchable = true
 			};

@@ -47,7 +47,7 @@ namespace Traffic_Assistant.Fragments
             myTimePicker.SaveEnabled = true;
             myTimePicker.DescendantFocusability = DescendantFocusability.BlockDescendants;
 
-            if ((int)Android.OS.Build.VERSION.SdkInt < 23)
+            if (Android.OS.Build.VERSION.SdkInt < BuildVersionCodes.M)
             {
                 myTimePicker.CurrentHour = Item.CheckTime.Hours;
                 myTimePicker.CurrentMinute = Item.CheckTime.Minutes;
@@ -126,7 +126,7 @@ namespace Traffic_Assistant.Fragments
         {
             if (which == (int)DialogButtonType.Positive)
             {
-                if ((int)Android.OS.Build.VERSION.SdkInt < 23)
+                if (Android.OS.Build.VERSION.SdkInt < BuildVersionCodes.M)
                 {
                     Item.CheckTime = new TimeSpan((int)myTimePicker.CurrentHour, (int)myTimePicker.CurrentMinute, 0);
                 }

@@ -292,7 +292,7 @@ namespace Android.OS
         public override string ToString() => "{" + string.Join(", ", map.Select(kv => kv.Key + "=" + kv.Value)) + "}";
     }
 
-    public enum BuildVersionCodes { O = 26, Tiramisu = 33 }
+    public enum BuildVersionCodes { M = 23, O = 26, Tiramisu = 33 }
 
     public static class Build
     {
