@@ -105,8 +105,6 @@ namespace Traffic_Assistant
 
             remoteView.SetTextViewText(Resource.Id.txtInfo, spannableString);
 
-            remoteView.SetTextViewText(Resource.Id.txtInfo, spannableString);
-
 
 
             remoteView.SetTextColor(Resource.Id.txtInfo, item.Delay > 29 ? Color.Red : new Color(ContextCompat.GetColor(context, Resource.Color.primaryTextColor)));
@@ -221,8 +219,6 @@ namespace Traffic_Assistant
                 Alpha = 180,
             };
             paintJam.SetStyle(Paint.Style.FillAndStroke);
-
-            var width = canvas.Width;
 
             var factorPixelToKilometer = (float)canvas.Width / (float)(GetDistanceFromPointList(item.RoutePoints) * 1000);
 

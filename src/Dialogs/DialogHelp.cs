@@ -39,8 +39,6 @@ namespace Traffic_Assistant
             Display display = window.WindowManager.DefaultDisplay;
             display.GetSize(size);
 
-            var width = size.X;
-
             window.SetLayout(WindowManagerLayoutParams.MatchParent, WindowManagerLayoutParams.MatchParent);
             window.SetGravity(GravityFlags.Center);  
         }

@@ -74,7 +74,6 @@ namespace Traffic_Assistant
             display.GetSize(size);
 
             var width = size.X;
-            var height = txtIAP.MeasuredHeight;
 
             window.SetLayout((int)(width * 0.9), WindowManagerLayoutParams.WrapContent);
             window.SetGravity(GravityFlags.Center);

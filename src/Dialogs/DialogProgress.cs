@@ -36,7 +36,7 @@ namespace Traffic_Assistant
         public override Dialog OnCreateDialog(Bundle savedInstanceState)
         {
             View view = Android.Views.LayoutInflater.From(Context).Inflate(Resource.Layout.dialog_gdpr, null);
-            AndroidX.AppCompat.App.AlertDialog alert = (AndroidX.AppCompat.App.AlertDialog)new MaterialAlertDialogBuilder(Context, Resource.Style.MainDialog).SetView(view).SetNeutralButton(Resources.GetString(Resource.String.cancel), this).Create();
+            AndroidX.AppCompat.App.AlertDialog alert = new MaterialAlertDialogBuilder(Context, Resource.Style.MainDialog).SetView(view).SetNeutralButton(Resources.GetString(Resource.String.cancel), this).Create();
             txtIAP = view.FindViewById<TextView>(Resource.Id.textMain);
             txtTitle = view.FindViewById<TextView>(Resource.Id.textTitle);
 

@@ -33,7 +33,7 @@ namespace Traffic_Assistant
         {
             View view = Android.Views.LayoutInflater.From(Context).Inflate(Resource.Layout.dialog_gdpr, null);
 
-            AndroidX.AppCompat.App.AlertDialog alert = (AndroidX.AppCompat.App.AlertDialog)new MaterialAlertDialogBuilder(Context, Resource.Style.MainDialog).SetView(view).SetPositiveButton(Resources.GetString(Resource.String.ok), this).SetNegativeButton(Resources.GetString(Resource.String.cancel), this).Create();
+            AndroidX.AppCompat.App.AlertDialog alert = new MaterialAlertDialogBuilder(Context, Resource.Style.MainDialog).SetView(view).SetPositiveButton(Resources.GetString(Resource.String.ok), this).SetNegativeButton(Resources.GetString(Resource.String.cancel), this).Create();
 
             txtIAP = view.FindViewById<TextView>(Resource.Id.textMain);
             txtTitle = view.FindViewById<TextView>(Resource.Id.textTitle);

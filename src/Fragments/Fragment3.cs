@@ -21,38 +21,38 @@ namespace Traffic_Assistant.Fragments
             {
                 ((AndroidX.AppCompat.App.AppCompatActivity)this.Activity).SupportActionBar.Title = Resources.GetString(Resource.String.Preferences_page_title);
 
-                Preference prefUnit = (Preference)this.FindPreference("unitSelector");
+                Preference prefUnit = this.FindPreference("unitSelector");
                 prefUnit.Summary = Settings.LoadValueString("unitSelector");
                 prefUnit.PreferenceChange += (sender, e) =>
                 {
                     prefUnit.Summary = e.NewValue.ToString();
                 };
 
-                Preference prefEventClick = (Preference)this.FindPreference("clickEventSelector");
+                Preference prefEventClick = this.FindPreference("clickEventSelector");
                 prefEventClick.Summary = Resources.GetStringArray(Resource.Array.settings_click_event)[Convert.ToInt16(string.IsNullOrEmpty(Settings.LoadValueString("clickEventSelector")) ? "0"  : Settings.LoadValueString("clickEventSelector"))];
                 prefEventClick.PreferenceChange += (sender, e) =>
                 {
                     prefEventClick.Summary = Resources.GetStringArray(Resource.Array.settings_click_event)[Convert.ToInt16(e.NewValue.ToString())];
                 };
 
-                Preference prefSpeed = (Preference)this.FindPreference("speedType");
+                Preference prefSpeed = this.FindPreference("speedType");
                 prefSpeed.Summary = Resources.GetStringArray(Resource.Array.settings_speed)[Convert.ToInt16(string.IsNullOrEmpty(Settings.LoadValueString("speedType")) ? "0" : Settings.LoadValueString("speedType"))];
                 prefSpeed.PreferenceChange += (sender, e) =>
                 {
                     prefSpeed.Summary = Resources.GetStringArray(Resource.Array.settings_speed)[Convert.ToInt16(e.NewValue.ToString())];
                 };
 
-                Preference prefTime = (Preference)this.FindPreference("timeType");
+                Preference prefTime = this.FindPreference("timeType");
                 prefTime.Summary = Resources.GetStringArray(Resource.Array.settings_time)[Convert.ToInt16(string.IsNullOrEmpty(Settings.LoadValueString("timeType")) ? "0" : Settings.LoadValueString("timeType"))];
                 prefTime.PreferenceChange += (sender, e) =>
                 {
                     prefTime.Summary = Resources.GetStringArray(Resource.Array.settings_time)[Convert.ToInt16(e.NewValue.ToString())];
                 };
 
-                Preference notifyLimit = (Preference)this.FindPreference("notifyLimit");
-                Preference notifyJam = (Preference)this.FindPreference("notifyJam");
+                Preference notifyLimit = this.FindPreference("notifyLimit");
+                Preference notifyJam = this.FindPreference("notifyJam");
 
-                Preference notifyEnable = (Preference)this.FindPreference("notifyEnable");
+                Preference notifyEnable = this.FindPreference("notifyEnable");
                 notifyEnable.Summary = Settings.LoadValueBool("notifyEnable") ? Resources.GetString(Resource.String.enabled) : Resources.GetString(Resource.String.disabled);
                 notifyLimit.Enabled = Settings.LoadValueBool("notifyEnable");
                 notifyJam.Enabled = Settings.LoadValueBool("notifyEnable");

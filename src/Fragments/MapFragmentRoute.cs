@@ -947,7 +947,7 @@ namespace Traffic_Assistant.Fragments
                 }
             };
 
-            popupWindow.ShowAtLocation(_mapView, GravityFlags.NoGravity, (int)markerScreenPosition.X, (int)markerScreenPosition.Y + (this.Activity as AppCompatActivity).SupportActionBar.Height);
+            popupWindow.ShowAtLocation(_mapView, GravityFlags.NoGravity, markerScreenPosition.X, markerScreenPosition.Y + (this.Activity as AppCompatActivity).SupportActionBar.Height);
             dimBehind(popupWindow);
 
             startAdd.Click += (_sender, _e) =>
@@ -956,8 +956,8 @@ namespace Traffic_Assistant.Fragments
                 button.LayoutParameters = new ViewGroup.LayoutParams(1, 1);
                 button.Background = new ColorDrawable(Color.Transparent);
                 _mapView.AddView(button);
-                button.SetX((int)markerScreenPosition.X);
-                button.SetY((int)markerScreenPosition.Y);
+                button.SetX(markerScreenPosition.X);
+                button.SetY(markerScreenPosition.Y);
 
                 PopupMenu popup = new PopupMenu(Activity, button, GravityFlags.Center);
                 popup.Inflate(Resource.Menu.popup_menu_marker);

@@ -303,8 +303,7 @@ namespace Traffic_Assistant.Fragments
 				if (flowSegment.TrafficEvent == enumTrafficEvents.TrafficJam)
 				{
 					iconFactory.SetBackground(AndroidX.Core.Content.ContextCompat.GetDrawable(Context, Resource.Drawable.marker));
-					var ff = AndroidX.Core.Content.ContextCompat.GetDrawable(Context, Resource.Drawable.marker);
-					var padding = ff.IntrinsicWidth * 1;
+					var padding = AndroidX.Core.Content.ContextCompat.GetDrawable(Context, Resource.Drawable.marker).IntrinsicWidth;
 					iconFactory.SetContentPadding(padding, 8, 8, 8);
 				}
 				else
@@ -334,11 +333,6 @@ namespace Traffic_Assistant.Fragments
 				IconGenerator iconFactory = new IconGenerator(Context);
 
 				markerOpt.SetPosition(new LatLng(flowSegment.Coordinates[flowSegment.Coordinates.Count()-1].latitude, flowSegment.Coordinates[flowSegment.Coordinates.Count() -1].longitude));
-
-				var d = AndroidX.Core.Content.ContextCompat.GetDrawable(Context, Resource.Drawable.ic_navigation_black);
-				d.SetBounds(0, 0, d.IntrinsicWidth, d.IntrinsicHeight);
-
-				Bitmap source = Bitmap.CreateBitmap(d.IntrinsicWidth, d.IntrinsicHeight, Bitmap.Config.Argb8888);
 
 				double a = HaversineFormula.calculateBearing(flowSegment.Coordinates[flowSegment.Coordinates.Count() - 1].latitude, flowSegment.Coordinates[flowSegment.Coordinates.Count() - 1].longitude,
 					flowSegment.Coordinates[flowSegment.Coordinates.Count() - 2].latitude, flowSegment.Coordinates[flowSegment.Coordinates.Count() - 2].longitude);

@@ -10,12 +10,11 @@ namespace Traffic_Assistant.Fragments
     public class SettingsPage : PreferenceFragmentCompat
     {
         private IShowConsentForm showConsentForm;
-        private global::AndroidX.Preference.Preference myPref;
+        private Preference myPref;
 
         public static SettingsPage NewInstance()
         {
-            var frag1 = new SettingsPage { Arguments = new Bundle() };
-            return frag1;
+            return new SettingsPage { Arguments = new Bundle() };
         }
         public MainViewModel Vm => App.Locator.Main;
 

@@ -75,7 +75,7 @@ namespace Traffic_Assistant.Fragments
             sa.Checked = Item.RecurancyDay[6];
             su.Checked = Item.RecurancyDay[0];
 
-            ((AlertDialog)alertDialog).SetCanceledOnTouchOutside(false);
+            alertDialog.SetCanceledOnTouchOutside(false);
 
             dialogLayoutView.ViewTreeObserver.GlobalLayout += ViewTreeObserver_GlobalLayout;
 

@@ -14,8 +14,7 @@ namespace Traffic_Assistant
 
             var a = Math.Sin(dLat / 2) * Math.Sin(dLat / 2) + Math.Sin(dLon / 2) * Math.Sin(dLon / 2) * Math.Cos(lat1) * Math.Cos(lat2);
 
-            var e = r * 2 * Math.Asin(Math.Sqrt(a));
-            return e;
+            return r * 2 * Math.Asin(Math.Sqrt(a));
         }
         
         public static double toRadians(double angle)

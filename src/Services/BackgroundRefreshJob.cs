@@ -90,7 +90,7 @@ namespace Traffic_Assistant
 
                                                     try
                                                     {
-                                                        data = await MyTomTom.GetSegmentData(new LatLng((double)segment.OriginPoint.latitude, (double)segment.OriginPoint.longitude), segment.OriginZoom, cancelationTokenSource.Token);
+                                                        data = await MyTomTom.GetSegmentData(new LatLng(segment.OriginPoint.latitude, segment.OriginPoint.longitude), segment.OriginZoom, cancelationTokenSource.Token);
                                                     }
                                                     catch (Exception ex)
                                                     {

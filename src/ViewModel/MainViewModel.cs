@@ -331,9 +331,8 @@ namespace Traffic_Assistant.ViewModel
 					}
 					catch (Exception ex)
 					{
-						Exception exception = ex;
-						Crashes.TrackError(exception);
-						if (exception.Message == HttpStatusCode.InternalServerError.ToString())
+						Crashes.TrackError(ex);
+						if (ex.Message == HttpStatusCode.InternalServerError.ToString())
 						{
 							try
 							{
@@ -482,7 +481,7 @@ namespace Traffic_Assistant.ViewModel
 				flowSegmentData tmpSegment = null;
 				try
 				{
-					tmpSegment = await MyTomTom.GetSegmentData(new LatLng((double)(ActualSegment as SegmentFlowData).OriginPoint.latitude, (double)(ActualSegment as SegmentFlowData).OriginPoint.longitude), (ActualSegment as SegmentFlowData).OriginZoom, cancelationTokenSource.Token, true);
+					tmpSegment = await MyTomTom.GetSegmentData(new LatLng((ActualSegment as SegmentFlowData).OriginPoint.latitude, (ActualSegment as SegmentFlowData).OriginPoint.longitude), (ActualSegment as SegmentFlowData).OriginZoom, cancelationTokenSource.Token, true);
 				}
 				catch (Exception ex)
 				{

@@ -53,7 +53,7 @@ namespace Traffic_Assistant
             {
                 if (Settings.LoadValueString("unitSelector") == "mi")
                 {
-                    return Math.Round(ConvertDistance.ConvertKilometersToMiles((double)Speed), 0).ToString();
+                    return Math.Round(ConvertDistance.ConvertKilometersToMiles(Speed), 0).ToString();
                 }
                 else
                 {

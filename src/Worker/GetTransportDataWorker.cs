@@ -51,9 +51,6 @@ namespace Traffic_Assistant.Worker
 
                         ObservableCollectionEx<BaseItem> myCollection = new ObservableCollectionEx<BaseItem>();
 
-                        CancellationTokenSource ts = new CancellationTokenSource();
-                        ts.CancelAfter(new TimeSpan(0, 0, 15));
-
                         var collection = await Settings.LoadObject<ObservableCollectionEx<BaseItem>>("UserData");
 
                         collection?.ToList().ForEach(x => myCollection.Add(x));
@@ -89,7 +86,7 @@ namespace Traffic_Assistant.Worker
             });
 
             Log.Debug(TAG, "Completed.");
-            return (Java.Lang.Object)TAG;
+            return TAG;
         }
 
         public override IListenableFuture StartWork()

@@ -47,13 +47,7 @@ namespace Traffic_Assistant.Worker
                     ComponentName thisAppWidget = new ComponentName(context, Java.Lang.Class.FromType(typeof(AppWidget)).Name);
                     remoteView = new RemoteViews(context.PackageName, Resource.Layout.widget_layout);
 
-                    GetTomTomData getTT = new GetTomTomData();
-                    LocationHelper locationHelper = new LocationHelper();
-
                     ObservableCollectionEx<BaseItem> myCollection = new ObservableCollectionEx<BaseItem>();
-
-                    CancellationTokenSource ts = new CancellationTokenSource();
-                    ts.CancelAfter(new TimeSpan(0, 0, 15));
 
                     var collection = await Settings.LoadObject<ObservableCollectionEx<BaseItem>>("UserData");
 
@@ -122,10 +116,10 @@ namespace Traffic_Assistant.Worker
                                                     {
                                                         try
                                                         {
-                                                            var id = (item as ItemRoute).Items.Where(o => o.TrafficEvent == enumTrafficEvents.TrafficJam)?.FirstOrDefault(z => z.Delay == (item as ItemRoute).Items.Max(y => y.Delay));
+                                                            var id = rItem.Items.Where(o => o.TrafficEvent == enumTrafficEvents.TrafficJam)?.FirstOrDefault(z => z.Delay == rItem.Items.Max(y => y.Delay));
                                                             if (id != null)
                                                             {
-                                                                var instruction = (item as ItemRoute).Instructions.FirstOrDefault(o => o.routeOffsetInMeters == id.OffsetFromStart);
+                                                                var instruction = rItem.Instructions.FirstOrDefault(o => o.routeOffsetInMeters == id.OffsetFromStart);
                                                                 if (instruction?.roadDescription != null)
                                                                 {
                                                                     roadDescription = string.IsNullOrEmpty(instruction?.roadDescription) ? string.Empty : $"{instruction?.roadDescription} - {context.Resources.GetString(Resource.String.roadcheck)}";
@@ -141,7 +135,7 @@ namespace Traffic_Assistant.Worker
 
                                                     try
                                                     {
-                                                        string webURL = $"https://waze.com/ul?ll={(item as ItemRoute).RoutePoints.Last().latitude.ToString(CultureInfo.InvariantCulture)},{(item as ItemRoute).RoutePoints.Last().longitude.ToString(CultureInfo.InvariantCulture)}&navigate=yes";
+                                                        string webURL = $"https://waze.com/ul?ll={rItem.RoutePoints.Last().latitude.ToString(CultureInfo.InvariantCulture)},{rItem.RoutePoints.Last().longitude.ToString(CultureInfo.InvariantCulture)}&navigate=yes";
                                                         launchIntent = new Intent(Intent.ActionView, Android.Net.Uri.Parse(webURL));
                                                         if (launchIntent is not null)
                                                         {
@@ -222,7 +216,7 @@ namespace Traffic_Assistant.Worker
 
             _ = Task.Run(() => Do());
 
-            return (Java.Lang.Object)TAG;
+            return TAG;
         }
 
         public override IListenableFuture StartWork()
