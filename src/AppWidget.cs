@@ -63,19 +63,19 @@ namespace Traffic_Assistant
         RemoteViews UpdateWidgetListView(Android.Content.Context context, int appWidgetId)
         {
             //which layout to show on widget
-            RemoteViews RemoteViews = new RemoteViews(context.PackageName, Resource.Layout.widget_layout);
-            Android.Content.Intent adapter = new Android.Content.Intent(context, typeof(WidgetService));
-            adapter.SetPackage(context.PackageName);
-            adapter.PutExtra("appWidgetId", appWidgetId);
-            adapter.SetData(Android.Net.Uri.Parse(adapter.ToUri(IntentUriType.AndroidAppScheme)));
-            RemoteViews.SetRemoteAdapter(Resource.Id.ListView1, adapter);
+            RemoteViews remoteViews = new RemoteViews(context.PackageName, Resource.Layout.widget_layout);
+            Android.Content.Intent adapterIntent = new Android.Content.Intent(context, typeof(WidgetService));
+            adapterIntent.SetPackage(context.PackageName);
+            adapterIntent.PutExtra("appWidgetId", appWidgetId);
+            adapterIntent.SetData(Android.Net.Uri.Parse(adapterIntent.ToUri(IntentUriType.AndroidAppScheme)));
+            remoteViews.SetRemoteAdapter(Resource.Id.ListView1, adapterIntent);
             // This intent is used as a template for the ListView items
             // A PendingIntent collection is used to generate the required intents for all rows
             Android.Content.Intent viewIntent = new Android.Content.Intent(context, typeof(AppWidget));
             viewIntent.PutExtra("appWidgetId", appWidgetId);
             PendingIntent viewPendingIntent = PendingIntent.GetBroadcast(context, 0, viewIntent, PendingIntentFlags.UpdateCurrent);
-            RemoteViews.SetPendingIntentTemplate(Resource.Id.ListView1, viewPendingIntent);
-            return RemoteViews;
+            remoteViews.SetPendingIntentTemplate(Resource.Id.ListView1, viewPendingIntent);
+            return remoteViews;
         }
     }
 }

@@ -173,7 +173,7 @@ namespace Traffic_Assistant
             RectF buttonInstance = null;
             float radius = 16;
 
-            var itempView = viewHolder.ItemView;
+            var itemView = viewHolder.ItemView;
             Paint p = new Paint();
             Paint border = new Paint();
 
@@ -183,7 +183,7 @@ namespace Traffic_Assistant
             this.buttonInstance = null;
             if (buttonShowedState == ButtonsState.LEFT_VISIBLE || buttonShowedState == ButtonsState.RIGHT_VISIBLE)
             {
-                buttonInstance = new RectF(itempView.Left + 5, itempView.Top + 5, itempView.Width - 5, itempView.Bottom - 5);
+                buttonInstance = new RectF(itemView.Left + 5, itemView.Top + 5, itemView.Width - 5, itemView.Bottom - 5);
 
                 //Set background color
                 if (buttonVisualState == ButtonVisualState.LEFT_ACTIVE)

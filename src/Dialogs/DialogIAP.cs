@@ -55,7 +55,7 @@ namespace Traffic_Assistant
                 this.Dismiss();
             };
 
-            btnCancel.Click += (c, d) =>
+            btnCancel.Click += (sender, e) =>
             {
                 this.Dismiss();
             };

@@ -18,7 +18,7 @@ namespace Traffic_Assistant
 
     public class DialogProgress : DialogFragment, IDialogInterfaceOnClickListener
     {
-        TextView txtIAP, txtTitle;
+        TextView txtMain, txtTitle;
         bool accept;
         public string TextMain { get; set; }
         public event EventHandler<DialogOkEventArgs> DialogClosed;
@@ -37,10 +37,10 @@ namespace Traffic_Assistant
         {
             View view = Android.Views.LayoutInflater.From(Context).Inflate(Resource.Layout.dialog_gdpr, null);
             AndroidX.AppCompat.App.AlertDialog alert = new MaterialAlertDialogBuilder(Context, Resource.Style.MainDialog).SetView(view).SetNeutralButton(Resources.GetString(Resource.String.cancel), this).Create();
-            txtIAP = view.FindViewById<TextView>(Resource.Id.textMain);
+            txtMain = view.FindViewById<TextView>(Resource.Id.textMain);
             txtTitle = view.FindViewById<TextView>(Resource.Id.textTitle);
 
-            txtIAP.Text = TextMain;
+            txtMain.Text = TextMain;
 
             alert.SetCanceledOnTouchOutside(false);
 

@@ -51,12 +51,12 @@ namespace Traffic_Assistant
             Dialog.Window.RequestFeature(WindowFeatures.NoTitle);
             Dialog.SetCanceledOnTouchOutside(false);
 
-            okButton.Click += (c, d) =>
+            okButton.Click += (sender, e) =>
             {
                 this.Dismiss();
             };
 
-            clearButton.Click += (c, d) =>
+            clearButton.Click += (sender, e) =>
             {
                 cleared = true;
                 this.Dismiss();

@@ -13,7 +13,7 @@ namespace Traffic_Assistant
 {
     public class DialogYesNo : DialogFragment, IDialogInterfaceOnClickListener
     {
-        TextView txtIAP, txtTitle;
+        TextView txtMain, txtTitle;
         bool accept;
         public string TextMain { get; set; }
         public string TextTitle { get; set; }
@@ -35,10 +35,10 @@ namespace Traffic_Assistant
 
             AndroidX.AppCompat.App.AlertDialog alert = new MaterialAlertDialogBuilder(Context, Resource.Style.MainDialog).SetView(view).SetPositiveButton(Resources.GetString(Resource.String.ok), this).SetNegativeButton(Resources.GetString(Resource.String.cancel), this).Create();
 
-            txtIAP = view.FindViewById<TextView>(Resource.Id.textMain);
+            txtMain = view.FindViewById<TextView>(Resource.Id.textMain);
             txtTitle = view.FindViewById<TextView>(Resource.Id.textTitle);
 
-            txtIAP.Text = TextMain;
+            txtMain.Text = TextMain;
             txtTitle.Text = TextTitle;
 
             alert.SetCanceledOnTouchOutside(false);

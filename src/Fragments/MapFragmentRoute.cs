@@ -729,10 +729,10 @@ namespace Traffic_Assistant.Fragments
             }
             else if (ContextCompat.CheckSelfPermission(Activity, Android.Manifest.Permission.AccessFineLocation) == Permission.Granted && ContextCompat.CheckSelfPermission(Activity, Android.Manifest.Permission.AccessCoarseLocation) == Permission.Granted)
             {
-                var l = await LocationServices.GetFusedLocationProviderClient(Activity).GetLastLocationAsync();
-                if (l is not null)
+                var location = await LocationServices.GetFusedLocationProviderClient(Activity).GetLastLocationAsync();
+                if (location is not null)
                 {
-                    CameraUpdate cameraPosition = CameraUpdateFactory.NewLatLngZoom(new LatLng(l.Latitude, l.Longitude), 16);
+                    CameraUpdate cameraPosition = CameraUpdateFactory.NewLatLngZoom(new LatLng(location.Latitude, location.Longitude), 16);
                     _map.AnimateCamera(cameraPosition, 300, new MyCancelableCallback(new Action(() =>
                     {
 
@@ -1012,10 +1012,10 @@ namespace Traffic_Assistant.Fragments
                     }
                     if (arg1.Item.ItemId == Resource.Id.menu_set_finish)
                     {
-                        Waypoint start = (Vm.SelectedItem as ItemRoute).Waypoints.FirstOrDefault(x => x.PointType == enumWaypoints.FinishPoint);
-                        if (start != null)
+                        Waypoint finish = (Vm.SelectedItem as ItemRoute).Waypoints.FirstOrDefault(x => x.PointType == enumWaypoints.FinishPoint);
+                        if (finish != null)
                         {
-                            (Vm.SelectedItem as ItemRoute).Waypoints.Remove(start);
+                            (Vm.SelectedItem as ItemRoute).Waypoints.Remove(finish);
                         }
                         (Vm.SelectedItem as ItemRoute).Waypoints.Add(new Waypoint { PointType = enumWaypoints.FinishPoint, Point = new point_impl { latitude = (float)e.Marker.Position.Latitude, longitude = (float)e.Marker.Position.Longitude }, WaypointAddress = Vm.ActualSegment.Address });
                     }

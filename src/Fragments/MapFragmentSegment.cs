@@ -225,8 +225,8 @@ namespace Traffic_Assistant.Fragments
 		{
 			LatLng min_PointsRect = new LatLng(coordinates.Min(x => x.latitude), coordinates.Min(x => x.longitude));
 			LatLng max_PointsRect = new LatLng(coordinates.Max(x => x.latitude), coordinates.Max(x => x.longitude));
-			CameraUpdate s = CameraUpdateFactory.NewLatLngBounds(new LatLngBounds(min_PointsRect, max_PointsRect), 130);
-			this._map.AnimateCamera(s, 300, new MyCancelableCallback(() => { }, () => { }));
+			CameraUpdate cameraUpdate = CameraUpdateFactory.NewLatLngBounds(new LatLngBounds(min_PointsRect, max_PointsRect), 130);
+			this._map.AnimateCamera(cameraUpdate, 300, new MyCancelableCallback(() => { }, () => { }));
 		}
 
 		private void zoomToItem()
@@ -246,8 +246,8 @@ namespace Traffic_Assistant.Fragments
 			{
 				LatLng min_PointsRect = new LatLng(tmpPoints.Min(x => x.latitude), tmpPoints.Min(x => x.longitude));
 				LatLng max_PointsRect = new LatLng(tmpPoints.Max(x => x.latitude), tmpPoints.Max(x => x.longitude));
-				CameraUpdate s = CameraUpdateFactory.NewLatLngBounds(new LatLngBounds(min_PointsRect, max_PointsRect), 32);
-				_map.AnimateCamera(s, 300, new MyCancelableCallback(() => { }, () => { }));
+				CameraUpdate cameraUpdate = CameraUpdateFactory.NewLatLngBounds(new LatLngBounds(min_PointsRect, max_PointsRect), 32);
+				_map.AnimateCamera(cameraUpdate, 300, new MyCancelableCallback(() => { }, () => { }));
 			}
 		}
 
@@ -334,14 +334,14 @@ namespace Traffic_Assistant.Fragments
 
 				markerOpt.SetPosition(new LatLng(flowSegment.Coordinates[flowSegment.Coordinates.Count()-1].latitude, flowSegment.Coordinates[flowSegment.Coordinates.Count() -1].longitude));
 
-				double a = HaversineFormula.calculateBearing(flowSegment.Coordinates[flowSegment.Coordinates.Count() - 1].latitude, flowSegment.Coordinates[flowSegment.Coordinates.Count() - 1].longitude,
+				double bearing = HaversineFormula.calculateBearing(flowSegment.Coordinates[flowSegment.Coordinates.Count() - 1].latitude, flowSegment.Coordinates[flowSegment.Coordinates.Count() - 1].longitude,
 					flowSegment.Coordinates[flowSegment.Coordinates.Count() - 2].latitude, flowSegment.Coordinates[flowSegment.Coordinates.Count() - 2].longitude);
-				var arrowI = AndroidX.Core.Content.ContextCompat.GetDrawable(Context, Resource.Drawable.ic_navigation_black);
-				DrawableCompat.SetTint(arrowI, Settings.SpeedColorHelper(flowSegment.FreeFlowSpeed, flowSegment.CurrentSpeed));
-				iconFactory.SetBackground(arrowI);
+				var arrowIcon = AndroidX.Core.Content.ContextCompat.GetDrawable(Context, Resource.Drawable.ic_navigation_black);
+				DrawableCompat.SetTint(arrowIcon, Settings.SpeedColorHelper(flowSegment.FreeFlowSpeed, flowSegment.CurrentSpeed));
+				iconFactory.SetBackground(arrowIcon);
 
 				markerOpt.SetIcon(BitmapDescriptorFactory.FromBitmap(iconFactory.MakeIcon()));
-				markerOpt.SetRotation((float)a);
+				markerOpt.SetRotation((float)bearing);
 
 				markerOpt.InvokeZIndex(zIndex_arrow);
 				markerOpt.Anchor(0.5f, 0.5f);
@@ -519,8 +519,8 @@ namespace Traffic_Assistant.Fragments
 				var location = await LocationServices.GetFusedLocationProviderClient(Activity).GetLastLocationAsync();
 				if (location != null)
 				{
-					CameraUpdate updatePoss = CameraUpdateFactory.NewLatLngZoom(new LatLng(location.Latitude, location.Longitude), 16);
-					_map.AnimateCamera(updatePoss, 300, new MyCancelableCallback(() => { }, () => { }));
+					CameraUpdate cameraUpdate = CameraUpdateFactory.NewLatLngZoom(new LatLng(location.Latitude, location.Longitude), 16);
+					_map.AnimateCamera(cameraUpdate, 300, new MyCancelableCallback(() => { }, () => { }));
 				}
 
 			}
@@ -633,18 +633,18 @@ namespace Traffic_Assistant.Fragments
 				}
 				else if (Vm.SegmentCount >= 10 && Vm.Premium_noAds == false)
 				{
-					DialogYesNo Dialog = new DialogYesNo
+					DialogYesNo dialog = new DialogYesNo
 					{
 						TextMain = Resources.GetString(Resource.String.msgPremiumLimitReached),
 						TextTitle = Resources.GetString(Resource.String.infoText)
 					};
 
-					Dialog.DialogClosed += (s, ev) =>
+					dialog.DialogClosed += (s, ev) =>
 					{
 						bool? b = ev.ReturnValue;
 					};
 
-					Dialog.Show(this.Activity.SupportFragmentManager, "dialog_fragment");
+					dialog.Show(this.Activity.SupportFragmentManager, "dialog_fragment");
 				}
 				else
 				{

@@ -17,10 +17,10 @@ namespace Traffic_Assistant
         public View GetInfoContents(Marker p0) { return null; }
         public View GetInfoWindow(Marker p0) 
         {
-            View View = layoutInflater.Inflate(Resource.Layout.mapMarker, null);
-            View.FindViewById<ImageButton>(Resource.Id.mapMarkerInfoWindowPlayImageButton).Visibility = App.Locator.Main.NewSegmentFlag ? ViewStates.Gone : ViewStates.Visible;
-            View.FindViewById<ImageButton>(Resource.Id.mapMarkerInfoWindowStopImageButton).Visibility = App.Locator.Main.NewSegmentFlag ? ViewStates.Visible : ViewStates.Gone;
-            return View;
+            View view = layoutInflater.Inflate(Resource.Layout.mapMarker, null);
+            view.FindViewById<ImageButton>(Resource.Id.mapMarkerInfoWindowPlayImageButton).Visibility = App.Locator.Main.NewSegmentFlag ? ViewStates.Gone : ViewStates.Visible;
+            view.FindViewById<ImageButton>(Resource.Id.mapMarkerInfoWindowStopImageButton).Visibility = App.Locator.Main.NewSegmentFlag ? ViewStates.Visible : ViewStates.Gone;
+            return view;
         }
     }
 }

@@ -30,9 +30,9 @@ namespace Traffic_Assistant
         public static double[] calculateGeoOffset(double Lat, double Lng, double offset, bool parm)
         {
 
-            double CC = 6378000.0;
-            double new_lat = Lat + (parm ? offset : -offset) / CC * 57.29577951308232;
-            double new_lon = Lng + (parm ? -offset : offset) / CC * 57.29577951308232 / Math.Cos((Lat * Math.PI / 180.0));
+            double earthRadius = 6378000.0;
+            double new_lat = Lat + (parm ? offset : -offset) / earthRadius * 57.29577951308232;
+            double new_lon = Lng + (parm ? -offset : offset) / earthRadius * 57.29577951308232 / Math.Cos((Lat * Math.PI / 180.0));
             return new double[] { new_lat, new_lon };
         }
 

@@ -287,14 +287,14 @@ namespace Traffic_Assistant.Model
 
         private void Waypoints_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {
-            foreach (var gas in Waypoints)
+            foreach (var waypoint in Waypoints)
             {
-                gas.PointType = enumWaypoints.Waypoint;
-                if (Waypoints.IndexOf(gas) == 0)
-                    gas.PointType = enumWaypoints.StartPoint;
+                waypoint.PointType = enumWaypoints.Waypoint;
+                if (Waypoints.IndexOf(waypoint) == 0)
+                    waypoint.PointType = enumWaypoints.StartPoint;
 
-                if (Waypoints.Count > 1 && Waypoints.IndexOf(gas) == Waypoints.Count - 1)
-                    gas.PointType = enumWaypoints.FinishPoint;
+                if (Waypoints.Count > 1 && Waypoints.IndexOf(waypoint) == Waypoints.Count - 1)
+                    waypoint.PointType = enumWaypoints.FinishPoint;
 
             }
         }

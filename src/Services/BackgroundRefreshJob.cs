@@ -54,10 +54,10 @@ namespace Traffic_Assistant
             {
                 try
                 {
-                    ObservableCollectionEx<BaseItem> json = await Settings.LoadObject<ObservableCollectionEx<BaseItem>>("UserData");
-                    if (json != null)
+                    ObservableCollectionEx<BaseItem> loadedItems = await Settings.LoadObject<ObservableCollectionEx<BaseItem>>("UserData");
+                    if (loadedItems != null)
                     {
-                        (json).ToList().ForEach(x => myCollection.Add(x));
+                        loadedItems.ToList().ForEach(x => myCollection.Add(x));
                     }
 
                     notificationManager = (NotificationManager)GetSystemService(NotificationService);
@@ -157,9 +157,9 @@ namespace Traffic_Assistant
                                                     (baseItem as ItemRoute).RoutePoints.Clear();
                                                     (baseItem as ItemRoute).Instructions.Clear();
 
-                                                    foreach (var legs in data.route[0].leg)
+                                                    foreach (var leg in data.route[0].leg)
                                                     {
-                                                        foreach (var point in legs.points)
+                                                        foreach (var point in leg.points)
                                                         {
                                                             (baseItem as ItemRoute).RoutePoints.Add(new point_impl() { latitude = point.latitude, longitude = point.longitude });
                                                         }
@@ -260,10 +260,10 @@ namespace Traffic_Assistant
                                                     try
                                                     {
                                                         var SectionJam = (baseItem as ItemRoute).Items.Where(o => o.TrafficEvent == enumTrafficEvents.TrafficJam);
-                                                        var SectionDalay = SectionJam?.FirstOrDefault(z => z.Delay == (baseItem as ItemRoute).Items.Max(y => y.Delay));
-                                                        int indexSection = (baseItem as ItemRoute).Items.IndexOf(SectionDalay);
+                                                        var SectionDelay = SectionJam?.FirstOrDefault(z => z.Delay == (baseItem as ItemRoute).Items.Max(y => y.Delay));
+                                                        int indexSection = (baseItem as ItemRoute).Items.IndexOf(SectionDelay);
 
-                                                        if (SectionDalay != null)
+                                                        if (SectionDelay != null)
                                                         {
                                                             var instruction = (baseItem as ItemRoute).Instructions?.FirstOrDefault(o => o.Events.Contains(indexSection));
                                                             if (instruction?.roadDescription != null)
@@ -304,12 +304,12 @@ namespace Traffic_Assistant
                                             else
                                             {
                                                 var SegmentJam = (baseItem as ItemSegment).Items.Where(o => o.TrafficEvent == enumTrafficEvents.TrafficJam);
-                                                var SegmentDalay = SegmentJam?.FirstOrDefault(z => z.Delay == (baseItem as ItemSegment).Items.Max(y => y.Delay));
-                                                if (SegmentDalay != null)
+                                                var SegmentDelay = SegmentJam?.FirstOrDefault(z => z.Delay == (baseItem as ItemSegment).Items.Max(y => y.Delay));
+                                                if (SegmentDelay != null)
                                                 {
-                                                    if (SegmentDalay.Address.RoadDescription != null)
+                                                    if (SegmentDelay.Address.RoadDescription != null)
                                                     {
-                                                        event_str = string.IsNullOrEmpty(SegmentDalay.Address.RoadDescription) ? (string.Empty) : (SegmentDalay.Address.RoadDescription + ": ");
+                                                        event_str = string.IsNullOrEmpty(SegmentDelay.Address.RoadDescription) ? (string.Empty) : (SegmentDelay.Address.RoadDescription + ": ");
                                                     }
                                                 }
                                                 string resp_2 = (Settings.LoadValueString("speedType") == "0") ? (event_str + Resources.GetString(Resource.String.notification_msg_pt2)) : Resources.GetString(Resource.String.notification_msg_pt3);

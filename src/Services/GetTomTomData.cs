@@ -87,12 +87,12 @@ namespace Traffic_Assistant
             string urlAdres = string.Format(TomTomHost + "/traffic/services/4/flowSegmentData/relative-delay/" + Convert.ToInt16(zoomLevel).ToString() + "/xml?key=YOUR_TOMTOM_API_KEY&unit=KMPH&point=" + position.Latitude.ToString(CultureInfo.InvariantCulture) + "," + position.Longitude.ToString(CultureInfo.InvariantCulture));
             string errMessage = string.Empty;
             HttpStatusCode httpStatusCode = HttpStatusCode.OK;
-            Uri UriIntered = new Uri(new Uri("ms-appx://"), urlAdres); //Разрешает относительные URI-адреса
+            Uri requestUri = new Uri(new Uri("ms-appx://"), urlAdres); //Разрешает относительные URI-адреса
             HttpClient httpClient = new HttpClient();
             HttpResponseMessage response;
             try
             {
-                response = await httpClient.GetAsync(UriIntered, HttpCompletionOption.ResponseContentRead, cancellationToken);
+                response = await httpClient.GetAsync(requestUri, HttpCompletionOption.ResponseContentRead, cancellationToken);
                 await response.Content.LoadIntoBufferAsync();
             }
             catch (TaskCanceledException ex)
@@ -153,12 +153,12 @@ namespace Traffic_Assistant
             string errMessage = string.Empty;
             HttpStatusCode httpStatusCode = HttpStatusCode.OK;
 
-            Uri UriIntered = new Uri(new Uri("ms-appx://"), urlAdres); //Разрешает относительные URI-адреса 
+            Uri requestUri = new Uri(new Uri("ms-appx://"), urlAdres); //Разрешает относительные URI-адреса 
             HttpClient httpClient = new HttpClient();
             HttpResponseMessage response;
             try
             {
-                response = await httpClient.GetAsync(UriIntered, HttpCompletionOption.ResponseContentRead, cancellationToken);
+                response = await httpClient.GetAsync(requestUri, HttpCompletionOption.ResponseContentRead, cancellationToken);
                 await response.Content.LoadIntoBufferAsync();
             }
             catch (TaskCanceledException ex)

@@ -30,15 +30,15 @@ namespace Traffic_Assistant
             if (item is ItemSegment)
             {
 
-                foreach (var item1 in (item as ItemSegment).Items)
+                foreach (var segment in (item as ItemSegment).Items)
                 {
-                    if ((DateTime.Now - item1.UpdateTime).TotalSeconds > 60)
+                    if ((DateTime.Now - segment.UpdateTime).TotalSeconds > 60)
                     {
-                        Log.Info("TrafficAssistant", $"Update: {item1.Address.Thoroughfare}");
+                        Log.Info("TrafficAssistant", $"Update: {segment.Address.Thoroughfare}");
                         flowSegmentData result = null;
                         try
                         {
-                            result = await MyTomTom.GetSegmentData(new LatLng(item1.OriginPoint.latitude, item1.OriginPoint.longitude), item1.OriginZoom, cancelationTokenSource.Token, true);
+                            result = await MyTomTom.GetSegmentData(new LatLng(segment.OriginPoint.latitude, segment.OriginPoint.longitude), segment.OriginZoom, cancelationTokenSource.Token, true);
                         }
                         catch(Exception ex)
                         {
@@ -47,16 +47,16 @@ namespace Traffic_Assistant
                         }
                         if (result == null)
                         {
-                            item1.IsValid = false;
+                            segment.IsValid = false;
                             continue;
                         }
-                        item1.CurrentSpeed = result.currentSpeed;
-                        item1.FreeFlowSpeed = result.freeFlowSpeed;
-                        item1.CurrentTravelTime = result.currentTravelTime;
-                        item1.FreeFlowTravelTime = result.freeFlowTravelTime;
-                        item1.AddHistoryValue();
-                        item1.UpdateTime = DateTime.Now;
-                        item1.IsValid = true;
+                        segment.CurrentSpeed = result.currentSpeed;
+                        segment.FreeFlowSpeed = result.freeFlowSpeed;
+                        segment.CurrentTravelTime = result.currentTravelTime;
+                        segment.FreeFlowTravelTime = result.freeFlowTravelTime;
+                        segment.AddHistoryValue();
+                        segment.UpdateTime = DateTime.Now;
+                        segment.IsValid = true;
                     }
                 }
 
@@ -131,21 +131,21 @@ namespace Traffic_Assistant
                     if (customRouteResponse.route[0].sections != null)
                         foreach (var section in customRouteResponse.route[0].sections)
                         {
-                            SegmentRoutingData tempSegement = new SegmentRoutingData();
-                            tempSegement.CurrentSpeed = section.effectiveSpeedInKmh;
-                            tempSegement.IsValid = true;
-                            tempSegement.UpdateTime = DateTime.Now;
-                            var tempSegementCoords = new System.Collections.Generic.List<point_impl>();
+                            SegmentRoutingData tempSegment = new SegmentRoutingData();
+                            tempSegment.CurrentSpeed = section.effectiveSpeedInKmh;
+                            tempSegment.IsValid = true;
+                            tempSegment.UpdateTime = DateTime.Now;
+                            var tempSegmentCoords = new System.Collections.Generic.List<point_impl>();
                             for (int i = section.startPointIndex; i <= section.endPointIndex; i++)
                             {
-                                tempSegementCoords.Add(new point_impl() { latitude = (item as ItemRoute).RoutePoints[i].latitude, longitude = (item as ItemRoute).RoutePoints[i].longitude });
+                                tempSegmentCoords.Add(new point_impl() { latitude = (item as ItemRoute).RoutePoints[i].latitude, longitude = (item as ItemRoute).RoutePoints[i].longitude });
                             }
-                            tempSegement.Coordinates = tempSegementCoords.ToArray();
-                            tempSegement.Delay = section.delayInSeconds;
-                            tempSegement.TrafficEvent = SimpleCategoryToEnum.GetEvent(section);
-                            tempSegement.StartPointIndex = section.startPointIndex;
-                            tempSegement.EndPointIndex = section.endPointIndex;
-                            (item as ItemRoute).Items.Add(tempSegement);
+                            tempSegment.Coordinates = tempSegmentCoords.ToArray();
+                            tempSegment.Delay = section.delayInSeconds;
+                            tempSegment.TrafficEvent = SimpleCategoryToEnum.GetEvent(section);
+                            tempSegment.StartPointIndex = section.startPointIndex;
+                            tempSegment.EndPointIndex = section.endPointIndex;
+                            (item as ItemRoute).Items.Add(tempSegment);
                         }
 
                     //Guidance

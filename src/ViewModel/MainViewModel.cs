@@ -676,12 +676,12 @@ namespace Traffic_Assistant.ViewModel
 			LoadingStarted?.Invoke(this, new EventArgs());
 			if ((Settings.LoadValueInt("VersionNumber", 0) == 0) && (!Settings.LoadValueBool("FirstLaunchPassed", false)))
 			{
-				string path1 = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData), "UserData");
+				string userDataPath = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData), "UserData");
 				try
 				{
 					using (Stream assetStream = context.Assets.Open("UserData"))
 					{
-						using (var fileStream = new FileStream(path1, FileMode.OpenOrCreate))
+						using (var fileStream = new FileStream(userDataPath, FileMode.OpenOrCreate))
 						{
 							byte[] buffer = new byte[1024];
 							int count = buffer.Length;

@@ -151,7 +151,7 @@ namespace Traffic_Assistant
 
                 var heightAnimator = animateCollapse(startHeight, 0, 100, addressLayout);
                 heightAnimator.Start();
-                heightAnimator.AnimationEnd += (IntentSender, arg) =>
+                heightAnimator.AnimationEnd += (_sender, arg) =>
                 {
                     addressLayout.Visibility = ViewStates.Gone;
                 };
@@ -186,7 +186,7 @@ namespace Traffic_Assistant
 
                     var heightAnimator = animateCollapse(startHeight, 0, 100, addressLayout);
                     heightAnimator.Start();
-                    heightAnimator.AnimationEnd += (IntentSender, arg) =>
+                    heightAnimator.AnimationEnd += (_sender, arg) =>
                     {
                         addressLayout.Visibility = ViewStates.Gone;
                     };
@@ -209,7 +209,7 @@ namespace Traffic_Assistant
 
                     var heightAnimator = animateCollapse(startHeight, 0, 100, valueLayout);
                     heightAnimator.Start();
-                    heightAnimator.AnimationEnd += (IntentSender, arg) =>
+                    heightAnimator.AnimationEnd += (_sender, arg) =>
                     {
                         valueLayout.Visibility = ViewStates.Gone;
                     };

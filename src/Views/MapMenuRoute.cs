@@ -92,7 +92,7 @@ namespace Traffic_Assistant
                 int initialHeight = addressLayout.Height;
                 ValueAnimator animation = animateCollapse(initialHeight, 0, 100, addressLayout);
                 animation.Start();
-                animation.AnimationEnd += delegate (object IntentSender, EventArgs arg) 
+                animation.AnimationEnd += delegate (object _sender, EventArgs arg) 
                 {
                     addressLayout.Visibility = ViewStates.Gone;
                 };
@@ -124,7 +124,7 @@ namespace Traffic_Assistant
                     int initialHeight = addressLayout.Height;
                     ValueAnimator animation = animateCollapse(initialHeight, 0, 100, addressLayout);
                     animation.Start();
-                    animation.AnimationEnd += delegate (object IntentSender, EventArgs arg)
+                    animation.AnimationEnd += delegate (object _sender, EventArgs arg)
                     {
                         addressLayout.Visibility = ViewStates.Gone;
                     };
@@ -148,7 +148,7 @@ namespace Traffic_Assistant
                     int initialHeight = valueLayout.Height;
                     ValueAnimator animation = animateCollapse(initialHeight, 0, 100, valueLayout);
                     animation.Start();
-                    animation.AnimationEnd += delegate (object IntentSender, EventArgs arg)
+                    animation.AnimationEnd += delegate (object _sender, EventArgs arg)
                     {
                         valueLayout.Visibility = ViewStates.Gone;
                     };

@@ -116,10 +116,10 @@ namespace Traffic_Assistant.Worker
                                                     {
                                                         try
                                                         {
-                                                            var id = rItem.Items.Where(o => o.TrafficEvent == enumTrafficEvents.TrafficJam)?.FirstOrDefault(z => z.Delay == rItem.Items.Max(y => y.Delay));
-                                                            if (id != null)
+                                                            var jamSection = rItem.Items.Where(o => o.TrafficEvent == enumTrafficEvents.TrafficJam)?.FirstOrDefault(z => z.Delay == rItem.Items.Max(y => y.Delay));
+                                                            if (jamSection != null)
                                                             {
-                                                                var instruction = rItem.Instructions.FirstOrDefault(o => o.routeOffsetInMeters == id.OffsetFromStart);
+                                                                var instruction = rItem.Instructions.FirstOrDefault(o => o.routeOffsetInMeters == jamSection.OffsetFromStart);
                                                                 if (instruction?.roadDescription != null)
                                                                 {
                                                                     roadDescription = string.IsNullOrEmpty(instruction?.roadDescription) ? string.Empty : $"{instruction?.roadDescription} - {context.Resources.GetString(Resource.String.roadcheck)}";
@@ -157,12 +157,12 @@ namespace Traffic_Assistant.Worker
 
                                             default:
                                                 {
-                                                    var id = (item as ItemSegment).Items.Where(o => o.TrafficEvent == enumTrafficEvents.TrafficJam)?.FirstOrDefault(o => o.Delay == (item as ItemSegment).Items.Max(y => y.Delay));
-                                                    if (id != null)
+                                                    var jamSegment = (item as ItemSegment).Items.Where(o => o.TrafficEvent == enumTrafficEvents.TrafficJam)?.FirstOrDefault(o => o.Delay == (item as ItemSegment).Items.Max(y => y.Delay));
+                                                    if (jamSegment != null)
                                                     {
-                                                        if (id.Address.RoadDescription != null)
+                                                        if (jamSegment.Address.RoadDescription != null)
                                                         {
-                                                            roadDescription = string.IsNullOrEmpty(id.Address.RoadDescription) ? string.Empty : $"{id.Address.RoadDescription}: ";
+                                                            roadDescription = string.IsNullOrEmpty(jamSegment.Address.RoadDescription) ? string.Empty : $"{jamSegment.Address.RoadDescription}: ";
                                                         }
                                                     }
                                                     string text = Settings.LoadValueString("speedType") == "0" ? $"{roadDescription}{context.Resources.GetString(Resource.String.current_speed_relative)}" : context.Resources.GetString(Resource.String.current_speed_absolute);
