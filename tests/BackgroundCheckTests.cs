@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Job 14: the periodic check updates the items due now and notifies by the settings.</summary>
+    /// <summary>The periodic check updates the items due now and notifies by the settings.</summary>
     public class BackgroundCheckTests : DeviceTest
     {
         /// <summary>Sets the timed update of a row to the time and weekday of `at` in its dialog.</summary>

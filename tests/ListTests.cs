@@ -2,7 +2,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>The main list's jobs: add, rename, delete, reorder an item, and its timed update; each kept in the next run.</summary>
+    /// <summary>The main list: add, rename, delete, reorder an item, and its timed update; each kept in the next run.</summary>
     public class ListTests : DeviceTest
     {
         private string[] Names() => Lines(Run("screen"), "itemName");

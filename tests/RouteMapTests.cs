@@ -2,7 +2,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Jobs 8 and 9: the route map and the route details list.</summary>
+    /// <summary>The route map and the route details list.</summary>
     public class RouteMapTests : DeviceTest
     {
         private string AddPoint(string lat, string lon, string menu) => Run("map longclick " + lat + " " + lon, "tap button_add_start", "menu " + menu, "screen");

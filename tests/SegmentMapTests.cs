@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Jobs 7 and 10: the segment map and the segment details list.</summary>
+    /// <summary>The segment map and the segment details list.</summary>
     public class SegmentMapTests : DeviceTest
     {
         [Fact]

@@ -2,7 +2,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Job 15: the home-screen widget lists the items, updates one from its row and opens the app.</summary>
+    /// <summary>The home-screen widget lists the items, updates one from its row and opens the app.</summary>
     public class WidgetTests : DeviceTest
     {
         [Fact]
