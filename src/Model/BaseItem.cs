@@ -17,15 +17,15 @@ namespace Traffic_Assistant.Model
         {
             get
             {
-                TimeSpan ts1 = TimeSpan.FromSeconds(0);
+                TimeSpan delay = TimeSpan.FromSeconds(0);
                 try
                 {
-                    ts1 = TimeSpan.FromSeconds(Delay);
+                    delay = TimeSpan.FromSeconds(Delay);
                 }
                 catch
                 {
                 }
-                return ts1;
+                return delay;
             }
         }
         public int DelayUserFriendly

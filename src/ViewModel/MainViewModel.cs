@@ -671,7 +671,7 @@ namespace Traffic_Assistant.ViewModel
 
 		public async Task InitializeAsync(Context context) 
 		{
-			int from = 0;
+			int selectedIndex = 0;
 			Initialized = false;
 			LoadingStarted?.Invoke(this, new EventArgs());
 			if ((Settings.LoadValueInt("VersionNumber", 0) == 0) && (!Settings.LoadValueBool("FirstLaunchPassed", false)))
@@ -708,16 +708,16 @@ namespace Traffic_Assistant.ViewModel
 			}
 			if (loadedItems != null)
 			{
-				from = Items.IndexOf(SelectedItem);
+				selectedIndex = Items.IndexOf(SelectedItem);
 				Items.Clear();
 				foreach (BaseItem item in loadedItems)
 				{
 					Items.Add(item);
 				}
 
-				if ((from > -1) && (from < Items?.Count))
+				if ((selectedIndex > -1) && (selectedIndex < Items?.Count))
 				{
-					SelectedItem = Items[from];
+					SelectedItem = Items[selectedIndex];
 				}
 			}
 			Initialized = true;
