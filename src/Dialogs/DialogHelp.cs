@@ -34,10 +34,6 @@ namespace Traffic_Assistant
             base.OnResume();
 
             Window window = Dialog.Window;
-            var size = new Point();
-
-            Display display = window.WindowManager.DefaultDisplay;
-            display.GetSize(size);
 
             window.SetLayout(WindowManagerLayoutParams.MatchParent, WindowManagerLayoutParams.MatchParent);
             window.SetGravity(GravityFlags.Center);  
