@@ -55,6 +55,9 @@ namespace Tests
             Run("tap infoBanner");
             Assert.Contains("intent: Intent { act=android.settings.APPLICATION_DETAILS_SETTINGS dat=package:com.company.Traffic_Assistant }", Run("intents"));
 
+            Assert.Contains("toast: Unknown error, please try again later.", Run("longrow my_list 0", "menu open_in_waze")); // not routed yet
+            Assert.DoesNotContain("waze", Run("intents"));
+
             Run("swipe my_list 0 left");
             Run("wait");
             Run("longrow my_list 0");

@@ -67,6 +67,9 @@ namespace Tests
             string screen = AddPoint("48.1430", "11.5748", "menu_set_waypoint");
             Assert.Contains("hint \"Start address\"\n            address AutoCompleteTextView \"Maxvorstadt,München,Ludwigstraße,80539\"", screen);
             Assert.Contains("address AutoCompleteTextView \"Maxvorstadt,München,Brienner Straße,80333\"", screen);
+
+            Android.Locations.Geocoder.Lookup = (lat, lon) => throw new System.IO.IOException("Service not available");
+            Assert.Contains("hint \"Destination address\"\n            address AutoCompleteTextView\n", AddPoint("48.1585", "11.5846", "menu_set_finish"));
         }
 
         [Fact]

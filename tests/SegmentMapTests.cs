@@ -35,6 +35,15 @@ namespace Tests
         }
 
         [Fact]
+        public void AFailedAddressLookupLeavesTheNewPointWithoutTheLastAddress()
+        {
+            Start();
+            Assert.Contains("subLocalityVal TextView \"Ludwigstraße\"", Run("row my_list 1", "map longclick 48.1470 11.5797", "screen"));
+            Traffic_Assistant.Settings.SaveValue("GoogleMapsHost", "http://127.0.0.1:9"); // nothing answers there
+            Assert.Empty(Lines(Run("map click 48.1450 11.5634", "map longclick 48.1450 11.5634", "screen"), "subLocalityVal"));
+        }
+
+        [Fact]
         public void WithTenSegmentsAndNoPremiumAddingShowsTheLimitAndAddsNothing()
         {
             Start();

@@ -56,6 +56,15 @@ namespace Tests
         }
 
         [Fact]
+        public void ASpeedHistoryWithoutDelaysShowsItsChart()
+        {
+            Prepare(items => items[1]["Items"]["$values"][0]["HistorySpeed"]["$values"] = new JArray(
+                new JObject { ["Timestamp"] = DateTime.Now.AddMinutes(-3), ["Value"] = 30 }, new JObject { ["Timestamp"] = DateTime.Now.AddMinutes(-1), ["Value"] = 30 }));
+            Start();
+            Assert.Matches("chartViewSpeed ChartView LineChart: \\S+=30, \\S+=30$", Lines(Run("screen"), "chartViewSpeed")[0]);
+        }
+
+        [Fact]
         public void ChartsFollowUpdatesFromTwoMinutesAndOpenAsHistoryScreens()
         {
             Start();

@@ -352,7 +352,7 @@ namespace Traffic_Assistant.Fragments
                 {
                     holder.chartViewSpeed.Visibility = ViewStates.Gone;
                 }
-                else if (fullSpeedHistory.Count > 1 && fullDelayHistory.Any(x => x.Value > 0))
+                else if (fullSpeedHistory.Count > 1 && fullSpeedHistory.Any(x => x.Value > 0))
                 {
                     holder.chartViewSpeed.Visibility = ViewStates.Visible;
                     ChartEntry[] entriesSpeed = new ChartEntry[fullSpeedHistory.Count];
@@ -599,9 +599,10 @@ namespace Traffic_Assistant.Fragments
                                 context.StartActivity(wazeIntent);
                             }
                         }
-                        catch
+                        catch (Exception ex)
                         {
-
+                            Microsoft.AppCenter.Crashes.Crashes.TrackError(ex);
+                            Toast.MakeText(context, Resource.String.Err_Unknown, ToastLength.Long).Show();
                         }
                     }
 

@@ -49,6 +49,7 @@ namespace Traffic_Assistant.Fragments
         MapView _mapView;
         GoogleMap _map;
         MapMenu mapMenu;
+        ItemSegment subscribedItem;
 
 
         List<Polyline> actualPolylines = new List<Polyline>();
@@ -112,6 +113,7 @@ namespace Traffic_Assistant.Fragments
         public override void OnStart()
         {
             base.OnStart();
+            _mapView.OnStart();
             InitializeMapAndHandlers();
         }
         private void InitializeMapAndHandlers()
@@ -141,13 +143,14 @@ namespace Traffic_Assistant.Fragments
             Task.Run(async () =>
             {
                 GeocodeResponse geoCode = null;
+                Model.SegmentAddress address = new Model.SegmentAddress();
                 try
                 {
-                    cancelationTokenSource = new CancellationTokenSource();
+                    var cancelationTokenSource = new CancellationTokenSource();
                     cancelationTokenSource.CancelAfter(new TimeSpan(0, 0, 5));
                     geoCode = await Geocoding.GeocodingLatLng(new LatLng(e.Point.Latitude, e.Point.Longitude), cancelationTokenSource.Token);
 
-                    newSegmentParam.Address = new Model.SegmentAddress
+                    address = new Model.SegmentAddress
                     {
                         Thoroughfare = geoCode?.result[0]?.address_component[0]?.long_name.Value,
                         RoadNumber = (geoCode?.result[0]?.address_component[0]?.long_name.Value == geoCode?.result[0]?.address_component[0]?.short_name.Value) ? string.Empty : geoCode?.result[0]?.address_component[0]?.short_name.Value
@@ -158,6 +161,11 @@ namespace Traffic_Assistant.Fragments
                 }
                 Activity.RunOnUiThread(() =>
                 {
+                    if (!newSegmentParam.Point.Equals(e.Point))
+                    {
+                        return;
+                    }
+                    newSegmentParam.Address = address;
                     (Vm.ActualSegment as SegmentFlowData).Address = newSegmentParam.Address;
                 });
             });
@@ -181,6 +189,10 @@ namespace Traffic_Assistant.Fragments
 
         private void drawAllSegment()
         {
+            if (_map == null)
+            {
+                return;
+            }
             _map.Clear();
 
 
@@ -366,13 +378,11 @@ namespace Traffic_Assistant.Fragments
                         (Vm.ActualSegment as SegmentFlowData).Address = newSegmentParam.Address;
 
                         Vm.NewSegmentCommand.Execute(newSegmentParam);
+                        updateMyPosition = false;
                     }
-                    catch
+                    catch (System.Exception ex)
                     {
-                    }                
-                    finally
-                    {
-                        updateMyPosition = false;                        
+                        Microsoft.AppCenter.Crashes.Crashes.TrackError(ex);
                     }
                 }                
             }
@@ -403,7 +413,8 @@ namespace Traffic_Assistant.Fragments
             _mapView.OnResume();
 
             Vm.PropertyChanged += Vm_PropertyChanged;
-            (Vm.SelectedItem as ItemSegment).Items.CollectionChanged += Items_CollectionChanged;
+            subscribedItem = Vm.SelectedItem as ItemSegment;
+            subscribedItem.Items.CollectionChanged += Items_CollectionChanged;
 
             Vm.TmpSegments.CollectionChanged += TmpSegments_CollectionChanged;
             Vm.SelectedSegmentUpdated += Vm_SelectedSegmentChanged;
@@ -414,8 +425,9 @@ namespace Traffic_Assistant.Fragments
         {
             if (e.PropertyName == "SelectedItem")
             {
-                (Vm.SelectedItem as ItemSegment).Items.CollectionChanged -= Items_CollectionChanged;
-                (Vm.SelectedItem as ItemSegment).Items.CollectionChanged += Items_CollectionChanged;
+                subscribedItem.Items.CollectionChanged -= Items_CollectionChanged;
+                subscribedItem = Vm.SelectedItem as ItemSegment;
+                subscribedItem.Items.CollectionChanged += Items_CollectionChanged;
             }
         }
         public override void OnPause()
@@ -424,10 +436,22 @@ namespace Traffic_Assistant.Fragments
             _mapView.OnPause();
 
             Vm.PropertyChanged -= Vm_PropertyChanged;
-            (Vm.SelectedItem as ItemSegment).Items.CollectionChanged -= Items_CollectionChanged;
+            subscribedItem.Items.CollectionChanged -= Items_CollectionChanged;
 
             Vm.TmpSegments.CollectionChanged -= TmpSegments_CollectionChanged;
             Vm.SelectedSegmentUpdated -= Vm_SelectedSegmentChanged;
+        }
+
+        public override void OnStop()
+        {
+            base.OnStop();
+            _mapView.OnStop();
+        }
+
+        public override void OnSaveInstanceState(Bundle outState)
+        {
+            base.OnSaveInstanceState(outState);
+            _mapView?.OnSaveInstanceState(outState);
         }
 
         public override void OnLowMemory()
@@ -545,7 +569,7 @@ namespace Traffic_Assistant.Fragments
             IWindowManager wm = popupWindow.ContentView.Context.GetSystemService("window").JavaCast<IWindowManager>();
             WindowManagerLayoutParams p = (WindowManagerLayoutParams)container.LayoutParameters;
 
-            p.Flags = WindowManagerFlags.DimBehind;
+            p.Flags |= WindowManagerFlags.DimBehind;
             p.DimAmount = 0.4f;
             wm.UpdateViewLayout(container, p);
         }

@@ -70,9 +70,9 @@ namespace Traffic_Assistant.Fragments
                     notifyJam.Summary = (bool)e.NewValue ? Resources.GetString(Resource.String.enabled) : Resources.GetString(Resource.String.disabled);
                 };
             }
-            catch
+            catch (Exception ex)
             {
-
+                Microsoft.AppCenter.Crashes.Crashes.TrackError(ex);
             }         
         }
 

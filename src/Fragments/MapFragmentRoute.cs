@@ -65,6 +65,7 @@ namespace Traffic_Assistant.Fragments
         private MapMenuRoute mapMenu;
         private RouteMenu routeMenu;
         private MapEventList mapEventList;
+        private ItemRoute subscribedItem;
 
         public MainViewModel Vm => App.Locator.Main;
 
@@ -155,6 +156,7 @@ namespace Traffic_Assistant.Fragments
         public override void OnStart()
         {
             base.OnStart();
+            _mapView.OnStart();
             InitializeMapAndHandlers();
         }
 
@@ -184,16 +186,25 @@ namespace Traffic_Assistant.Fragments
             IList<Address> results = null;
             Task.Run(async () =>
             {
+                SegmentAddress address = new SegmentAddress();
                 try
                 {
                     results = await geocoder.GetFromLocationAsync(e.Point.Latitude, e.Point.Longitude, 1);
 
-                    newSegmentParam.Address = new SegmentAddress { Locality = results?.Count > 0 ? results[0].Locality : string.Empty, SubLocality = results?.Count > 0 ? results[0].SubLocality : string.Empty, Thoroughfare = results?.Count > 0 ? results[0].Thoroughfare : string.Empty, PostalCode = results?.Count > 0 ? results[0].PostalCode : string.Empty };
+                    address = new SegmentAddress { Locality = results?.Count > 0 ? results[0].Locality : string.Empty, SubLocality = results?.Count > 0 ? results[0].SubLocality : string.Empty, Thoroughfare = results?.Count > 0 ? results[0].Thoroughfare : string.Empty, PostalCode = results?.Count > 0 ? results[0].PostalCode : string.Empty };
                 }
-                catch { }
+                catch (Exception ex)
+                {
+                    Crashes.TrackError(ex);
+                }
 
                 Activity.RunOnUiThread(() =>
                 {
+                    if (!newSegmentParam.Point.Equals(e.Point))
+                    {
+                        return;
+                    }
+                    newSegmentParam.Address = address;
                     Vm.ActualSegment.Address = newSegmentParam.Address;
                 });
             });
@@ -222,6 +233,10 @@ namespace Traffic_Assistant.Fragments
 
         private void drawAllSegment()
         {
+            if (_map == null)
+            {
+                return;
+            }
             _map.Clear();
             displayedMarkers.Clear();
             if (myRoute != null)
@@ -330,6 +345,10 @@ namespace Traffic_Assistant.Fragments
         }
         private void zoomToItem()
         {
+            if (_map == null)
+            {
+                return;
+            }
             if ((Vm.SelectedItem as ItemRoute).RoutePoints.Count > 0)
             {
                 LatLng southwest = new LatLng((Vm.SelectedItem as ItemRoute).RoutePoints.Min(x => x.latitude), (Vm.SelectedItem as ItemRoute).RoutePoints.Min(x => x.longitude));
@@ -589,13 +608,11 @@ namespace Traffic_Assistant.Fragments
                         newSegmentParam.Address = new SegmentAddress { Locality = results is not null && results.Count > 0 ? results[0].Locality : string.Empty, SubLocality = results is not null && results.Count > 0 ? results[0].SubLocality : string.Empty, Thoroughfare = results is not null && results.Count > 0 ? results[0].Thoroughfare : string.Empty, PostalCode = results is not null && results.Count > 0 ? results[0].PostalCode : string.Empty };
                         Vm.ActualSegment.Address = newSegmentParam.Address;
                         Vm.NewSegmentCommand.Execute(newSegmentParam);
-                    }
-                    catch
-                    {
-                    }
-                    finally
-                    {
                         this.updateMyPosition = false;
+                    }
+                    catch (Exception ex)
+                    {
+                        Crashes.TrackError(ex);
                     }
                 }
             }
@@ -644,7 +661,8 @@ namespace Traffic_Assistant.Fragments
             Vm.PropertyChanged += Vm_PropertyChanged;
             Vm.SelectedSegmentUpdated += Vm_SelectedSegmentUpdated;
 
-            (Vm.SelectedItem as ItemRoute).Waypoints.CollectionChanged += Waypoints_CollectionChanged;
+            subscribedItem = Vm.SelectedItem as ItemRoute;
+            subscribedItem.Waypoints.CollectionChanged += Waypoints_CollectionChanged;
 
             Vm.ItemUpdated += RouteUpdatedEvent;
 
@@ -658,8 +676,9 @@ namespace Traffic_Assistant.Fragments
         {
             if (e.PropertyName == nameof(Vm.SelectedItem))
             {
-                (Vm.SelectedItem as ItemRoute).Waypoints.CollectionChanged -= Waypoints_CollectionChanged;
-                (Vm.SelectedItem as ItemRoute).Waypoints.CollectionChanged += Waypoints_CollectionChanged;
+                subscribedItem.Waypoints.CollectionChanged -= Waypoints_CollectionChanged;
+                subscribedItem = Vm.SelectedItem as ItemRoute;
+                subscribedItem.Waypoints.CollectionChanged += Waypoints_CollectionChanged;
             }
         }
 
@@ -670,9 +689,25 @@ namespace Traffic_Assistant.Fragments
             Vm.PropertyChanged -= Vm_PropertyChanged;
             Vm.SelectedSegmentUpdated -= Vm_SelectedSegmentUpdated;
 
-            (Vm.SelectedItem as ItemRoute).Waypoints.CollectionChanged -= Waypoints_CollectionChanged;
+            subscribedItem.Waypoints.CollectionChanged -= Waypoints_CollectionChanged;
 
             Vm.ItemUpdated -= RouteUpdatedEvent;
+
+            routeMenu.DetachBinding();
+            bindings.ForEach(x => { x.Detach(); });
+            bindings.Clear();
+        }
+
+        public override void OnStop()
+        {
+            base.OnStop();
+            _mapView.OnStop();
+        }
+
+        public override void OnSaveInstanceState(Bundle outState)
+        {
+            base.OnSaveInstanceState(outState);
+            _mapView?.OnSaveInstanceState(outState);
         }
 
         public override void OnLowMemory()
@@ -830,7 +865,7 @@ namespace Traffic_Assistant.Fragments
 
             IWindowManager wm = popupWindow.ContentView.Context.GetSystemService(Context.WindowService).JavaCast<IWindowManager>();
             WindowManagerLayoutParams p = (WindowManagerLayoutParams)container.LayoutParameters;
-            p.Flags = WindowManagerFlags.DimBehind;
+            p.Flags |= WindowManagerFlags.DimBehind;
             p.DimAmount = 0.4f;
             wm.UpdateViewLayout(container, p);
         }

@@ -52,6 +52,7 @@ namespace Traffic_Assistant.Fragments
 		private MapView _mapView;
 		private GoogleMap _map;
 		private MapMenu mapMenu;
+		private ItemSegment subscribedItem;
 
 
 		/// <summary>
@@ -128,6 +129,7 @@ namespace Traffic_Assistant.Fragments
 		public override void OnStart()
 		{
 			base.OnStart();
+			this._mapView.OnStart();
 			this.InitializeMapAndHandlers();
 		}
 
@@ -153,13 +155,14 @@ namespace Traffic_Assistant.Fragments
 
 			Task.Run(async () => 
 			{
+				var address = new Traffic_Assistant.Model.SegmentAddress();
 				try
 				{
-					cancelationTokenSource = new CancellationTokenSource();
+					var cancelationTokenSource = new CancellationTokenSource();
 					cancelationTokenSource.CancelAfter(new TimeSpan(0, 0, 5));
 
 					var result = await Geocoding.GeocodingLatLng(new Android.Gms.Maps.Model.LatLng(e.Point.Latitude, e.Point.Longitude), cancelationTokenSource.Token);
-					newSegmentParam.Address = new Traffic_Assistant.Model.SegmentAddress
+					address = new Traffic_Assistant.Model.SegmentAddress
 					{
 						Thoroughfare = result?.result[0]?.address_component[0]?.long_name.Value,
 						RoadNumber= result?.result[0]?.address_component[0]?.long_name.Value == result?.result[0]?.address_component[0]?.short_name.Value ? string.Empty : result?.result[0]?.address_component[0]?.short_name.Value,
@@ -170,6 +173,11 @@ namespace Traffic_Assistant.Fragments
 
 				this.Activity.RunOnUiThread(() =>
 				{
+					if (!newSegmentParam.Point.Equals(e.Point))
+					{
+						return;
+					}
+					newSegmentParam.Address = address;
 					(this.Vm.ActualSegment as SegmentFlowData).Address = newSegmentParam.Address;
 				});
 			});
@@ -190,6 +198,10 @@ namespace Traffic_Assistant.Fragments
 
 		private void drawAllSegment()
 		{
+			if (_map == null)
+			{
+				return;
+			}
 			_map.Clear();
 			this.actualPolylines.Clear();
 			this.actualMarkers.Clear();
@@ -402,11 +414,11 @@ namespace Traffic_Assistant.Fragments
 
 						(Vm.ActualSegment as SegmentFlowData).Address = newSegmentParam.Address;
 						Vm.NewSegmentCommand.Execute(newSegmentParam);
-					}
-					catch { }
-					finally
-					{
 						this.updateMyPosition = false;
+					}
+					catch (Exception ex)
+					{
+						Microsoft.AppCenter.Crashes.Crashes.TrackError(ex);
 					}
 				}
 
@@ -436,7 +448,8 @@ namespace Traffic_Assistant.Fragments
 			base.OnResume();
 			this._mapView.OnResume();
 			Vm.PropertyChanged += Vm_PropertyChanged;
-			(Vm.SelectedItem as ItemSegment).Items.CollectionChanged += Items_CollectionChanged;
+			subscribedItem = Vm.SelectedItem as ItemSegment;
+			subscribedItem.Items.CollectionChanged += Items_CollectionChanged;
 			Vm.TmpSegments.CollectionChanged += TmpSegments_CollectionChanged;
 			Vm.SelectedSegmentUpdated += Vm_SelectedSegmentChanged;
 			
@@ -446,8 +459,9 @@ namespace Traffic_Assistant.Fragments
 		{
 			if (e.PropertyName == nameof(Vm.SelectedItem))
 			{
-				(Vm.SelectedItem as ItemSegment).Items.CollectionChanged -= Items_CollectionChanged;
-				(Vm.SelectedItem as ItemSegment).Items.CollectionChanged += Items_CollectionChanged;
+				subscribedItem.Items.CollectionChanged -= Items_CollectionChanged;
+				subscribedItem = Vm.SelectedItem as ItemSegment;
+				subscribedItem.Items.CollectionChanged += Items_CollectionChanged;
 			}
 		}
 
@@ -456,9 +470,21 @@ namespace Traffic_Assistant.Fragments
 			base.OnPause();
 			this._mapView.OnPause();
 			Vm.PropertyChanged -= Vm_PropertyChanged;
-			(Vm.SelectedItem as ItemSegment).Items.CollectionChanged -= Items_CollectionChanged;
+			subscribedItem.Items.CollectionChanged -= Items_CollectionChanged;
 			Vm.TmpSegments.CollectionChanged -= TmpSegments_CollectionChanged;
 			Vm.SelectedSegmentUpdated -= Vm_SelectedSegmentChanged;
+		}
+
+		public override void OnStop()
+		{
+			base.OnStop();
+			this._mapView.OnStop();
+		}
+
+		public override void OnSaveInstanceState(Bundle outState)
+		{
+			base.OnSaveInstanceState(outState);
+			this._mapView?.OnSaveInstanceState(outState);
 		}
 		public override void OnLowMemory()
 		{
@@ -575,7 +601,7 @@ namespace Traffic_Assistant.Fragments
 			}
 			IWindowManager wm = popupWindow.ContentView.Context.GetSystemService("window").JavaCast<IWindowManager>();
 			WindowManagerLayoutParams p = (WindowManagerLayoutParams)container.LayoutParameters;
-			p.Flags = WindowManagerFlags.DimBehind;
+			p.Flags |= WindowManagerFlags.DimBehind;
 			p.DimAmount = 0.4f;
 			wm.UpdateViewLayout(container, p);
 		}

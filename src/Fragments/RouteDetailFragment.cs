@@ -51,7 +51,7 @@ namespace Traffic_Assistant.Fragments
             {
                 if(resultCollection.Count == 0)
                 {
-                    resultCollection.Add(item);
+                    resultCollection.Add(item.Clone());
                 }
                 else if(resultCollection.Last().roadDescription == item.roadDescription)
                 {
@@ -59,7 +59,7 @@ namespace Traffic_Assistant.Fragments
                 }
                 else
                 {
-                    resultCollection.Add(item);
+                    resultCollection.Add(item.Clone());
                 }
             }
 
@@ -77,9 +77,8 @@ namespace Traffic_Assistant.Fragments
             if (sender != null && sender is BaseItem)
             {
                 int index = Vm.Items.IndexOf(sender as BaseItem);
-                if (index > -1)
+                if (index > -1 && sender != Vm.SelectedItem)
                 {
-                    adapter?.NotifyItemChanged(index);
                     return;
                 }
             }

@@ -93,7 +93,10 @@ namespace Traffic_Assistant.Fragments
                 };
 
             }
-            catch { }
+            catch (Exception e)
+            {
+                Crashes.TrackError(e);
+            }
         }
 
         public override void OnResume()

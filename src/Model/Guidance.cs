@@ -53,6 +53,13 @@ namespace Traffic_Assistant.Model
     {
         public List<int> Events { get; set; }
 
+        public Instruction Clone()
+        {
+            Instruction copy = (Instruction)MemberwiseClone();
+            copy.Events = new List<int>(Events);
+            return copy;
+        }
+
         private int routeOffsetInMetersField;
 
         private string travelTimeInSecondsField;

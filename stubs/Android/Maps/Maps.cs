@@ -27,8 +27,11 @@ namespace Android.Gms.Maps
         internal bool Destroyed { get; private set; }
 
         public void OnCreate(Bundle savedInstanceState) { Destroyed = false; }
+        public void OnStart() { }
         public void OnResume() { }
         public void OnPause() { }
+        public void OnStop() { }
+        public void OnSaveInstanceState(Bundle outState) { }
         public void OnLowMemory() { }
         public void OnDestroy()
         {

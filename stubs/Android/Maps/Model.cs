@@ -17,6 +17,8 @@ namespace Android.Gms.Maps.Model
         }
         public double Latitude { get; }
         public double Longitude { get; }
+        public override bool Equals(object obj) => obj is LatLng other && other.Latitude == Latitude && other.Longitude == Longitude;
+        public override int GetHashCode() => HashCode.Combine(Latitude, Longitude);
         public override string ToString() => Latitude.ToString("F5", CultureInfo.InvariantCulture) + "," + Longitude.ToString("F5", CultureInfo.InvariantCulture);
     }
 
