@@ -43,7 +43,7 @@ namespace Tests
         }
 
         [Fact]
-        public void OnlyAStartKeepsCalculateHiddenAndTheStartCanBeTheDevicesPosition()
+        public void OnlyAStartKeepsCalculateHiddenAndTheStartCanBeTheDevicesPositionKeptUntilAFix()
         {
             Start();
             Run("gps 48.1400 11.5665");
@@ -55,10 +55,12 @@ namespace Tests
 
             Assert.Contains("calculate_route", AddPoint("48.1585", "11.5846", "menu_set_finish"));
             Assert.Contains("[14km/h]", Run("tap calculate_route", "map"));
+            Restart(); // no position yet
+            Assert.Contains("48.14000,11.56650 \"Start\"", Run("row my_list 2", "tap calculate_route", "map"));
         }
 
         [Fact]
-        public void ALongPressOnAZoomedOutMapOffersThePointAndAStopAfterALoneStartFollowsIt()
+        public void ALongPressOnAZoomedOutMapOffersThePointAndAStopAfterALoneStartFollowsItAndRemovingBothHidesTheList()
         {
             Start();
             Assert.StartsWith("camera 0.00000,0.00000 zoom 2.0", Run("tap fab", "set editText Trip", "button positive", "row my_list 2", "map"));
@@ -67,6 +69,7 @@ namespace Tests
             string screen = AddPoint("48.1430", "11.5748", "menu_set_waypoint");
             Assert.Contains("hint \"Start address\"\n            address AutoCompleteTextView \"Maxvorstadt,München,Ludwigstraße,80539\"", screen);
             Assert.Contains("address AutoCompleteTextView \"Maxvorstadt,München,Brienner Straße,80333\"", screen);
+            Assert.DoesNotContain("menu_route", Run("map marker 0", "tap button_menu", "map marker 0", "tap button_menu", "screen"));
         }
 
         [Fact]

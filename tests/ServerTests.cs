@@ -53,15 +53,16 @@ namespace Tests
         }
 
         [Fact]
-        public void ARouteNeedsTwoPointsAndSaysSo()
+        public void ARouteNeedsAStartAndAFinishAndTheServerSaysWhatItCannotRoute()
         {
             var finish = Point(48.1585, 11.5846);
             finish.PointType = enumWaypoints.FinishPoint;
             var tomTom = new GetTomTomData();
             string message = null;
             tomTom.FinishUpdateEvent += (sender, data, status, error) => message = error;
-            Assert.ThrowsAny<Exception>(() => Await(tomTom.GetRoute(new ObservableCollection<Waypoint> { finish }, CancellationToken.None)));
-            Assert.Contains("at least 2 locations", message);
+            Assert.Null(Await(tomTom.GetRoute(new ObservableCollection<Waypoint> { finish }, CancellationToken.None)));
+            Assert.ThrowsAny<Exception>(() => Await(tomTom.GetRoute(new ObservableCollection<Waypoint> { Point(48.2, 11.5), finish }, CancellationToken.None)));
+            Assert.Contains("MAP_MATCHING_FAILURE", message);
         }
 
         [Fact]

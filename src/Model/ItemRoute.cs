@@ -5,6 +5,7 @@ using System.Linq;
 using System.Collections.ObjectModel;
 using Android.Locations;
 using System.Runtime.Serialization;
+using Microsoft.AppCenter.Crashes;
 
 namespace Traffic_Assistant.Model
 {
@@ -301,7 +302,7 @@ namespace Traffic_Assistant.Model
 
         public void UpdateStartPosition(Location myLocation, bool recreatePoint = false)
         {
-            if (!StartFromGPS)
+            if (!StartFromGPS || myLocation == null)
                 return;
 
             Waypoint wp = Waypoints.FirstOrDefault(x => x.PointType == enumWaypoints.StartPoint);
@@ -381,8 +382,9 @@ namespace Traffic_Assistant.Model
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Crashes.TrackError(ex);
             }
            
         }

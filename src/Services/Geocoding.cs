@@ -20,8 +20,8 @@ namespace Traffic_Assistant
             string urlAdres = GoogleMapsHost + "/maps/api/geocode/xml?latlng=" + position.Latitude.ToString(CultureInfo.InvariantCulture) + "," + position.Longitude.ToString(CultureInfo.InvariantCulture) + "&key=YOUR_GOOGLE_API_KEY";
             try
             {
-                HttpClient httpClient = new HttpClient();
-                HttpResponseMessage response = await httpClient.GetAsync(urlAdres, cancellationToken);
+                using HttpClient httpClient = new HttpClient();
+                using HttpResponseMessage response = await httpClient.GetAsync(urlAdres, cancellationToken);
                 response.EnsureSuccessStatusCode();
                 using (Stream stream = await response.Content.ReadAsStreamAsync())
                 {

@@ -42,6 +42,7 @@ namespace Traffic_Assistant
                     if ((DateTime.Now - segments[i].UpdateTime).TotalSeconds > 60) //  если давно не обновлялась
                     {
                         result = null;
+                        cancelationTokenSource.CancelAfter(ts);
                         try
                         {
                             result = await GetSegmentData(new LatLng(segments[i].OriginPoint.latitude, segments[i].OriginPoint.longitude), segments[i].OriginZoom, cancelationTokenSource.Token, false);
@@ -88,7 +89,7 @@ namespace Traffic_Assistant
             string errMessage = string.Empty;
             HttpStatusCode httpStatusCode = HttpStatusCode.OK;
             Uri requestUri = new Uri(new Uri("ms-appx://"), urlAdres); //Разрешает относительные URI-адреса
-            HttpClient httpClient = new HttpClient();
+            using HttpClient httpClient = new HttpClient();
             HttpResponseMessage response;
             try
             {
@@ -133,6 +134,7 @@ namespace Traffic_Assistant
             }
             finally
             {
+                response.Dispose();
                 if (eventsNotification)
                     FinishUpdateEvent?.Invoke(this, null, httpStatusCode, errMessage);
             }
@@ -143,7 +145,7 @@ namespace Traffic_Assistant
             List <Waypoint> _waypoints = new List<Waypoint>(waypoints);
             // начало и конец пути указаны?
 
-            if (!_waypoints.Any(x => x.PointType == enumWaypoints.FinishPoint) && !_waypoints.Any(x => x.PointType != enumWaypoints.StartPoint))
+            if (!_waypoints.Any(x => x.PointType == enumWaypoints.FinishPoint) || !_waypoints.Any(x => x.PointType == enumWaypoints.StartPoint))
                 return null;
 
             string pointsStr = string.Join(":", _waypoints.Select(x => x.Point.latitude.ToString(CultureInfo.InvariantCulture) + "," + x.Point.longitude.ToString(CultureInfo.InvariantCulture)));
@@ -154,8 +156,8 @@ namespace Traffic_Assistant
             HttpStatusCode httpStatusCode = HttpStatusCode.OK;
 
             Uri requestUri = new Uri(new Uri("ms-appx://"), urlAdres); //Разрешает относительные URI-адреса 
-            HttpClient httpClient = new HttpClient();
-            HttpResponseMessage response;
+            using HttpClient httpClient = new HttpClient();
+            HttpResponseMessage response = null;
             try
             {
                 response = await httpClient.GetAsync(requestUri, HttpCompletionOption.ResponseContentRead, cancellationToken);
@@ -173,7 +175,8 @@ namespace Traffic_Assistant
             }
             finally
             {
-                FinishUpdateEvent?.Invoke(this, null);
+                if (response == null)
+                    FinishUpdateEvent?.Invoke(this, null);
             }
 
             try
@@ -207,6 +210,7 @@ namespace Traffic_Assistant
             }
             finally
             {
+                response.Dispose();
                 FinishUpdateEvent?.Invoke(this, null, httpStatusCode, errMessage);
             }
         }

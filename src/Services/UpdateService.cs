@@ -36,6 +36,7 @@ namespace Traffic_Assistant
                     {
                         Log.Info("TrafficAssistant", $"Update: {segment.Address.Thoroughfare}");
                         flowSegmentData result = null;
+                        cancelationTokenSource.CancelAfter(new TimeSpan(0, 0, 10));
                         try
                         {
                             result = await MyTomTom.GetSegmentData(new LatLng(segment.OriginPoint.latitude, segment.OriginPoint.longitude), segment.OriginZoom, cancelationTokenSource.Token, true);

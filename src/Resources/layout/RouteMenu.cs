@@ -52,7 +52,7 @@ namespace Traffic_Assistant.Resources.layout
         private void Waypoints_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             waypointList.GetAdapter()?.NotifyDataSetChanged();
-            Visibility = ViewStates.Visible;
+            Visibility = route.Waypoints.Count > 0 ? ViewStates.Visible : ViewStates.Gone;
         }
     }
 }
