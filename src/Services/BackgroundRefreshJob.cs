@@ -28,6 +28,7 @@ namespace Traffic_Assistant
         private string URGENT_CHANNEL = "TrafficSerious_Channel";
 
         private CancellationTokenSource cancelationTokenSource;
+        private CancellationTokenSource stopTokenSource;
         private NotificationManager notificationManager;
 
         GetTomTomData MyTomTom = new GetTomTomData();
@@ -50,11 +51,14 @@ namespace Traffic_Assistant
 
         public override bool OnStartJob(JobParameters jobParams)
         {
+            stopTokenSource = new CancellationTokenSource();
+            CancellationToken stopToken = stopTokenSource.Token;
             Task.Run(async () =>
             {
                 try
                 {
                     ObservableCollectionEx<BaseItem> loadedItems = await Settings.LoadObject<ObservableCollectionEx<BaseItem>>("UserData");
+                    myCollection.Clear();
                     if (loadedItems != null)
                     {
                         loadedItems.ToList().ForEach(x => myCollection.Add(x));
@@ -65,7 +69,7 @@ namespace Traffic_Assistant
                     {
                         myCollection = new ObservableCollectionEx<BaseItem>();
                     }
-                    foreach (var baseItem in myCollection)
+                    foreach (var baseItem in myCollection.TakeWhile(x => !stopToken.IsCancellationRequested))
                     {
                         //Day and time
                         for (int i = 0; i < 7; i++)
@@ -84,7 +88,7 @@ namespace Traffic_Assistant
                                                 var deltaSec = DateTime.Now - segment.UpdateTime;
                                                 if (deltaSec.TotalSeconds > 60)
                                                 {
-                                                    cancelationTokenSource = new CancellationTokenSource();
+                                                    cancelationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(stopToken);
                                                     cancelationTokenSource.CancelAfter(new TimeSpan(0, 0, 15));
                                                     flowSegmentData data = null;
 
@@ -121,7 +125,7 @@ namespace Traffic_Assistant
                                             var deltaSec = DateTime.Now - baseItem.UpdateTime;
                                             if (deltaSec.TotalSeconds > 60)
                                             {
-                                                cancelationTokenSource = new CancellationTokenSource();
+                                                cancelationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(stopToken);
                                                 cancelationTokenSource.CancelAfter(new TimeSpan(0, 0, 15));
                                                 calculateRouteResponse data = null;
 
@@ -224,7 +228,7 @@ namespace Traffic_Assistant
                                         if (Settings.LoadValueBool("notifyEnable"))
                                         {
                                             notificationManager.Cancel(myCollection.IndexOf(baseItem));
-                                            if ((baseItem.Delay / baseItem.FreeTravelTime * 100 < Settings.LoadValueInt("notifyLimit")) && (!Settings.LoadValueBool("notifyJam") || baseItem.TrafficEvent != enumTrafficEvents.TrafficJam))
+                                            if ((baseItem.Delay * 100 / baseItem.FreeTravelTime < Settings.LoadValueInt("notifyLimit")) && (!Settings.LoadValueBool("notifyJam") || baseItem.TrafficEvent != enumTrafficEvents.TrafficJam))
                                             {
                                                 break;
                                             }
@@ -260,7 +264,7 @@ namespace Traffic_Assistant
                                                     try
                                                     {
                                                         var SectionJam = (baseItem as ItemRoute).Items.Where(o => o.TrafficEvent == enumTrafficEvents.TrafficJam);
-                                                        var SectionDelay = SectionJam?.FirstOrDefault(z => z.Delay == (baseItem as ItemRoute).Items.Max(y => y.Delay));
+                                                        var SectionDelay = SectionJam?.FirstOrDefault(z => z.Delay == SectionJam.Max(y => y.Delay));
                                                         int indexSection = (baseItem as ItemRoute).Items.IndexOf(SectionDelay);
 
                                                         if (SectionDelay != null)
@@ -304,7 +308,7 @@ namespace Traffic_Assistant
                                             else
                                             {
                                                 var SegmentJam = (baseItem as ItemSegment).Items.Where(o => o.TrafficEvent == enumTrafficEvents.TrafficJam);
-                                                var SegmentDelay = SegmentJam?.FirstOrDefault(z => z.Delay == (baseItem as ItemSegment).Items.Max(y => y.Delay));
+                                                var SegmentDelay = SegmentJam?.FirstOrDefault(z => z.Delay == SegmentJam.Max(y => y.Delay));
                                                 if (SegmentDelay != null)
                                                 {
                                                     if (SegmentDelay.Address.RoadDescription != null)
@@ -340,6 +344,8 @@ namespace Traffic_Assistant
                             }
                         }
                     }
+                    if (stopToken.IsCancellationRequested)
+                        return;
                     if (myCollection?.Count > 0)
                     {
                         await Settings.SaveObject<ObservableCollectionEx<BaseItem>>("UserData", myCollection);
@@ -352,7 +358,8 @@ namespace Traffic_Assistant
                 catch (Exception ex)
                 {
                     Crashes.TrackError(ex);
-                    JobFinished(jobParams, true);
+                    if (!stopToken.IsCancellationRequested)
+                        JobFinished(jobParams, true);
                 }
             });
             return true;
@@ -361,8 +368,9 @@ namespace Traffic_Assistant
         public override bool OnStopJob(JobParameters jobParams)
         {
             Log.Info(Tag, "Service terminate");
+            stopTokenSource?.Cancel();
             JobFinished(jobParams, true);
-            return false;
+            return true;
         }
 
     }
