@@ -54,10 +54,10 @@ namespace Traffic_Assistant
         public override bool OnMove(RecyclerView recyclerView, RecyclerView.ViewHolder viewHolder, RecyclerView.ViewHolder target)
         {
             if (dragFrom == -1)
-                dragFrom = this._viewHolder.BindingAdapterPosition;
+                dragFrom = viewHolder.BindingAdapterPosition;
 
             dragTo = target.BindingAdapterPosition;
-            DragActionEvent?.Invoke(this._viewHolder.BindingAdapterPosition, target.BindingAdapterPosition, false);
+            DragActionEvent?.Invoke(viewHolder.BindingAdapterPosition, target.BindingAdapterPosition, false);
             return false;
         }
 
@@ -183,7 +183,7 @@ namespace Traffic_Assistant
             this.buttonInstance = null;
             if (buttonShowedState == ButtonsState.LEFT_VISIBLE || buttonShowedState == ButtonsState.RIGHT_VISIBLE)
             {
-                buttonInstance = new RectF(itemView.Left + 5, itemView.Top + 5, itemView.Width - 5, itemView.Bottom - 5);
+                buttonInstance = new RectF(itemView.Left + 5, itemView.Top + 5, itemView.Right - 5, itemView.Bottom - 5);
 
                 //Set background color
                 if (buttonVisualState == ButtonVisualState.LEFT_ACTIVE)

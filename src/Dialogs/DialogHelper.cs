@@ -14,7 +14,9 @@ namespace Traffic_Assistant
             builder.SetMessage(dialogMessage);
             builder.SetPositiveButton(dialogPositiveBtnLabel, delegate (object senderAlert, DialogClickEventArgs args) { tcs.SetResult(dialogPositiveBtnLabel); });
             builder.SetNegativeButton(dialogNegativeBtnLabel, delegate (object senderAlert, DialogClickEventArgs args) { tcs.SetResult(dialogNegativeBtnLabel); });
-            builder.Create().Show();
+            var dialog = builder.Create();
+            dialog.CancelEvent += delegate { tcs.SetResult(dialogNegativeBtnLabel); };
+            dialog.Show();
             return tcs.Task;
         }
     }

@@ -25,9 +25,9 @@ namespace Traffic_Assistant
 
         public event EventHandler<DialogEventArgs> DialogClosed;
          
-        public static DialogAddItem NewInstace(Bundle bundle)
+        public static DialogSelectItem NewInstace(Bundle bundle)
         {
-            var fragment = new DialogAddItem();
+            var fragment = new DialogSelectItem();
             fragment.Arguments = bundle;
             return fragment;
         }

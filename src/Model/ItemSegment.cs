@@ -64,7 +64,7 @@ namespace Traffic_Assistant.Model
                 {
                     if (Items.Any(x => x.IsValid))
                     {
-                        if (Settings.LoadValueString("speedType") == "1")
+                        if (Settings.LoadValueString("speedType") == "0")
                             return (int)Items.Where(x => x.IsValid).Min(x => x.FreeFlowSpeed);
                         return (int)Items.Where(x => x.IsValid).Average(x => x.FreeFlowSpeed);
                     }

@@ -48,6 +48,7 @@ namespace Android.Views
         public int Width { get; set; } = 1080;
         public int Height { get; set; } = 150;
         public int Bottom => Top + Height;
+        public int Right => Left + Width;
         public int MeasuredWidth => Width;
         public int MeasuredHeight => Height;
         public int PaddingLeft { get; private set; }

@@ -343,7 +343,7 @@ namespace Traffic_Assistant
         }
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return TrafficEvent.GetHashCode();
         }
     }
 }
