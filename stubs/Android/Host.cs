@@ -31,23 +31,23 @@ namespace Android.Host
 
         /// <summary>
         /// Runs what is queued; while requests are in flight it waits for their answers (up to timeout),
-        /// and while work the app started on the thread pool (Task.Run) runs, and returns once the queue
-        /// stays quiet for a moment (longer while awaits are pending).
+        /// and while work the app started on the thread pool (Task.Run) waits or runs (beyond the workers busy
+        /// before, idleWorkers), and returns once the queue stays quiet for a moment (longer while awaits are pending).
         /// </summary>
-        public void Pump(TimeSpan timeout)
+        public void Pump(TimeSpan timeout, int idleWorkers = -1)
         {
             var end = DateTime.UtcNow + timeout;
             var quietSince = DateTime.UtcNow;
-            int idleWorkers = BusyWorkers();
+            if (idleWorkers < 0) idleWorkers = BusyWorkers();
             while (DateTime.UtcNow < end)
             {
                 if (queue.TryTake(out var item, 10)) { Run(item); quietSince = DateTime.UtcNow; continue; }
-                if (Phone.Busy > 0 || Phone.HttpInFlight > 0 || BusyWorkers() > idleWorkers) { quietSince = DateTime.UtcNow; continue; }
+                if (Phone.Busy > 0 || Phone.HttpInFlight > 0 || ThreadPool.PendingWorkItemCount > 0 || BusyWorkers() > idleWorkers) { quietSince = DateTime.UtcNow; continue; }
                 if (DateTime.UtcNow - quietSince > TimeSpan.FromMilliseconds(pending <= 0 ? 100 : 300)) return;
             }
         }
 
-        private static int BusyWorkers()
+        public static int BusyWorkers()
         {
             ThreadPool.GetAvailableThreads(out int available, out _);
             ThreadPool.GetMaxThreads(out int max, out _);
@@ -166,7 +166,7 @@ namespace Android.Host
             lock (LogLines) LogLines.Add($"{level}/{tag}: {message}");
         }
 
-        public static void Pump(double seconds = 0.2) => Ui.Pump(TimeSpan.FromSeconds(seconds));
+        public static void Pump(double seconds = 0.2, int idleWorkers = -1) => Ui.Pump(TimeSpan.FromSeconds(seconds), idleWorkers);
 
         /// <summary>Finds the activity class for an intent's component, or the launcher.</summary>
         public static Type FindActivity(Intent intent)

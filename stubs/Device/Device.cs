@@ -54,7 +54,7 @@ namespace Device
             Locality = place.Locality, CountryName = place.Country, Latitude = place.Point[0], Longitude = place.Point[1]
         };
 
-        private static void Settle(double seconds) => Phone.Pump(seconds);
+        private static void Settle(double seconds, int idleWorkers = -1) => Phone.Pump(seconds, idleWorkers);
 
         /// <summary>Carries out one command line and returns what it prints.</summary>
         public string Run(string line)
@@ -62,13 +62,14 @@ namespace Device
             var args = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
             if (args.Length == 0) return "";
             Phone.Toasts.Clear();
+            int idleWorkers = UiContext.BusyWorkers(); // the command's own work on the thread pool is waited for
             string output;
             try { output = Execute(args[0], args.Skip(1).ToArray()); }
             catch (Exception ex) when (ex is ArgumentException || ex is InvalidOperationException || ex is FormatException || ex is IndexOutOfRangeException)
             {
                 output = "error: " + ex.Message;
             }
-            if (args[0] != "quit") Settle(args[0] == "wait" ? 20 : 5);
+            if (args[0] != "quit") Settle(args[0] == "wait" ? 20 : 5, idleWorkers);
             var toasts = Phone.Toasts.Select(t => "toast: " + t);
             return string.Join("\n", new[] { output }.Concat(toasts).Where(s => !string.IsNullOrEmpty(s)));
         }
