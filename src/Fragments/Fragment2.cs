@@ -59,7 +59,6 @@ namespace Traffic_Assistant.Fragments
         private bool updateMyPosition;
         private float middlePoint_lat;
         private float middlePoint_lon;
-        CancellationTokenSource cancelationTokenSource;
         public static Fragment2 NewInstance()
         {
             var fragment = new Fragment2 { Arguments = new Bundle() };

@@ -45,7 +45,6 @@ namespace Traffic_Assistant.Fragments
 		NewSegmentParam newSegmentParam = new NewSegmentParam();
 		private Android.Gms.Maps.Model.Marker addMarker;
 		private PopupWindow popupWindow = new PopupWindow();
-		private CancellationTokenSource cancelationTokenSource;
 
 		public MainViewModel Vm => App.Locator.Main;
 		
