@@ -173,6 +173,7 @@ namespace Traffic_Assistant.Fragments
                 addMarker = null;
             }
             Vm.ActualSegment = new SegmentRoutingData();
+            newSegmentParam.Address = null;
 
             #region GEOLOCATION
 
@@ -925,7 +926,7 @@ namespace Traffic_Assistant.Fragments
             {
                 Vm.ActualSegment = new SegmentRoutingData
                 {
-                    Address = (Vm.SelectedItem as ItemRoute).Waypoints.FirstOrDefault(x => x.Point.latitude == e.Marker.Position.Latitude && x.Point.longitude == e.Marker.Position.Longitude)?.WaypointAddress
+                    Address = e.Marker.Equals(addMarker) ? newSegmentParam.Address : (Vm.SelectedItem as ItemRoute).Waypoints.FirstOrDefault(x => x.Point.latitude == e.Marker.Position.Latitude && x.Point.longitude == e.Marker.Position.Longitude)?.WaypointAddress
                 };
             }
 
